@@ -1,0 +1,36 @@
+namespace Solrarel.Configuration
+{
+    /// <summary>
+    /// Interface for the configuration file provider used for Lucio.
+    /// </summary>
+    public interface ILucioConfigProvider : System.IDisposable
+    {
+        /// <summary>
+        /// Loads all settings from the configuration file.
+        /// </summary>
+        void Load();
+
+        /// <summary>
+        /// Writes an application's configuration to a persistent location.
+        /// </summary>
+        void Save();
+
+        /// <summary>
+        /// Data persisted between sessions.
+        /// </summary>
+        PersistentState Persistent
+        {
+            // Read-only; change the returned state and call Save to persist it.
+            get;
+        }
+
+        /// <summary>
+        /// Collection of profiles that have metadata for a game isntall.
+        /// </summary>
+        ConfigurationProfiles Profiles
+        {
+            // Read-only; call Load before use so the profiles reflect the file.
+            get;
+        }
+    }
+}

@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Solrarel.Diagnostics;
+
+namespace solrarel
+{
+    /// <summary>
+    /// A pretty generic class that implements a finite state machine.
+    /// 
+    /// This FSM supports attaching an state/event -> _handler mapping to dictate state transitions and
+    /// attaching a state -> notification _handler mapping to dictate how notification when a state transition has occurred.
+    /// The "notification handlers" are similar to Cocoa's NSNotificationCenter.
+    /// 
+    /// This FSM encapsulates logic that should generally only be modified by the FSM itself. As such,
+    /// there are handler callbacks to modify the state directly. It is expected that all classes that use a
+    /// FSM will add additional methods to modify the state which will directly call methods in the FSM.
+    /// </summary>
+    public class StateMachine<State, Event, Options> where State: IComparable, IFormattable where Event: IComparable, IFormattable
+    {
+        /// <summary>
+        /// The name of this FSM for logging purposes
+        /// </summary>
+        public String Name { get; private set; }
+
+        /// <summary>
+        /// The current state of the FSM
+        /// </summary>
+        public State CurrentState { get; private set; }
+
+        /// <summary>
+        /// Whether or not to treat an unhandled event as fatal
+        /// </summary>
+        public bool RaiseExceptionOnUnhandledEvent { get; set; }
+
+        public delegate State StateTransitionHandler(Event evt, Options options);
+        public delegate void NotificationHandler(State fromState, State toState);
+
+        // maps states to possible event transitions defined by dictionaries
+        // mapping possible events to their respective handler
+        private Dictionary<State, Dictionary<Event, StateTransitionHandler>> _stateTransitions = new Dictionary<State, Dictionary<Event, StateTransitionHandler>>();
+
+        // maps any event that does not have a registered transition for the current state
+        // to its respective handler
+        private Dictionary<Event, StateTransitionHandler> _defaultTransitions = new Dictionary<Event, StateTransitionHandler>();
+
+        // maps states to a list of functions that want to be notified when the state transitions into
+        // the specified state
+        private Dictionary<State, List<NotificationHandler>> _notifications = new Dictionary<State, List<NotificationHandler>>();
+
+        public delegate void CompletionHandler(State fromState, State toState, Event onEvent, Options optons);
+        public delegate void StateDidTransitionDelegate(State from, State to, Event onEvent);
+
+        public event StateDidTransitionDelegate StateDidTransition;
+
+        public StateMachine(String name, State initialState, bool raiseExceptionOnUnhandledEvent = false)
+        {
+            this.Name = name;
+            this.CurrentState = initialState;
+            this.RaiseExceptionOnUnhandledEvent = raiseExceptionOnUnhandledEvent;
+        }
+
+        /**
+         *  Generic Handler Registration
+         **/
+
+        /// <summary>
+        /// Registers the given handler for the provided event.
+        /// 
+        /// 2nd states (where the input state exists as a key) will be
+        /// the _handler used when the state transition is decided. If it is not
+        /// found in the 2nd transition, then the default handler is used.
+        /// If there is no default for the event, then an exception is thrown
+        /// </summary>
+        public void RegisterStateTransitionHandler(State state, Event evt, StateTransitionHandler handler)
+        {
+            lock(this)
+            {
+                this._StateTransitionsForState(state)[evt] = handler;
+            }
+        }
+
+        /// <summary>
+        /// Registers a state transition handler that will be used when no 2nd
+        /// state transition is defined for an event.
+        /// </summary>
+        public void RegisterDefaultStateTransitionHandler(Event evt, StateTransitionHandler handler)
+        {
+            lock(this)
+            {
+                this._defaultTransitions[evt] = handler;
+            }
+        }
+
+        /// <summary>
+        /// Registers a state/event transition from one state to another. the new state may or may not be the same
+        /// as the previous state
+        /// </summary>
+        public void RegisterStateTransition(State fromState, Event evt, State toState)
+        {
+            lock(this)
+            {
+                this.RegisterStateTransitionHandler(fromState, evt, (thisEvt, options) => toState);
+            }
+        }
+
+
+        /// <summary>
+        /// Registers a default handler when there is no 2nd state for an event.
+        /// </summary>
+        public void RegisterDefaultStateTransition(Event evt, State toState)
+        {
+            lock(this)
+            {
+                this.RegisterDefaultStateTransitionHandler(evt, (e, options) => toState);
+            }
+        }
+
+        /// <summary>
+        /// Registers an event handler that will be called when the state machine transitions to the
+        /// specified state.
+        /// </summary>
+        public void RegisterNotificationHandlerForState(State state, NotificationHandler handler)
+        {
+            lock(this._notifications)
+            {
+                List<NotificationHandler> notificationHandlers;
+
+                if(!this._notifications.TryGetValue(state, out notificationHandlers))
+                {
+                    notificationHandlers = new List<NotificationHandler>();
+                    this._notifications[state] = notificationHandlers;
+                }
+
+                notificationHandlers.Add(handler);
+            }
+        }
+
+        public void UnregisterNotificationHandlerForState(State state, NotificationHandler handler)
+        {
+            lock(this._notifications)
+            {
+                List<NotificationHandler> notificationHandlers;
+
+                if(this._notifications.TryGetValue(state, out notificationHandlers))
+                {
+                    notificationHandlers.Remove(handler);
+                }
+            }
+        }
+
+
+        /// <summary>
+        /// Private method that returns the internal dictionary of event -> _handler mappings
+        /// for the specified state. If there is no event 2nd dictionary for the state,
+        /// it is initialized with an empty dictionary and installed on the internal 2nd
+        /// state dictionary.
+        /// </summary>
+        private Dictionary<Event, StateTransitionHandler> _StateTransitionsForState(State state)
+        {
+            Dictionary<Event, StateTransitionHandler> dictionary = null;
+
+            if(!_stateTransitions.TryGetValue(state, out dictionary))
+            {
+                dictionary = new Dictionary<Event, StateTransitionHandler>();
+                _stateTransitions[state] = dictionary;
+            }
+
+            return dictionary;
+        }
+
+        /// <summary>
+        /// Something happened in the FSM when we did not have a handler for the specified state and event.
+        /// This is extracted into a general method since it is a case we need to handle in two separate places.
+        /// </summary>
+        private void _NoTransitionsForStateAndEvent(State state, Event evt)
+        {
+            // this is a near impossible to hit case other than testing
+            // where we explicitly try to do so.
+            // The console window is _not_ unattended and it's helpful to keep somewhere around for the console app in
+            // case this happens in the wild.
+            Log.Info($"State machine {this.GetType().ToString()} does not have a handler for event {evt} on state {state}.");
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+
+namespace Solrarel.Interop
+{
+    public static class WebRtcLogSeverityHelper
+    {
+        public static bool TryParse(string value, out WebRtcLogSeverity? result)
+        {
+            // Case is ignored; null or unrecognized text falls through to the "warn" check, then
+            // to null.
+            if (Enum.TryParse(value, ignoreCase: true, out WebRtcLogSeverity parsed))
+            {
+                result = parsed;
+            }
+            else if (string.Equals(value, "warn", StringComparison.OrdinalIgnoreCase))
+            {
+                result = WebRtcLogSeverity.Warning;
+            }
+            else
+            {
+                result = null;
+            }
+
+            return result.HasValue;
+        }
+
+        public static WebRtcLogSeverity ParseWithDefault(string value, WebRtcLogSeverity defaultValue)
+        {
+            // The return value is ignored because a null severity already signals failure.
+            TryParse(value, out WebRtcLogSeverity? severity);
+            return severity ?? defaultValue;
+        }
+    }
+}

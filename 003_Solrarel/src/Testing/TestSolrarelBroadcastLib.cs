@@ -1,0 +1,9 @@
+namespace Solrarel.Testing
+{
+    internal class TestSolrarelBroadcastLib
+    {
+        public TestSolrarelBroadcastLib()
+        {
+        }
+    }
+}

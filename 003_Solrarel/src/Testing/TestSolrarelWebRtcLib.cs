@@ -1,0 +1,6 @@
+namespace Solrarel.Testing
+{
+    public class TestSolrarelWebRtcLib
+    {
+    }
+}
