@@ -35,7 +35,13 @@ namespace Solrarel.Diagnostics
         /// The user's Stream or App experience is blocked until a failure is resolved. (usually
         /// a crash loses the last few seconds of log output).
         /// </summary>
-        Fatal
+        Fatal,
+
+        /// <summary>
+        /// Something unexpected that the app recovered from; errors are written to the native log at
+        /// this level once the error tracker has them.
+        /// </summary>
+        Warning
     }
 
     /// <summary>

@@ -183,15 +183,15 @@ namespace Solrarel.Configuration {
                 if (upgrade.DisableLogUpload.HasValue) {
                     testingConfiguration.Logging.DisableUpload = upgrade.DisableLogUpload.Value;
                 }
-                // Setting a bitrate also marks its source as Configuration, which keeps it
+                // Setting a bitrate also marks its source as Override, which keeps it
                 // distinct from an untouched default of 0.
                 if (upgrade.GameAudioBitrate.HasValue) {
                     testingConfiguration.Streaming.Game.AudioBitrate = upgrade.GameAudioBitrate.Value;
-                    testingConfiguration.Streaming.Game.AudioSource = ConfigurationValueSources.Configuration;
+                    testingConfiguration.Streaming.Game.AudioSource = ConfigurationValueSources.Override;
                 }
                 if (upgrade.WebcamAudioBitrate.HasValue) {
                     testingConfiguration.Streaming.Webcam.AudioBitrate = upgrade.WebcamAudioBitrate.Value;
-                    testingConfiguration.Streaming.Webcam.AudioSource = ConfigurationValueSources.Configuration;
+                    testingConfiguration.Streaming.Webcam.AudioSource = ConfigurationValueSources.Override;
                 }
 
                 // Network settings
