@@ -1,0 +1,57 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace Solrarel.Tests
+{
+    /// <summary>
+    /// Runs the service stand-in (stubs/service) as a separate process for one test class, with the
+    /// one account it accepts and a folder for uploads.
+    /// </summary>
+    public class ServiceStandIn : IDisposable
+    {
+        public const string Username = "streamer";
+        public const string Password = "correct horse";
+        public const string Otp = "123456";
+
+        private readonly Process process;
+
+        public string Url { get; }
+        public string UploadsDir { get; }
+
+        public ServiceStandIn() : this(null) { }
+
+        protected ServiceStandIn(string otp)
+        {
+            UploadsDir = Path.Combine(Path.GetTempPath(), "solrarel-uploads-" + Guid.NewGuid().ToString("N"));
+            string dll = Path.Combine(Path.GetDirectoryName(typeof(ServiceStandIn).Assembly.Location), "service", "solrarel-service-standin.dll");
+            var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --username {Username} --password \"{Password}\" --uploads \"{UploadsDir}\"" + (otp != null ? $" --otp {otp}" : ""))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            process = Process.Start(info);
+            string line;
+            while ((line = process.StandardOutput.ReadLine()) != null && !line.StartsWith("Listening on "))
+            {
+            }
+            if (line == null)
+            {
+                throw new InvalidOperationException("the service stand-in did not start");
+            }
+            Url = line.Substring("Listening on ".Length).Trim();
+        }
+
+        public void Dispose()
+        {
+            try { process.Kill(); } catch (InvalidOperationException) { }
+            process.Dispose();
+        }
+    }
+
+    /// <summary>The service stand-in whose account needs a one-time code after its password.</summary>
+    public class OtpServiceStandIn : ServiceStandIn
+    {
+        public OtpServiceStandIn() : base(Otp) { }
+    }
+}
