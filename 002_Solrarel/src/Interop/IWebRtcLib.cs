@@ -103,7 +103,8 @@ namespace Solrarel.Interop
     public enum WebRtcOpusApplication : uint
     {
         Speech = 1,
-        Audio = 2
+        Audio = 2,
+        MusicNoSpeech = 3
     }
 
     /// <summary>
