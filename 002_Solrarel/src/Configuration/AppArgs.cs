@@ -22,6 +22,9 @@ namespace Solrarel.Configuration
 
         public static void Parse(string[] args)
         {
+            Config = null;
+            ShowWindow = false;
+            Diagnostics = false;
             for (int i = 0; i < args.Length; i++)
             {
                 switch (args[i])
