@@ -327,7 +327,7 @@ namespace solrarel
         {
             _notificationWindow.Close();
             AudioVisualDevices.Shutdown();
-            BroadcastLib.TerminateLoggingMailSlots();
+            Solrarel.Interop.BroadcastLib.TerminateLoggingMailSlots();
             UISolrarelMainWindowController.CloseMainWindow(false);
         }
 

@@ -282,7 +282,7 @@ namespace solrarel
                 }
                 Task<string> getPrimaryPeerConnectionMetrics = _primaryPeerConnection.GetStatsJsonAsync();
                 Task<string> getSecondaryPeerConnectionMetrics = _secondaryPeerConnection.GetStatsJsonAsync();
-                if (Task.WaitAll(new[] { getPrimaryPeerConnectionMetrics, getSecondaryPeerConnectionMetrics }, timeout: 1000))
+                if (Task.WaitAll(new[] { getPrimaryPeerConnectionMetrics, getSecondaryPeerConnectionMetrics }, millisecondsTimeout: 1000))
                 {
                     string megaArgs = getPrimaryPeerConnectionMetrics.Result;
                     string wingArgs = getSecondaryPeerConnectionMetrics.Result;

@@ -54,7 +54,7 @@ namespace solrarel
                         CameraAlreadyInUseByOtherApps.Instance.IsCameraInUse = true;
                         // A camera that delivers no frame counts as held by another app and is
                         // shut down right away.
-                        camera.Dispose(shutdown: true);
+                        camera.Dispose(disposing: true);
                         camera = null;
                     }
 

@@ -133,7 +133,7 @@ namespace solrarel
             // state machine.
             if (_socket != null)
             {
-                _socket.Dispose();
+                ((IDisposable)_socket).Dispose();
                 _socket = null;
             }
 
@@ -167,7 +167,7 @@ namespace solrarel
                 _socket = new WebSocket(_uri);
                 _socket.OnOpen += (object s, EventArgs ea) => { lock (this) { _stateMachine.ProcessEvent(SocketEvent.Opened, ea); } };
                 _socket.OnMessage += (object s, MessageEventArgs ea) => { lock (this) { _stateMachine.ProcessEvent(SocketEvent.MessageReceived, ea); } };
-                _socket.OnError += (object s, ErrorEventArgs ea) => { lock (this) { _stateMachine.ProcessEvent(SocketEvent.Error, ea); } };
+                _socket.OnError += (object s, WebSocketSharp.ErrorEventArgs ea) => { lock (this) { _stateMachine.ProcessEvent(SocketEvent.Error, ea); } };
                 _socket.OnClose += (object s, CloseEventArgs ea) => { lock (this) { _stateMachine.ProcessEvent(SocketEvent.Closed, ea); } };
                 _socket.Origin = HttpUtilities.AdjustEndpoint("https://frontend.example");
                 _socket.ConnectAsync();
@@ -327,7 +327,7 @@ namespace solrarel
         {
             if (_socket != null)
             {
-                _socket.Dispose();
+                ((IDisposable)_socket).Dispose();
                 _socket = null;
             }
             return SocketState.Idle;

@@ -150,6 +150,74 @@ namespace solrarel
         }
 
 
+        /**
+         *  Event Processing
+         **/
+
+        public void ProcessEvent(Event evt)
+        {
+            this.ProcessEvent(evt, default(Options), null);
+        }
+
+        public void ProcessEvent(Event evt, Options options)
+        {
+            this.ProcessEvent(evt, options, null);
+        }
+
+        /// <summary>
+        /// Moves to the state returned by the handler registered for the current state and event, else by
+        /// the default handler for the event. The handler runs while CurrentState is still the state being
+        /// left; then the notification handlers of the new state, StateDidTransition and the completion are
+        /// called, in that order, also when the new state is the old one. An event without a handler leaves
+        /// the state as it is and throws when RaiseExceptionOnUnhandledEvent is set.
+        /// </summary>
+        public void ProcessEvent(Event evt, Options options, CompletionHandler completion)
+        {
+            State fromState;
+            StateTransitionHandler handler = null;
+            Dictionary<Event, StateTransitionHandler> transitions;
+
+            lock(this)
+            {
+                fromState = this.CurrentState;
+                if(!this._stateTransitions.TryGetValue(fromState, out transitions) || !transitions.TryGetValue(evt, out handler))
+                {
+                    this._defaultTransitions.TryGetValue(evt, out handler);
+                }
+            }
+
+            if(handler == null)
+            {
+                this._NoTransitionsForStateAndEvent(fromState, evt);
+                if(this.RaiseExceptionOnUnhandledEvent)
+                {
+                    throw new InvalidOperationException($"State machine {this.Name} has no transition for event {evt} on state {fromState}.");
+                }
+                return;
+            }
+
+            State toState = handler(evt, options);
+            this.CurrentState = toState;
+
+            NotificationHandler[] notificationHandlers = new NotificationHandler[0];
+            lock(this._notifications)
+            {
+                List<NotificationHandler> registered;
+                if(this._notifications.TryGetValue(toState, out registered))
+                {
+                    notificationHandlers = registered.ToArray();
+                }
+            }
+
+            foreach(NotificationHandler notify in notificationHandlers)
+            {
+                notify(fromState, toState);
+            }
+
+            this.StateDidTransition?.Invoke(fromState, toState, evt);
+            completion?.Invoke(fromState, toState, evt, options);
+        }
+
         /// <summary>
         /// Private method that returns the internal dictionary of event -> _handler mappings
         /// for the specified state. If there is no event 2nd dictionary for the state,

@@ -124,7 +124,7 @@ namespace solrarel
             notification.Show();
         }
 
-        public static void Info(string title, string message, string instruction, Action action, bool autoDismiss = true)
+        public static void Info(string title, string message, string instruction = null, Action action = null, bool autoDismiss = true)
         {
 
             var img = (DrawingImage)System.Windows.Application.Current.FindResource("logo");
@@ -134,7 +134,7 @@ namespace solrarel
             notification.Show();
         }
 
-        public static void Warning(string title, string message, string instruction, Action action, bool autoDismiss = true)
+        public static void Warning(string title, string message, string instruction = null, Action action = null, bool autoDismiss = true)
         {
             var img = (DrawingImage)System.Windows.Application.Current.FindResource("warning");
 

@@ -50,7 +50,7 @@ namespace solrarel
         {
             if (!isClosingSelf)
             {
-                UIWindowController.ShowSignIn(AuthenticationState.SUSPENDED);
+                UIWindowController.ShowSignIn(AuthenticationState.EnteringOTP);
             }
         }
 

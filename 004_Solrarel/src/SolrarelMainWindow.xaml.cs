@@ -13,15 +13,6 @@ using Solrarel.Configuration;
 namespace solrarel
 {
     /// <summary>
-    /// Lets callers swap a window's live content for a static snapshot and back.
-    /// </summary>
-    public interface IVirtualMinimizeWindow
-    {
-        void BeginVirtualMinimize();
-        void EndVirtualMinimize();
-    }
-
-    /// <summary>
     /// Interaction logic for SolrarelMainWindow.xaml
     /// </summary>
     public partial class SolrarelMainWindow : Window, IVirtualMinimizeWindow

@@ -41,7 +41,7 @@ namespace Solrarel.UIDependencies
 		/// Action may be null, as the sign-in flow passes; autoDismiss defaults to true.
 		/// </summary>
 		public static void Info(string title, string message, string instruction, Action action, bool autoDismiss = true) => fnInfo(title, message, instruction, action, autoDismiss);
-		public static void Warning(string title, string message, string instruction, Action action, bool autoDismiss = true) => fnWarning(title, message, instruction, action, autoDismiss);
+		public static void Warning(string title, string message, string instruction = null, Action action = null, bool autoDismiss = true) => fnWarning(title, message, instruction, action, autoDismiss);
 		public static void StillLive() => fnStillLive();
 		public static void StillLiveNoWindow() => fnStillLiveNoWindow();
 		public static void Live() => fnLive();

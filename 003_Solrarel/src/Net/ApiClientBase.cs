@@ -141,7 +141,7 @@ namespace Solrarel.Net
         /// WebException and HttpRequestException count as transient and are retried. timesToRetry
         /// must be at least 1, because lastEx is only set inside the loop.
         /// </summary>
-        protected async Task<T> WithRetryAsync<T>(Func<Task<T>> functionPtr, int timesToRetry,
+        protected async Task<T> WithRetryAsync<T>(Func<Task<T>> functionPtr, int timesToRetry = 3,
             int backoffIntervalMilliseconds = 1000)
         {
             Exception lastEx = null;

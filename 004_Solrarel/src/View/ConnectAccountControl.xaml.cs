@@ -127,7 +127,7 @@ namespace solrarel.View
                 _ = Dispatcher.InvokeAsync(() =>
                 {
                     NotificationWindow.Warning("Error", failureMessage,
-                        failureInstruction, persist: true);
+                        failureInstruction, autoDismiss: false);
                 });
             }
             finally
