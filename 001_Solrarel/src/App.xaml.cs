@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Solrarel.Broadcasting;
-using Solrarel.Common;
 using Solrarel.Configuration;
 using Solrarel.Diagnostics;
 using Solrarel.Net.RestApi;
@@ -133,7 +132,7 @@ namespace solrarel
             {
                 // Windows 7 is required since we are dependent on WASAPI.
                 string operatingSystem = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion").GetValue("ProductName") as string;
-                NotificationWindow.Warning(Properties.Resources.TxtRequiredOS, String.Format(Properties.Resources.TxtOSNotSupported, operatingSystem.ToUpper()), null);
+                NotificationWindow.Warning(solrarel.Properties.Resources.TxtRequiredOS, String.Format(solrarel.Properties.Resources.TxtOSNotSupported, operatingSystem.ToUpper()), null);
                 System.Threading.Thread.Sleep(3000);
                 System.Windows.Application.Current.Shutdown();
                 return;
@@ -159,7 +158,7 @@ namespace solrarel
             // flow never starts.
             if (!UIApp.CheckSolrarelConnection())
             {
-                NotificationWindow.Warning(Properties.Resources.TxtNoInternetConnection, Properties.Resources.TxtInternetConnectionRequired, Properties.Resources.TxtClickToExit, () => App.CurrentApp.StartShutdownSequence(), false);
+                NotificationWindow.Warning(solrarel.Properties.Resources.TxtNoInternetConnection, solrarel.Properties.Resources.TxtInternetConnectionRequired, solrarel.Properties.Resources.TxtClickToExit, () => App.CurrentApp.StartShutdownSequence(), false);
             }
             else
             {
@@ -220,7 +219,7 @@ namespace solrarel
                 UISolrarelMainWindowController.ShowMainWindow();
             };
 
-            MenuItem checkUpdateMenuItem = new MenuItem(Properties.Resources.CheckForUpdate, new System.EventHandler((object obj, System.EventArgs e) =>
+            MenuItem checkUpdateMenuItem = new MenuItem(solrarel.Properties.Resources.CheckForUpdate, new System.EventHandler((object obj, System.EventArgs e) =>
             {
                 CheckForNewVersionAsync(() =>
                 {
@@ -230,7 +229,7 @@ namespace solrarel
                 });
             }));
 
-            MenuItem exitMenuItem = new MenuItem(Properties.Resources.Exit, new System.EventHandler((object obj, System.EventArgs e) =>
+            MenuItem exitMenuItem = new MenuItem(solrarel.Properties.Resources.Exit, new System.EventHandler((object obj, System.EventArgs e) =>
             {
                   // Exit is refused while a broadcast is active; the user must stop it first.
                   if(!BroadcastManager.IsIdle){
@@ -242,7 +241,7 @@ namespace solrarel
                 this.StartShutdownSequence();
             }));
 
-            MenuItem settings = new MenuItem(Properties.Resources.Settings, new System.EventHandler((object obj, System.EventArgs e) =>
+            MenuItem settings = new MenuItem(solrarel.Properties.Resources.Settings, new System.EventHandler((object obj, System.EventArgs e) =>
             {
                 if (String.IsNullOrEmpty(SolrarelUser.AccessToken))
                 {
@@ -364,9 +363,9 @@ namespace solrarel
 
         private void RegisterAutoSelect(Type textBoxType)
         {
-            EventManager.RegisterClassHandler(textBoxType, UIElement.PreviewMouseLeftButtonDownEvent, new MouseButtonEventHandler(this.SelectivelyIgnoreMouseButton));
-            EventManager.RegisterClassHandler(textBoxType, UIElement.GotKeyboardFocusEvent, new RoutedEventHandler(this.SelectAllText));
-            EventManager.RegisterClassHandler(textBoxType, Control.MouseDoubleClickEvent, new RoutedEventHandler(this.SelectAllText));
+            System.Windows.EventManager.RegisterClassHandler(textBoxType, UIElement.PreviewMouseLeftButtonDownEvent, new MouseButtonEventHandler(this.SelectivelyIgnoreMouseButton));
+            System.Windows.EventManager.RegisterClassHandler(textBoxType, UIElement.GotKeyboardFocusEvent, new RoutedEventHandler(this.SelectAllText));
+            System.Windows.EventManager.RegisterClassHandler(textBoxType, Control.MouseDoubleClickEvent, new RoutedEventHandler(this.SelectAllText));
         }
 
         private void SelectivelyIgnoreMouseButton(object sender, MouseButtonEventArgs e)
