@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using Solrarel.Broadcasting;
-using Solrarel.Common;
 using Solrarel.Configuration;
 using Solrarel.Diagnostics;
 using Solrarel.Interop;

@@ -4,7 +4,6 @@ using Solrarel.Broadcasting;
 using Solrarel.Configuration;
 using Solrarel.Diagnostics;
 using Solrarel.Interop;
-using Solrarel.Interop.Adapters;
 using Solrarel.Media;
 using Solrarel.Net.RestApi;
 using Solrarel.UIDependencies;

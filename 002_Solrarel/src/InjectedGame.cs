@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using Solrarel.Common;
 using Solrarel.Diagnostics;
 using Solrarel.Interop;
 using Solrarel.Net.RestApi;

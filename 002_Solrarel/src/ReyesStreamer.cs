@@ -5,7 +5,6 @@ using Solrarel.Diagnostics;
 using Solrarel.Configuration;
 using Solrarel.Net.RestApi;
 using Solrarel.Broadcasting;
-using Solrarel.Managers;
 using System.Threading.Tasks;
 using System.Threading;
 

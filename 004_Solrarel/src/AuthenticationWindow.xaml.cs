@@ -9,7 +9,6 @@ using System.Windows.Media.Animation;
 using Solrarel.Configuration;
 using Solrarel.Diagnostics;
 using Solrarel.UIDependencies;
-using Solrarel.Util;
 using Solrarel.Properties;
 using solrarel;
 using Solrarel.Net.RestApi;

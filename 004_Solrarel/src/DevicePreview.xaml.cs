@@ -1,7 +1,5 @@
 using Solrarel.Diagnostics;
 using Solrarel.Interop;
-using Solrarel.Video;
-using Solrarel.Audio;
 using System;
 using System.Linq;
 using System.Windows;
@@ -12,9 +10,7 @@ using System.Windows.Threading;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using solrarel.View;
-using Solrarel.Extensions;
 using Solrarel.UIDependencies;
-using Solrarel.Interop.ControlUI;
 
 namespace solrarel
 {

@@ -1,5 +1,4 @@
 using Solrarel.Diagnostics;
-using Solrarel.Extensions;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -12,7 +12,6 @@ using Size = System.Windows.Size;
 using System.Drawing.Imaging;
 using Solrarel.Interop;
 using Solrarel.Net.RestApi;
-using ReactionOverlay;
 
 namespace solrarel
 {

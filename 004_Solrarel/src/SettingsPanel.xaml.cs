@@ -8,7 +8,6 @@ using Solrarel.Diagnostics;
 using Solrarel.UIDependencies;
 using Microsoft.Win32;
 using Solrarel;
-using samputil;
 using System.Windows.Input;
 using solrarel.Properties;
 
