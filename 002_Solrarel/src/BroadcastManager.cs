@@ -4,7 +4,6 @@ using Solrarel.Broadcasting;
 using Solrarel.Configuration;
 using Solrarel.Diagnostics;
 using Solrarel.Interop;
-using Solrarel.Interop.Adapters;
 using Solrarel.Media;
 using Solrarel.Net.RestApi;
 using Solrarel.UIDependencies;
@@ -282,7 +281,7 @@ namespace solrarel
                 }
                 Task<string> getPrimaryPeerConnectionMetrics = _primaryPeerConnection.GetStatsJsonAsync();
                 Task<string> getSecondaryPeerConnectionMetrics = _secondaryPeerConnection.GetStatsJsonAsync();
-                if (Task.WaitAll(new[] { getPrimaryPeerConnectionMetrics, getSecondaryPeerConnectionMetrics }, timeout: 1000))
+                if (Task.WaitAll(new[] { getPrimaryPeerConnectionMetrics, getSecondaryPeerConnectionMetrics }, millisecondsTimeout: 1000))
                 {
                     string megaArgs = getPrimaryPeerConnectionMetrics.Result;
                     string wingArgs = getSecondaryPeerConnectionMetrics.Result;
