@@ -15,7 +15,7 @@ namespace solrarel
         {
             // The server list is loaded first; an exception from this call propagates, because it
             // happens outside the try below.
-            GameDetails[] apiGames = await Solrarel.Net.RestApi.Api.GetGamesAsync(LucioConfig.Profiles.Active.Sources.AllowUnsupportedGames, SolrarelUser.AccessToken, SolrarelUser.AccessToken);
+            GameDetails[] apiGames = await Solrarel.Net.RestApi.Api.GetGamesAsync(LucioConfig.Profiles.Active.Sources.AllowUnsupportedGames, SolrarelUser.AccessToken, SolrarelUser.Credential);
 
             List<GameDetails> games = new List<GameDetails>();
             games.AddRange(apiGames);

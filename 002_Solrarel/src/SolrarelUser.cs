@@ -189,6 +189,7 @@ namespace solrarel
 
                 // Any result that is not held up is cast to AuthOkResult; a different result type
                 // throws and is reported as Failure.
+                LucioConfig.Persistent.Username = username;
                 await AuthOk((AuthOkResult) authResult);
                 return AuthenticationResult.Success;
 

@@ -306,6 +306,8 @@ namespace solrarel
 					// accepts null; that first maintenance notice is shown after a three second
 					// delay.
 					bool wasCumulativeCreditsNull = !WalletCredits.HasValue;
+					cumulativeCredits = getWalletTask.Result.CumulativeCredits;
+					maintenanceMode = getWalletTask.Result.MaintenanceMode;
 					WalletCredits = cumulativeCredits;
 					if (maintenanceMode != MaintenanceMode)
 					{

@@ -1,5 +1,3 @@
-using Solrarel.Net.Misc;
-
 namespace Solrarel.Net.RestApi
 {
 #region RealtimeV5.UnknownError

@@ -1,8 +1,6 @@
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Solrarel.Models;
-using Solrarel.RestApi;
 using Solrarel.Configuration;
 
 namespace Solrarel.Net.RestApi {

@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Solrarel;
-using Solrarel.Models;
-using Solrarel.RestApi;
 using Solrarel.Configuration;
 
 namespace Solrarel.Net.RestApi {

@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using Solrarel.Models;
-using Solrarel.RestApi;
 
 namespace Solrarel.Net.RestApi {
     /// <summary>

@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Solrarel.Configuration;
-using Solrarel.Models;
-using Solrarel.RestApi;
 
 namespace Solrarel.Net.RestApi {
     /// <summary>
