@@ -1,5 +1,5 @@
 // Stand-in for the online service: the smaller hosts. Payments (POST /store/get-wallet), images
-// (GET /avatars/CAID.png), static (GET /lucio/version.json, the version given with --version,
+// (GET /avatars/CAID.png), static (GET /lucio/version.json and version-internal.json, the version given with --version,
 // 1.0.0.0 by default), lakitu (POST /v2/encoderselection) and events (POST /v1/events, appended
 // to events.jsonl in the uploads folder).
 using System.Text.Json.Nodes;
@@ -19,10 +19,12 @@ public static class ServicesEndpoints
             : ApiEndpoints.Error(401, "unknown access token or credential"));
         app.MapGet("/avatars/{file}", (string file) => file == state.Caid + ".png" ? Results.File(Avatar(state.Caid), "image/bmp") : ApiEndpoints.Error(404, "no such avatar"));
         // JSON "build" is the fourth part of the version and "build_number" the third, as ProductVersionDetails reads them.
-        app.MapGet("/lucio/version.json", () => ApiEndpoints.Reply(new JsonObject
+        Func<IResult> versionReply = () => ApiEndpoints.Reply(new JsonObject
         {
             ["major"] = version.Major, ["minor"] = version.Minor, ["build"] = Math.Max(version.Revision, 0), ["build_number"] = Math.Max(version.Build, 0), ["location"] = null,
-        }));
+        });
+        app.MapGet("/lucio/version.json", versionReply);
+        app.MapGet("/lucio/version-internal.json", versionReply);
         app.MapPost("/v2/encoderselection", (HttpRequest r) => EncoderSelection(r, state));
         app.MapPost("/v1/events", (HttpRequest r) => Event(r, state));
     }
