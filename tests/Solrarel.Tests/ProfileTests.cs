@@ -1,0 +1,152 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
+using Solrarel.Configuration;
+using Solrarel.Net.RestApi;
+using Xunit;
+
+namespace Solrarel.Tests
+{
+    /// <summary>
+    /// What a signed-in user does with the account: profile and identities, follows and ignores,
+    /// reports, games, broadcast data and tweets, log upload, and the other hosts Program.Main sets
+    /// up, all against the service stand-in.
+    /// </summary>
+    public class ProfileTests : IClassFixture<ServiceStandIn>
+    {
+        private readonly ServiceStandIn service;
+        private readonly AuthOkResult auth;
+
+        public ProfileTests(ServiceStandIn service)
+        {
+            this.service = service;
+            LucioConfig.Init(new LucioConfigProvider());
+            Api.Init(new ApiClient(service.Url));
+            PaymentsApi.Init(new PaymentsApiClient(service.Url));
+            ImagesApi.Init(new ImagesApiClient(service.Url));
+            StaticApi.Init(new StaticApiClient(service.Url));
+            LakituApi.Init(new LakituApiClient(service.Url));
+            auth = (AuthOkResult)Api.SignInAsync(ServiceStandIn.Username, ServiceStandIn.Password, null).Result;
+        }
+
+        /// <summary>Opens the page the service names for connecting Twitter, as the browser would.</summary>
+        private static async Task ConnectTwitterAsync()
+        {
+            using (var browser = new WebClient())
+            {
+                await browser.DownloadStringTaskAsync((await Api.GetOAuthTwitterUrlAsync()).AuthUrl);
+            }
+        }
+
+        [Fact]
+        public async Task TheUserAndConnectedAccountsLoadAfterSignIn()
+        {
+            var user = (await Api.GetUserAsync(auth.CAID, auth.AccessToken, auth.Credential)).User;
+            Assert.Equal(auth.CAID, user.CAID);
+            Assert.True(user.EmailVerified && user.CanBroadcast);
+            Assert.NotEmpty(await ImagesApi.GetUserAvatarAsync(user.AvatarImagePath));
+
+            await ConnectTwitterAsync();
+            var accounts = UserIdentitiesDetail.FromIdentities(await Api.GetUserIdentitiesAsync(user.CAID, auth.AccessToken, auth.Credential));
+
+            Assert.False(accounts.Twitter.Reauthorize);
+            Assert.Null(accounts.Facebook);
+        }
+
+        [Fact]
+        public async Task FollowUnfollowAndIgnore()
+        {
+            Func<Task<string[]>> following = async () => (await Api.GetUserFollowingAsync(auth.CAID, auth.AccessToken, auth.Credential)).Select(x => x.CAID).ToArray();
+
+            await Api.FollowUserAsync(auth.CAID, "viewer-1", auth.AccessToken, auth.Credential);
+            Assert.Contains("viewer-1", await following());
+            await Api.UnfollowUserAsync(auth.CAID, "viewer-1", auth.AccessToken, auth.Credential);
+            Assert.DoesNotContain("viewer-1", await following());
+
+            await Api.FollowUserAsync(auth.CAID, "viewer-2", auth.AccessToken, auth.Credential);
+            await Api.IgnoreUserAsync(auth.CAID, "viewer-2", auth.AccessToken, auth.Credential);
+            Assert.DoesNotContain("viewer-2", await following());
+            Assert.Contains("viewer-2", (await Api.GetUserIgnoresAsync(auth.CAID, auth.AccessToken, auth.Credential)).Select(x => x.CAID));
+        }
+
+        [Fact]
+        public async Task AReportNeedsOneOfTheKnownReasons()
+        {
+            string stageUrl = service.Url + "/" + ServiceStandIn.Username;
+            await Api.PostUserReportAsync("viewer-3", stageUrl, "SPAM", "links in every message", auth.AccessToken, auth.Credential);
+
+            var e = await Assert.ThrowsAsync<ApiRequestFailedException>(() => Api.PostUserReportAsync("viewer-3", stageUrl, "BORING", "", auth.AccessToken, auth.Credential));
+            Assert.Equal(HttpStatusCode.BadRequest, e.HttpStatusCode);
+        }
+
+        [Fact]
+        public async Task UnsupportedGamesAreListedOnlyWhenAskedFor()
+        {
+            var supported = await Api.GetGamesAsync(false, auth.AccessToken, auth.Credential);
+            var all = await Api.GetGamesAsync(true, auth.AccessToken, auth.Credential);
+
+            Assert.All(supported, g => Assert.True(g.Supported));
+            Assert.Contains(all, g => !g.Supported);
+        }
+
+        [Fact]
+        public async Task BroadcastDataIsStoredAndTweetedAboutOnceTwitterIsConnected()
+        {
+            var update = new BroadcastUpdateContainerDetails { Broadcast = new BroadcastUpdateDetails { Name = "Evening run", ContentRating = "PG", Platform = "PC", State = "ONLINE" } };
+            await Api.UpdateBroadcastDataAsync("bc-1", update, auth.AccessToken, auth.Credential);
+            await Api.UpdateLobbyCardJpegAsync("bc-1", new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }, auth.AccessToken, auth.Credential);
+            Assert.True(File.Exists(Path.Combine(service.UploadsDir, "broadcasts", "bc-1", "lobbycard.jpg")));
+
+            await ConnectTwitterAsync();
+            await Api.PostBroadcastTweetAsync("bc-1", "Live now", auth.AccessToken, auth.Credential);
+
+            var e = await Assert.ThrowsAsync<ApiRequestFailedException>(() => Api.PostBroadcastTweetAsync("bc-unknown", "Live now", auth.AccessToken, auth.Credential));
+            Assert.Equal(HttpStatusCode.NotFound, e.HttpStatusCode);
+        }
+
+        [Fact]
+        public async Task ALogFileArrivesInTheServicesUploads()
+        {
+            byte[] log = Encoding.UTF8.GetBytes("line one\nline two\n");
+            using (var stream = new MemoryStream(log))
+            {
+                await Api.PostLargeFileUploadAsync("log", "log_2026-01-02t03_04_05z", stream, "text/plain", auth.AccessToken, auth.Credential);
+            }
+
+            Assert.Equal(log, File.ReadAllBytes(Path.Combine(service.UploadsDir, "log", "log_2026-01-02t03_04_05z")));
+        }
+
+        [Fact]
+        public async Task TheWalletNeedsTheSignedInUsersTokens()
+        {
+            var wallet = await PaymentsApi.GetStoreWalletAsync(auth.AccessToken, auth.Credential);
+            Assert.False(wallet.MaintenanceMode);
+
+            await Assert.ThrowsAsync<ApiRequestFailedException>(() => PaymentsApi.GetStoreWalletAsync("not-a-token", auth.Credential));
+        }
+
+        [Fact]
+        public async Task TheUpdateCheckReadsTheServicesVersion()
+        {
+            var version = await StaticApi.GetProductVersionAsync("lucio/version.json");
+
+            Assert.Equal(1, version.Major);
+            Assert.Equal(0, version.Minor);
+        }
+
+        [Fact]
+        public async Task AnNvidiaGpuGetsItsHardwareEncoder()
+        {
+            var cpu = new SysCpuInfoDetails { Name = "cpu", NumberOfCores = 4, NumberOfLogicalProcessors = 8, ClockSpeed = 3000 };
+            var gpus = new[] { new SysGpuInfoDetails { Name = "NVIDIA GeForce", MemoryBytes = 8L << 30, DriverVersion = "1" } };
+
+            var selection = await LakituApi.GetEncoderSelectionAsync(auth.CAID, cpu, gpus, auth.AccessToken, auth.Credential);
+
+            Assert.Equal("nvenc", selection.EncoderType);
+            Assert.True(selection.Video.BitRate > 0);
+        }
+    }
+}
