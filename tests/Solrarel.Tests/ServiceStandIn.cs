@@ -24,8 +24,8 @@ namespace Solrarel.Tests
         protected ServiceStandIn(string otp)
         {
             UploadsDir = Path.Combine(Path.GetTempPath(), "solrarel-uploads-" + Guid.NewGuid().ToString("N"));
-            // The test assembly may run from a shadow copy; the stand-in is built beside the original.
-            string dll = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "service", "solrarel-service-standin.dll");
+            // The test assembly is not shadow-copied (test.runsettings); the stand-in is built beside it.
+            string dll = Path.Combine(Path.GetDirectoryName(typeof(ServiceStandIn).Assembly.Location), "service", "solrarel-service-standin.dll");
             var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --username {Username} --password \"{Password}\" --uploads \"{UploadsDir}\"" + (otp != null ? $" --otp {otp}" : ""))
             {
                 UseShellExecute = false,
