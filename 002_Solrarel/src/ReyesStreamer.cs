@@ -144,10 +144,10 @@ namespace solrarel
                 var webcamFeed = BroadcastManager.CameraFeed;
                 try
                 {
-                    await BroadcastManager.Stage.CreateStreamsAsync(
+                    await BroadcastManager.Stage.CreateStreamsAsync(new[] {
                         new StageFeedStreamSessionDescription(gameFeed, _gameOffer),
                         new StageFeedStreamSessionDescription(webcamFeed, _webcamOffer)
-                    );
+                    });
                 }
                 catch (Exception ex)
                 {

@@ -8,11 +8,11 @@ namespace Solrarel.Net.RestApi
     public enum RealtimeV5WsStageSubscriptionEndedReasons
     {
         None = 0,
-        UserClosed,
-        TimedOut,
-        RequestComplete,
+        CancelledByOwn,
+        CancelledByTimeout,
+        ClosedByClient,
         ClosedByServer,
-        Error
+        Unexpected
     }
 
     /// <summary>

@@ -89,12 +89,12 @@ namespace Solrarel.Net.RestApi
 
         public static async Task<RealtimeV4StageDetails> UpdateStageV4Async(
             string username,
-            RealtimeV4StageDetails stage,
+            RealtimeV4StageDetails details,
             string accessToken,
             string credential,
-            int noRetries)
+            int shouldMarkPrimaryOnTimeout)
         {
-            return await CheckInstAsync(async () => await client.UpdateStageV4Async(username, stage, accessToken, credential, noRetries));
+            return await CheckInstAsync(async () => await client.UpdateStageV4Async(username, details, accessToken, credential, shouldMarkPrimaryOnTimeout));
         }
 
         public static async Task<string> GetGraphQLSchemaAsync(

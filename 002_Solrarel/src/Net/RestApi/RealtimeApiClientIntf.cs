@@ -40,8 +40,8 @@ namespace Solrarel.Net.RestApi
     public enum RealtimeV5Capability
     {
         Unknown = -1,
-        Audio = 0,
-        Video = 1
+        AUDIO = 0,
+        VIDEO = 1
     }
 
     public enum RealtimeV5ClientType
@@ -49,7 +49,8 @@ namespace Solrarel.Net.RestApi
         Unknown = -1,
         Web = 0,
         Mobile = 1,
-        Capture = 2
+        Capture = 2,
+        LUCIO = 3
     }
 
     public enum RealtimeV5Restriction
@@ -61,8 +62,8 @@ namespace Solrarel.Net.RestApi
     public enum RealtimeV5Role
     {
         Unknown = -1,
-        Primary = 0,
-        Secondary = 1
+        PRIMARY = 0,
+        SECONDARY = 1
     }
 
     public enum RealtimeV5SourceConnectionQuality
