@@ -78,8 +78,11 @@ public static class RealtimeEndpoints
             feed.Video = (bool?)f["capabilities"]?["video"] ?? false;
             state.OfferStream(feed, (string)f["stream"]?["sdp_offer"]);
         }
-        if ((bool?)payload["upsert_broadcast"] == true && stage.BroadcastId == null) stage.BroadcastId = state.NewBroadcastId();
         bool live = (bool?)payload["live"] ?? false;
+        // A client that was handed the broadcast id at setup carries on with that broadcast.
+        string broadcastId = (string)payload["broadcast_id"];
+        if (live && stage.BroadcastId == null && !string.IsNullOrEmpty(broadcastId)) stage.BroadcastId = broadcastId;
+        if ((bool?)payload["upsert_broadcast"] == true && stage.BroadcastId == null) stage.BroadcastId = state.NewBroadcastId();
         if (stage.Live && !live)
         {
             state.EndBroadcast(stage);
