@@ -8,11 +8,10 @@ namespace solrarel
 {
     /// <summary>
     /// One message of the stage's realtime messages socket: a viewer's reaction (text, maybe with a
-    /// digital item) or a join, leave or follow. It builds its own controls, a bubble for the in-game
-    /// overlay and a row for the main window.
+    /// digital item) or a join, leave or follow. ReactionWindowSource builds its controls.
     /// </summary>
     [DataContract]
-    public class Reaction : IUIReaction, IUIOverlayMessage
+    public class Reaction : IUIReaction
     {
         public enum ReactionTypeEnum
         {
@@ -47,30 +46,6 @@ namespace solrarel
         }
 
         public ReactionTypeEnum ReactionType => Enum.TryParse(Type, true, out ReactionTypeEnum type) ? type : ReactionTypeEnum.Message;
-
-        private bool FromFollowedUser => Publisher?.CAID != null && SolrarelUser.User?.FollowedUsers?.Contains(Publisher.CAID) == true;
-
-        public UserControl BuildOverlayControl()
-        {
-            if (ReactionType == ReactionTypeEnum.Message)
-            {
-                return new TextReaction(Body?.Text, Publisher?.Username, FromFollowedUser, EndorsementCount, Publisher?.Badge, Body?.DigitalItem);
-            }
-            return new JoinLeaveFollowerPanel(ReactionType, Publisher?.Username, FromFollowedUser, Body?.Text);
-        }
-
-        public IUILucioReaction BuildLucioControl()
-        {
-            LucioReaction control = new LucioReaction
-            {
-                ID = ID,
-                Publisher = Publisher,
-                EndorsementCount = EndorsementCount,
-                DigitalItem = Body?.DigitalItem,
-            };
-            UpdateMessage(Body?.Text, control.Message, Publisher?.Username, control.Username, Body?.DigitalItem != null);
-            return control;
-        }
 
         /// <summary>
         /// Fills the message and user lines of a reaction control. A line with nothing to show is

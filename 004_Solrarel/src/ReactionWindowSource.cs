@@ -77,11 +77,16 @@ namespace solrarel
             {
                 return;
             }
+            _Deliver(new ReactionMessage(reaction));
+        }
+
+        private static void _Deliver(ReactionMessage message)
+        {
             if (AutoReactionsEnabled)
             {
-                _Post(reaction);
+                _Post(message);
             }
-            UIReactionWindowSource.InvokeMessageReceived(reaction);
+            UIReactionWindowSource.InvokeMessageReceived(message);
         }
 
         public static void PostSimpleMessage(string text)
@@ -162,7 +167,7 @@ namespace solrarel
             int hidden = 0;
             foreach (OverlayMessageContainer container in CurrentMessages())
             {
-                if (LucioConfig.Persistent.HideMessages && container.Message is Reaction)
+                if (LucioConfig.Persistent.HideMessages && container.Message is ReactionMessage)
                 {
                     hidden++;
                 }
@@ -202,6 +207,46 @@ namespace solrarel
                 return;
             }
             game.OverlayReady();
+        }
+
+        /// <summary>
+        /// A viewer's reaction: a bubble (or a join, leave or follow line) in the game, a row in the
+        /// main window.
+        /// </summary>
+        private class ReactionMessage : IUIOverlayMessage
+        {
+            private readonly Reaction _reaction;
+
+            public ReactionMessage(Reaction reaction)
+            {
+                _reaction = reaction;
+            }
+
+            private bool FromFollowedUser => _reaction.Publisher?.CAID != null && SolrarelUser.User?.FollowedUsers?.Contains(_reaction.Publisher.CAID) == true;
+
+            public UserControl BuildOverlayControl()
+            {
+                Publisher publisher = _reaction.Publisher;
+                MessageBody body = _reaction.Body;
+                if (_reaction.ReactionType == Reaction.ReactionTypeEnum.Message)
+                {
+                    return new TextReaction(body?.Text, publisher?.Username, FromFollowedUser, _reaction.EndorsementCount, publisher?.Badge, body?.DigitalItem);
+                }
+                return new JoinLeaveFollowerPanel(_reaction.ReactionType, publisher?.Username, FromFollowedUser, body?.Text);
+            }
+
+            public IUILucioReaction BuildLucioControl()
+            {
+                LucioReaction control = new LucioReaction
+                {
+                    ID = _reaction.ID,
+                    Publisher = _reaction.Publisher,
+                    EndorsementCount = _reaction.EndorsementCount,
+                    DigitalItem = _reaction.Body?.DigitalItem,
+                };
+                Reaction.UpdateMessage(_reaction.Body?.Text, control.Message, _reaction.Publisher?.Username, control.Username, _reaction.Body?.DigitalItem != null);
+                return control;
+            }
         }
 
         /// <summary>
