@@ -326,7 +326,7 @@ namespace solrarel
         {
             _notificationWindow.Close();
             AudioVisualDevices.Shutdown();
-            BroadcastLib.TerminateLoggingMailSlots();
+            Solrarel.Interop.BroadcastLib.TerminateLoggingMailSlots();
             UISolrarelMainWindowController.CloseMainWindow(false);
         }
 
