@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using Solrarel.Configuration;
 using Solrarel.UIDependencies;
-
-[assembly: InternalsVisibleTo("Solrarel.Tests")]
 
 namespace solrarel
 {
