@@ -24,8 +24,8 @@ namespace solrarel
 
     public enum SolrarelAudioFormat : uint
     {
-        VideoAudio_FLOAT = 1,
-        VideoAudio_PCM = 2,
+        IEEE_FLOAT = 1,
+        PCM_INTEGER16 = 2,
         VideoAudio_NONE = uint.MaxValue
     };
 }
