@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Threading;
 using Solrarel.Configuration;
 using Solrarel.Interop;
 using Solrarel.UIDependencies;
@@ -208,7 +209,7 @@ namespace solrarel
             }
             else
             {
-                dispatcher.Invoke(action);
+                dispatcher.Invoke(DispatcherPriority.Send, action);
             }
         }
     }
