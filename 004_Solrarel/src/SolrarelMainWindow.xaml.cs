@@ -24,7 +24,7 @@ namespace solrarel
     /// <summary>
     /// Interaction logic for SolrarelMainWindow.xaml
     /// </summary>
-    public partial class SolrarelMainWindow : Window, IVirtualMinimizeWindow
+    public partial class SolrarelMainWindow : Window, IVirtualMinimizeWindow, IUISolrarelMainWindow
     {
         public Window AsWindow => this;
 
