@@ -3,9 +3,9 @@ using System.Windows;
 namespace solrarel
 {
     /// <summary>
-    /// Invisible window that App shows at start and closes at exit. While it is open the
-    /// application always holds a window, so closing the sign-in or main window does not end the
-    /// process (the default ShutdownMode is OnLastWindowClose); the app lives on in the tray.
+    /// Invisible window that App shows at start and closes at exit. App creates it in a field
+    /// initializer, before Application.Current exists, so it is not in Application.Windows; the
+    /// app's lifetime comes from ShutdownMode="OnExplicitShutdown" in App.xaml instead.
     /// </summary>
     public class UtilityWindow : Window
     {
