@@ -57,7 +57,7 @@ public partial class ServiceState
     public Stage StageOf(string username)
     {
         if (username != Username) return null;
-        return stage ??= new Stage { Id = "stage-" + NewToken(), Username = Username, Title = "" };
+        return stage ??= new Stage { Id = StageId, Username = Username, Title = "" };
     }
 
     public CdnStream StreamById(string id)
