@@ -132,11 +132,6 @@ namespace solrarel
                         BroadcastLib.BroadcastSetOverlayAlignment(g.Handle, OverlayAlignment);
                         _sentAlignment[g.Process.Id] = OverlayAlignment;
                     }
-                    if (g.ShouldUpdateOverlay())
-                    {
-                        UIReactionWindowSource.DrawOverlay();
-                        g.OverlayReady();
-                    }
                 }
 
                 IntPtr windowHandle = GetForegroundWindow();
