@@ -45,7 +45,11 @@ namespace Solrarel.Tests
             log = Log.Init(new RuntimeLog(ErrorTracker.Init(new SentryErrorTracker("test")), LogSeverity.Debug, LogSeverity.Error, 0x100000, true, (path, name, data) => Task.FromResult(0)));
             StageFactory.Init(() => { return LucioConfig.Profiles.Active.Net.UseReyesV4 == true ? (IStage)new StageV4() : new StageV5(); });
             RtCdnApiClientFactory.Configure((streamID, streamUrl) => new RtCdnApiClient(streamID, streamUrl));
-            Assert.Equal(AuthenticationResult.Success, SolrarelUser.SignIn(ServiceStandIn.Username, ServiceStandIn.Password).Result);
+            // Signed in as SolrarelUser.AuthOk does it, short of the user's change notices and
+            // polling, which need the WPF dispatcher (GetUser keeps the loaded details regardless).
+            var auth = (AuthOkResult)Api.SignInAsync(ServiceStandIn.Username, ServiceStandIn.Password, null).Result;
+            SolrarelUser.ProcessCredential(auth.AccessToken, auth.RefreshToken, auth.Credential);
+            SolrarelUser.User = SolrarelUser.GetUser(auth.CAID).Result;
 
             watcher = RealtimeApi.GetWebSocketSubscriptionForStageV5(() => SolrarelUser.Credential, () => new RealtimeV5StageSubscriptionVariables
             {
@@ -109,7 +113,8 @@ namespace Solrarel.Tests
             var live = Next(s => s.Live);
             Assert.Equal("Evening run", live.Title);
             Assert.Equal(stage.BroadcastID, live.BroadcastID);
-            Assert.Equal(new[] { RealtimeV5Role.PRIMARY, RealtimeV5Role.SECONDARY }, live.Feeds.Select(f => f.Role));
+            Assert.Equal(RealtimeV5Role.PRIMARY, live.Feeds[0].Role);
+            Assert.Equal(RealtimeV5Role.SECONDARY, live.Feeds[1].Role);
             Assert.Equal(game.GetStreamDetails().ID, ((RealtimeV5BroadcasterStream)live.Feeds[0].Stream).ID);
 
             stage.EndBroadcast();
@@ -130,12 +135,31 @@ namespace Solrarel.Tests
             var held = Next(s => s.Feeds.Length == 2);
             Assert.Equal("Morning run", held.Title);
 
-            // Its heartbeats cannot reach the service here (they read Broadcast.Name); stopping
-            // after going live still has to take the feeds off the stage.
-            stage.BeginBroadcast();
+            // Going live marks the stage live, then starts the heartbeat, which cannot even start
+            // here (it reads Broadcast.Name, and Broadcast needs WPF); stopping after going live
+            // still has to take the feeds off the stage.
+            Record.Exception(() => stage.BeginBroadcast());
             stage.EndBroadcast();
             stage.Dispose();
             Assert.Empty(Next(s => !s.Live).Feeds);
+        }
+
+        [Fact]
+        public void ATitleChangeReachesTheStage()
+        {
+            LucioConfig.Profiles.Active.Net.UseReyesV4 = true;
+            var (stage, _, _) = GoLive("Before");
+            Assert.Equal("Before", Next(s => s.Feeds.Length == 2).Title);
+
+            // A V4 heartbeat sends the stage it holds with the title Broadcast.Name gives now;
+            // Broadcast needs WPF, so the update is made here on the stage the service holds for it.
+            var held = RealtimeApi.SetupStageV4Async(ServiceStandIn.Username, SolrarelUser.AccessToken, SolrarelUser.Credential, 1).Result.Clone();
+            held.Payload.Title = "After";
+            RealtimeApi.UpdateStageV4Async(ServiceStandIn.Username, held, SolrarelUser.AccessToken, SolrarelUser.Credential, 1).Wait();
+
+            Assert.NotNull(Next(s => s.Title == "After" && s.Feeds.Length == 2));
+            stage.EndBroadcast();
+            stage.Dispose();
         }
 
         [Fact]

@@ -37,7 +37,11 @@ namespace Solrarel.Tests
             StageFactory.Init(() => { return LucioConfig.Profiles.Active.Net.UseReyesV4 == true ? (IStage)new StageV4() : new StageV5(); });
             RtCdnApiClientFactory.Configure((streamID, streamUrl) => new RtCdnApiClient(streamID, streamUrl));
             WebRtcLib.WebRtcInitialize(BroadcastLib.BroadcastGetWebrtcLogSink(), WebRtcLogSeverity.Info);
-            Assert.Equal(AuthenticationResult.Success, SolrarelUser.SignIn(ServiceStandIn.Username, ServiceStandIn.Password).Result);
+            // Signed in as SolrarelUser.AuthOk does it, short of the user's change notices and
+            // polling, which need the WPF dispatcher (GetUser keeps the loaded details regardless).
+            var auth = (AuthOkResult)Api.SignInAsync(ServiceStandIn.Username, ServiceStandIn.Password, null).Result;
+            SolrarelUser.ProcessCredential(auth.AccessToken, auth.RefreshToken, auth.Credential);
+            SolrarelUser.User = SolrarelUser.GetUser(auth.CAID).Result;
         }
 
         public void Dispose()
@@ -52,45 +56,54 @@ namespace Solrarel.Tests
         }
 
         [Fact]
-        public async Task AnOfferIsAnsweredByTheStageAndItsCandidatesReachTheCdn()
+        public async Task OffersAreAnsweredByTheStageAndTheirCandidatesReachTheCdn()
         {
-            var source = new WebRtcExternalVideoSource();
-            WebRtcPeerConnection connection = new WebRtcPeerConnectionFactory(WebRtcAudioDevice.External).CreatePeerConnection();
-            connection.SelectExternalVideoSource(source);
+            // One connection for the game and one for the webcam, each with its own video source.
+            var sources = new[] { new WebRtcExternalVideoSource(), new WebRtcExternalVideoSource() };
+            var connections = sources.Select(source =>
+            {
+                WebRtcPeerConnection connection = new WebRtcPeerConnectionFactory(WebRtcAudioDevice.External).CreatePeerConnection();
+                connection.SelectExternalVideoSource(source);
+                return connection;
+            }).ToArray();
             IStage stage = StageFactory.CreateNew();
             try
             {
                 WebRtcLib.WebRtcSetH264EncoderType(ReyesStreamer.H264EncoderType);
-                string offer = await connection.CreateOfferAsync();
-                Assert.Contains("H264/90000", offer);
+                string[] offers = { await connections[0].CreateOfferAsync(), await connections[1].CreateOfferAsync() };
+                Assert.All(offers, offer => Assert.Contains("H264/90000", offer));
 
                 await stage.SetupAsync("Negotiation");
-                IStageFeed feed = stage.AddFeed(true);
-                await stage.CreateStreamsAsync(new[] { new StageFeedStreamSessionDescription(feed, offer) });
-                IStageFeedStreamDetails stream = feed.GetStreamDetails();
+                IStageFeed[] feeds = { stage.AddFeed(true), stage.AddFeed(false) };
+                await stage.CreateStreamsAsync(new[] { new StageFeedStreamSessionDescription(feeds[0], offers[0]), new StageFeedStreamSessionDescription(feeds[1], offers[1]) });
 
-                var answer = new SDP(stream.SdpAnswer);
-                answer.UpdateFormatParameters(SDP.Codec.H264, new Dictionary<string, string> { { "x-google-max-bitrate", "4000" }, { "x-google-min-bitrate", "500" }, { "x-google-start-bitrate", "2500" } });
-                await connection.SetLocalDescriptionAsync(offer);
-                connection.EnableSpeechProcessing(false);
-                connection.ForceOpusParameters(2, 64000, WebRtcOpusApplication.Audio);
-                await connection.SetRemoteDescriptionAsync("answer", answer.ToString());
-                connection.UpdateVideoBitrate(new WebRtcPeerConnection.VariableBitrateConfig { minBps = 500000, maxBps = 4000000, nextTargetBps = 2500000 });
+                for (int i = 0; i < 2; i++)
+                {
+                    IStageFeedStreamDetails stream = feeds[i].GetStreamDetails();
+                    var answer = new SDP(stream.SdpAnswer);
+                    answer.UpdateFormatParameters(SDP.Codec.H264, new Dictionary<string, string> { { "x-google-max-bitrate", "4000" }, { "x-google-min-bitrate", "500" }, { "x-google-start-bitrate", "2500" } });
+                    await connections[i].SetLocalDescriptionAsync(offers[i]);
+                    connections[i].EnableSpeechProcessing(i == 1);
+                    connections[i].ForceOpusParameters(i == 0 ? 2u : 1u, 64000, i == 0 ? WebRtcOpusApplication.Audio : WebRtcOpusApplication.Speech);
+                    await connections[i].SetRemoteDescriptionAsync("answer", answer.ToString());
+                    connections[i].UpdateVideoBitrate(new WebRtcPeerConnection.VariableBitrateConfig { minBps = 500000, maxBps = 4000000, nextTargetBps = 2500000 });
 
-                RtCdnIceCandidate[] candidates = (await connection.iceCandidatesTask).Select(c => new RtCdnIceCandidate { Candidate = c.sdp, SpdMid = c.sdpMid, SpdMLineIndex = c.sdpMLineIndex }).ToArray();
-                Assert.Equal(new[] { "0", "1" }, candidates.Select(c => c.SpdMid));
+                    RtCdnIceCandidate[] candidates = (await connections[i].iceCandidatesTask).Select(c => new RtCdnIceCandidate { Candidate = c.sdp, SpdMid = c.sdpMid, SpdMLineIndex = c.sdpMLineIndex }).ToArray();
+                    Assert.Equal(new[] { "0", "1" }, candidates.Select(c => c.SpdMid));
 
-                var shepard = new ReyesShepardClient("game");
-                shepard.Initialize(stream.ID, stream.Url);
-                Assert.NotNull(await shepard.TrickleIceCandidates(candidates));
-                Assert.Contains("\"connected\":true", await connection.GetStatsJsonAsync());
+                    var shepard = new ReyesShepardClient(i == 0 ? "game" : "webcam");
+                    shepard.Initialize(stream.ID, stream.Url);
+                    Assert.NotNull(await shepard.TrickleIceCandidates(candidates));
+                    Assert.Contains("\"connected\":true", await connections[i].GetStatsJsonAsync());
+                    shepard.Dispose();
+                }
             }
             finally
             {
                 stage.EndBroadcast();
                 stage.Dispose();
-                connection.Dispose();
-                source.Dispose();
+                foreach (var connection in connections) connection.Dispose();
+                foreach (var source in sources) source.Dispose();
             }
         }
     }

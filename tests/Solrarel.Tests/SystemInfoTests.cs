@@ -28,7 +28,11 @@ namespace Solrarel.Tests
             Log.Init(new RuntimeLog(null, LogSeverity.Debug, LogSeverity.Error, 1 << 20, true, null));
             Api.Init(new ApiClient(service.Url));
             LakituApi.Init(new LakituApiClient(service.Url));
-            Assert.Equal(AuthenticationResult.Success, SolrarelUser.SignIn(ServiceStandIn.Username, ServiceStandIn.Password).Result);
+            // Signed in as SolrarelUser.AuthOk does it, short of the user's change notices and
+            // polling, which need the WPF dispatcher (GetUser keeps the loaded details regardless).
+            var auth = (AuthOkResult)Api.SignInAsync(ServiceStandIn.Username, ServiceStandIn.Password, null).Result;
+            SolrarelUser.ProcessCredential(auth.AccessToken, auth.RefreshToken, auth.Credential);
+            SolrarelUser.User = SolrarelUser.GetUser(auth.CAID).Result;
         }
 
         public void Dispose()
