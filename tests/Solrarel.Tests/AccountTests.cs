@@ -1,119 +1,164 @@
 using System;
-using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
+using solrarel;
 using Solrarel.Configuration;
+using Solrarel.Diagnostics;
 using Solrarel.Net.RestApi;
+using Solrarel.Testing;
 using Xunit;
 
 namespace Solrarel.Tests
 {
     /// <summary>
-    /// Signing in and out against the service stand-in, through the Api facade as Program.Main sets
-    /// it up.
+    /// Signing in and out through SolrarelUser, as AuthenticationManager drives it, against the
+    /// service stand-in. The user a first sign-in loads cannot be built under Mono: GetUser sets
+    /// User.ApiUser, whose change notices go through the WPF dispatcher, and User.StartPolling's
+    /// poll refers to BroadcastManager.Broadcast. So each test starts holding a User, as
+    /// SolrarelUser does after its first sign-in: AuthOk then stores the tokens and keeps it.
     /// </summary>
-    public class AccountTests : IClassFixture<ServiceStandIn>
+    public class AccountTests : IClassFixture<ServiceStandIn>, IDisposable
     {
         public AccountTests(ServiceStandIn service)
         {
             LucioConfig.Init(new LucioConfigProvider());
+            Log.Init(new TestLog());
             Api.Init(new ApiClient(service.Url));
+            SolrarelUser.SignOut();
+            SolrarelUser.User = new solrarel.User();
         }
 
-        private static async Task<AuthOkResult> SignInAsync()
+        public void Dispose()
         {
-            return Assert.IsType<AuthOkResult>(await Api.SignInAsync(ServiceStandIn.Username, ServiceStandIn.Password, null));
+            SolrarelUser.SignOut();
+            Api.Close();
+            Log.Close();
+            LucioConfig.Close();
         }
 
         [Fact]
-        public async Task SignInWithAPasswordGivesTokensAndTheUsersId()
+        public async Task SignInWithAPasswordStoresTheTokens()
         {
+            Assert.Equal(AuthenticationResult.Success, await SolrarelUser.SignIn(ServiceStandIn.Username, ServiceStandIn.Password));
+
             Assert.True(await Api.HealthCheckAsync());
-            var auth = await SignInAsync();
-
-            Assert.False(string.IsNullOrEmpty(auth.AccessToken));
-            Assert.False(string.IsNullOrEmpty(auth.RefreshToken));
-            Assert.False(string.IsNullOrEmpty(auth.Credential));
-            var user = await Api.GetUserAsync(auth.CAID, auth.AccessToken, auth.Credential);
-            Assert.Equal(ServiceStandIn.Username, user.User.Username);
+            Assert.NotNull(await Game.GetGamesListAsync());
+            Assert.Equal(SolrarelUser.RefreshToken, LucioConfig.Persistent.RefreshToken);
+            // The sign-in box is prefilled with it next time.
+            Assert.Equal(ServiceStandIn.Username, LucioConfig.Persistent.Username);
         }
 
         [Fact]
-        public async Task AWrongPasswordIsRefused()
+        public async Task AWrongPasswordFailsAndStoresNothing()
         {
-            var e = await Assert.ThrowsAsync<ApiRequestFailedException>(() => Api.SignInAsync(ServiceStandIn.Username, "wrong", null));
-            Assert.Equal(HttpStatusCode.Unauthorized, e.HttpStatusCode);
+            Assert.Equal(AuthenticationResult.Failure, await SolrarelUser.SignIn(ServiceStandIn.Username, "wrong"));
+
+            Assert.Null(SolrarelUser.AccessToken);
         }
 
         [Fact]
         public async Task TheStoredRefreshTokenSignsInAgainOnce()
         {
-            var first = await SignInAsync();
+            await SolrarelUser.SignIn(ServiceStandIn.Username, ServiceStandIn.Password);
+            string firstAccess = SolrarelUser.AccessToken, firstRefresh = SolrarelUser.RefreshToken;
 
-            var again = Assert.IsType<AuthOkResult>(await Api.RefreshTokenAsync(first.RefreshToken));
+            Assert.True(await SolrarelUser.RefreshTokens());
 
-            Assert.Equal(first.CAID, again.CAID);
-            Assert.NotEqual(first.AccessToken, again.AccessToken);
-            await Assert.ThrowsAsync<ApiRequestFailedException>(() => Api.RefreshTokenAsync(first.RefreshToken));
+            Assert.NotEqual(firstAccess, SolrarelUser.AccessToken);
+            Assert.Equal(SolrarelUser.RefreshToken, LucioConfig.Persistent.RefreshToken);
+            await Assert.ThrowsAsync<ApiRequestFailedException>(() => Api.RefreshTokenAsync(firstRefresh));
         }
 
         [Fact]
-        public async Task SigningOutEndsTheRefreshToken()
+        public async Task SigningOutForgetsAndEndsTheRefreshToken()
         {
-            var auth = await SignInAsync();
+            await SolrarelUser.SignIn(ServiceStandIn.Username, ServiceStandIn.Password);
+            string refresh = SolrarelUser.RefreshToken;
 
-            await Api.DeleteTokenAsync(auth.RefreshToken);
+            // The sign-in window it shows next needs WPF: that step throws here, after the sign-out.
+            Record.Exception(() => AuthenticationManager.GetInstance().SignOut());
 
-            await Assert.ThrowsAsync<ApiRequestFailedException>(() => Api.RefreshTokenAsync(auth.RefreshToken));
+            Assert.Null(SolrarelUser.AccessToken);
+            Assert.Null(SolrarelUser.User);
+            Assert.Empty(LucioConfig.Persistent.RefreshToken);
+            Assert.False(await SolrarelUser.RefreshTokens());
+            // The service is told in the background.
+            for (int i = 0; i < 50 && await RefreshesAsync(refresh); i++) Thread.Sleep(100);
+            Assert.False(await RefreshesAsync(refresh));
+        }
+
+        private static async Task<bool> RefreshesAsync(string refreshToken)
+        {
+            try { return await Api.RefreshTokenAsync(refreshToken) is AuthOkResult; }
+            catch (ApiRequestFailedException) { return false; }
         }
     }
 
     /// <summary>An account that needs a one-time code after its password.</summary>
-    public class OneTimeCodeTests : IClassFixture<OtpServiceStandIn>
+    public class OneTimeCodeTests : IClassFixture<OtpServiceStandIn>, IDisposable
     {
         public OneTimeCodeTests(OtpServiceStandIn service)
         {
             LucioConfig.Init(new LucioConfigProvider());
+            Log.Init(new TestLog());
             Api.Init(new ApiClient(service.Url));
+            SolrarelUser.SignOut();
+            SolrarelUser.User = new solrarel.User();
+        }
+
+        public void Dispose()
+        {
+            SolrarelUser.SignOut();
+            Api.Close();
+            Log.Close();
+            LucioConfig.Close();
         }
 
         [Fact]
         public async Task SignInIsHeldUpForTheCodeThenCompletedWithIt()
         {
-            var heldUp = Assert.IsType<AuthHeldUpResult>(await Api.SignInAsync(ServiceStandIn.Username, ServiceStandIn.Password, null));
-            Assert.Equal(AuthHeldUpReasons.MfaOtpRequired, heldUp.Reason);
+            Assert.Equal(AuthenticationResult.OTPRequired, await SolrarelUser.SignIn(ServiceStandIn.Username, ServiceStandIn.Password));
+            Assert.Null(SolrarelUser.AccessToken);
 
-            var auth = Assert.IsType<AuthOkResult>(await Api.SignInAsync(ServiceStandIn.Username, ServiceStandIn.Password, ServiceStandIn.Otp));
-            Assert.False(string.IsNullOrEmpty(auth.AccessToken));
+            Assert.Equal(AuthenticationResult.Success, await SolrarelUser.SignIn(ServiceStandIn.Username, ServiceStandIn.Password, ServiceStandIn.Otp));
+            Assert.False(string.IsNullOrEmpty(SolrarelUser.AccessToken));
         }
 
         [Fact]
-        public async Task AWrongCodeIsRefused()
+        public async Task AWrongCodeFails()
         {
-            await Assert.ThrowsAsync<ApiRequestFailedException>(() => Api.SignInAsync(ServiceStandIn.Username, ServiceStandIn.Password, "000000"));
+            Assert.Equal(AuthenticationResult.Failure, await SolrarelUser.SignIn(ServiceStandIn.Username, ServiceStandIn.Password, "000000"));
         }
     }
 
     /// <summary>Repeated failed sign-ins throttle the account, even for the right password.</summary>
-    public class ThrottledSignInTests : IClassFixture<ServiceStandIn>
+    public class ThrottledSignInTests : IClassFixture<ServiceStandIn>, IDisposable
     {
         public ThrottledSignInTests(ServiceStandIn service)
         {
             LucioConfig.Init(new LucioConfigProvider());
+            Log.Init(new TestLog());
             Api.Init(new ApiClient(service.Url));
+        }
+
+        public void Dispose()
+        {
+            Api.Close();
+            Log.Close();
+            LucioConfig.Close();
         }
 
         [Fact]
         public async Task AfterRepeatedFailuresSignInIsTooManyRequests()
         {
-            ApiRequestFailedException e;
-            do
+            AuthenticationResult result = AuthenticationResult.Failure;
+            for (int i = 0; i < 20 && result == AuthenticationResult.Failure; i++)
             {
-                e = await Assert.ThrowsAsync<ApiRequestFailedException>(() => Api.SignInAsync(ServiceStandIn.Username, "wrong", null));
+                result = await SolrarelUser.SignIn(ServiceStandIn.Username, "wrong");
             }
-            while (e.HttpStatusCode == HttpStatusCode.Unauthorized);
+            Assert.Equal(AuthenticationResult.TooManyRequests, result);
 
-            e = await Assert.ThrowsAsync<ApiRequestFailedException>(() => Api.SignInAsync(ServiceStandIn.Username, ServiceStandIn.Password, null));
-            Assert.Equal("Too Many Requests", e.Message);
+            Assert.Equal(AuthenticationResult.TooManyRequests, await SolrarelUser.SignIn(ServiceStandIn.Username, ServiceStandIn.Password));
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
+using solrarel;
 using Solrarel.Configuration;
 using Solrarel.Net.RestApi;
 using Xunit;
@@ -83,13 +84,21 @@ namespace Solrarel.Tests
         }
 
         [Fact]
-        public async Task UnsupportedGamesAreListedOnlyWhenAskedFor()
+        public async Task UnsupportedGamesAreListedOnlyWhenTheProfileAllowsThem()
         {
-            var supported = await Api.GetGamesAsync(false, auth.AccessToken, auth.Credential);
-            var all = await Api.GetGamesAsync(true, auth.AccessToken, auth.Credential);
-
+            SolrarelUser.ProcessCredential(auth.AccessToken, auth.RefreshToken, auth.Credential);
+            var supported = await Game.GetGamesListAsync();
+            LucioConfig.Profiles.Active.Sources.AllowUnsupportedGames = true;
+            try
+            {
+                Assert.Contains(await Game.GetGamesListAsync(), g => !g.Supported);
+            }
+            finally
+            {
+                LucioConfig.Profiles.Active.Sources.AllowUnsupportedGames = false;
+                SolrarelUser.SignOut();
+            }
             Assert.All(supported, g => Assert.True(g.Supported));
-            Assert.Contains(all, g => !g.Supported);
         }
 
         [Fact]

@@ -7,8 +7,10 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using solrarel;
 using Solrarel.Configuration;
+using Solrarel.Diagnostics;
 using Solrarel.Interop;
 using Solrarel.Net.RestApi;
+using Solrarel.Testing;
 using Xunit;
 
 namespace Solrarel.Tests
@@ -17,7 +19,7 @@ namespace Solrarel.Tests
     /// The metrics BroadcastManager gathers from its two peer connections every 10 s and sends as a
     /// webrtc_stats event, with media fed to the connections as _InitializePeerConnections and
     /// _ConfigureMicAndCamera feed it (desktop audio and a frame generator, through the WebRTC
-    /// sink adapters).
+    /// sink adapters). The event goes out through Megaman, as BroadcastManager sends it.
     /// </summary>
     public class WebRtcStatsTests : IClassFixture<ServiceStandIn>, IDisposable
     {
@@ -32,12 +34,15 @@ namespace Solrarel.Tests
             config = LucioConfig.Init(new LucioConfigProvider());
             Api.Init(new ApiClient(service.Url));
             MegamanApi.Init(new MegamanApiClient(service.Url, "lucio", "1.2.3", "release"));
+            Log.Init(new TestLog());
             broadcastLib = BroadcastLib.Init(new SolrarelBroadcastLib());
             webRtcLib = WebRtcLib.Init(new SolrarelWebRtcLib());
         }
 
         public void Dispose()
         {
+            SolrarelUser.SignOut();
+            Log.Close();
             WebRtcLib.Close();
             BroadcastLib.Close();
             webRtcLib.Dispose();
@@ -49,6 +54,7 @@ namespace Solrarel.Tests
         public async Task StatsOfBothConnectionsAreSentAsAnEvent()
         {
             var auth = (AuthOkResult)await Api.SignInAsync(ServiceStandIn.Username, ServiceStandIn.Password, null);
+            SolrarelUser.ProcessCredential(auth.AccessToken, auth.RefreshToken, auth.Credential);
             var gameSource = new WebRtcExternalVideoSource();
             var cameraSource = new WebRtcExternalVideoSource();
             WebRtcPeerConnection primary = new WebRtcPeerConnectionFactory(WebRtcAudioDevice.External).CreatePeerConnection();
@@ -68,10 +74,7 @@ namespace Solrarel.Tests
                 Task<string> primaryStats = primary.GetStatsJsonAsync();
                 Task<string> secondaryStats = secondary.GetStatsJsonAsync();
                 Assert.True(Task.WaitAll(new[] { primaryStats, secondaryStats }, 1000));
-                await MegamanApi.SendWebRtcStatsAsync(
-                    JsonConvert.DeserializeObject<WebRtcStatsDetails[]>(primaryStats.Result).FirstOrDefault(),
-                    JsonConvert.DeserializeObject<WebRtcStatsDetails[]>(secondaryStats.Result).FirstOrDefault(),
-                    auth.AccessToken, auth.Credential);
+                Megaman.WebRtcStats(primaryStats.Result, secondaryStats.Result);
             }
             finally
             {
@@ -84,7 +87,10 @@ namespace Solrarel.Tests
                 cameraSource.Dispose();
             }
 
-            JObject sent = File.ReadAllLines(Path.Combine(service.UploadsDir, "events.jsonl")).Select(JObject.Parse).Single(e => (string)e["event_type"] == "webrtc_stats");
+            // Megaman sends in the background.
+            string events = Path.Combine(service.UploadsDir, "events.jsonl");
+            for (int i = 0; i < 50 && !(File.Exists(events) && File.ReadAllText(events).EndsWith("\n")); i++) Thread.Sleep(100);
+            JObject sent = File.ReadAllLines(events).Select(JObject.Parse).Single(e => (string)e["event_type"] == "webrtc_stats");
             JToken data = sent["data"];
             Assert.Equal("1.2.3", (string)data["version"]);
             Assert.True((long)data["primary"]["audio_blocks"] > 0);
