@@ -150,9 +150,10 @@ namespace Solrarel.Tests
             LucioConfig.Profiles.Active.Net.UseReyesV4 = true;
             var (stage, _, _) = GoLive("Before");
             Assert.Equal("Before", Next(s => s.Feeds.Length == 2).Title);
+            Record.Exception(() => stage.BeginBroadcast());
 
-            // A V4 heartbeat sends the stage it holds with the title Broadcast.Name gives now;
-            // Broadcast needs WPF, so the update is made here on the stage the service holds for it.
+            // Each V4 heartbeat sends the stage it holds with the title Broadcast.Name gives now;
+            // Broadcast needs WPF, so that update is made here on the stage the service holds for it.
             var held = RealtimeApi.SetupStageV4Async(ServiceStandIn.Username, SolrarelUser.AccessToken, SolrarelUser.Credential, 1).Result.Clone();
             held.Payload.Title = "After";
             RealtimeApi.UpdateStageV4Async(ServiceStandIn.Username, held, SolrarelUser.AccessToken, SolrarelUser.Credential, 1).Wait();
