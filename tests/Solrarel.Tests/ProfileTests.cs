@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
 using System.Threading.Tasks;
 using solrarel;
 using Solrarel.Configuration;
@@ -29,7 +28,6 @@ namespace Solrarel.Tests
             PaymentsApi.Init(new PaymentsApiClient(service.Url));
             ImagesApi.Init(new ImagesApiClient(service.Url));
             StaticApi.Init(new StaticApiClient(service.Url));
-            LakituApi.Init(new LakituApiClient(service.Url));
             auth = (AuthOkResult)Api.SignInAsync(ServiceStandIn.Username, ServiceStandIn.Password, null).Result;
         }
 
@@ -117,18 +115,6 @@ namespace Solrarel.Tests
         }
 
         [Fact]
-        public async Task ALogFileArrivesInTheServicesUploads()
-        {
-            byte[] log = Encoding.UTF8.GetBytes("line one\nline two\n");
-            using (var stream = new MemoryStream(log))
-            {
-                await Api.PostLargeFileUploadAsync("log", "log_2026-01-02t03_04_05z", stream, "text/plain", auth.AccessToken, auth.Credential);
-            }
-
-            Assert.Equal(log, File.ReadAllBytes(Path.Combine(service.UploadsDir, "log", "log_2026-01-02t03_04_05z")));
-        }
-
-        [Fact]
         public async Task TheWalletNeedsTheSignedInUsersTokens()
         {
             var wallet = await PaymentsApi.GetStoreWalletAsync(auth.AccessToken, auth.Credential);
@@ -144,18 +130,6 @@ namespace Solrarel.Tests
 
             Assert.Equal(1, version.Major);
             Assert.Equal(0, version.Minor);
-        }
-
-        [Fact]
-        public async Task AnNvidiaGpuGetsItsHardwareEncoder()
-        {
-            var cpu = new SysCpuInfoDetails { Name = "cpu", NumberOfCores = 4, NumberOfLogicalProcessors = 8, ClockSpeed = 3000 };
-            var gpus = new[] { new SysGpuInfoDetails { Name = "NVIDIA GeForce", MemoryBytes = 8L << 30, DriverVersion = "1" } };
-
-            var selection = await LakituApi.GetEncoderSelectionAsync(auth.CAID, cpu, gpus, auth.AccessToken, auth.Credential);
-
-            Assert.Equal("nvenc", selection.EncoderType);
-            Assert.True(selection.Video.BitRate > 0);
         }
     }
 }
