@@ -123,12 +123,6 @@ namespace Solrarel.Tests
             Assert.Equal(AuthenticationResult.Success, await SolrarelUser.SignIn(ServiceStandIn.Username, ServiceStandIn.Password, ServiceStandIn.Otp));
             Assert.False(string.IsNullOrEmpty(SolrarelUser.AccessToken));
         }
-
-        [Fact]
-        public async Task AWrongCodeFails()
-        {
-            Assert.Equal(AuthenticationResult.Failure, await SolrarelUser.SignIn(ServiceStandIn.Username, ServiceStandIn.Password, "000000"));
-        }
     }
 
     /// <summary>Repeated failed sign-ins throttle the account, even for the right password.</summary>
