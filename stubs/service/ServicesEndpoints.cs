@@ -1,7 +1,7 @@
 // Stand-in for the online service: the smaller hosts. Payments (POST /store/get-wallet), images
 // (GET /avatars/CAID.png), static (GET /lucio/version.json and version-internal.json, the version given with --version,
-// 1.0.0.0 by default), lakitu (POST /v2/encoderselection) and events (POST /v1/events, appended
-// to events.jsonl in the uploads folder).
+// 1.0.0.0 by default, located at the file given with --download, which GET /lucio/downloads/NAME serves),
+// lakitu (POST /v2/encoderselection) and events (POST /v1/events, appended to events.jsonl in the uploads folder).
 using System.Text.Json.Nodes;
 
 namespace ServiceStandIn;
@@ -11,20 +11,23 @@ public static class ServicesEndpoints
     public static void Map(WebApplication app, ServiceState state)
     {
         string[] args = Environment.GetCommandLineArgs();
-        int versionAt = Array.IndexOf(args, "--version");
-        Version version = Version.Parse(versionAt >= 0 && versionAt + 1 < args.Length ? args[versionAt + 1] : "1.0.0.0");
+        string Option(string name) { int at = Array.IndexOf(args, name); return at >= 0 && at + 1 < args.Length ? args[at + 1] : null; }
+        Version version = Version.Parse(Option("--version") ?? "1.0.0.0");
+        string download = Option("--download");
 
         app.MapPost("/store/get-wallet", (HttpRequest r) => ApiEndpoints.Authorized(r, state)
             ? ApiEndpoints.Reply(new JsonObject { ["cumulative_credits"] = state.WalletCredits, ["maintenance_mode"] = false })
             : ApiEndpoints.Error(401, "unknown access token or credential"));
         app.MapGet("/avatars/{file}", (string file) => file == state.Caid + ".png" ? Results.File(Avatar(state.Caid), "image/bmp") : ApiEndpoints.Error(404, "no such avatar"));
-        // JSON "build" is the fourth part of the version and "build_number" the third, as ProductVersionDetails reads them.
+        // JSON "build" is the third part of the version and "build_number" the fourth, as ProductVersionDetails reads them.
         Func<IResult> versionReply = () => ApiEndpoints.Reply(new JsonObject
         {
-            ["major"] = version.Major, ["minor"] = version.Minor, ["build"] = Math.Max(version.Revision, 0), ["build_number"] = Math.Max(version.Build, 0), ["location"] = null,
+            ["major"] = version.Major, ["minor"] = version.Minor, ["build"] = Math.Max(version.Build, 0), ["build_number"] = Math.Max(version.Revision, 0),
+            ["location"] = download != null ? state.BaseUrl + "/lucio/downloads/" + Path.GetFileName(download) : null,
         });
         app.MapGet("/lucio/version.json", versionReply);
         app.MapGet("/lucio/version-internal.json", versionReply);
+        app.MapGet("/lucio/downloads/{file}", (string file) => download != null && file == Path.GetFileName(download) ? Results.File(Path.GetFullPath(download), "application/octet-stream") : ApiEndpoints.Error(404, "no such download"));
         app.MapPost("/v2/encoderselection", (HttpRequest r) => EncoderSelection(r, state));
         app.MapPost("/v1/events", (HttpRequest r) => Event(r, state));
     }

@@ -20,6 +20,9 @@ namespace Solrarel.Tests
 
         public ConfigurationTests()
         {
+            // Other test classes leave their providers to the finalizer, which saves them: let that happen first.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             Directory.CreateDirectory(Path.GetDirectoryName(ConfigFile));
             File.Delete(ConfigFile);
             File.Delete(LucioJsonFile);
@@ -109,6 +112,21 @@ namespace Solrarel.Tests
                 Assert.Single(provider.Profiles.AllProfiles, p => p.Name == "LucioJson");
                 Assert.Equal("LucioJson", provider.Profiles.Active.Name);
             }
+        }
+
+        [Fact]
+        public void AMalformedLucioJsonIsSkippedAtStart()
+        {
+            File.WriteAllText(ConfigFile, "{\"Profiles\":{\"AllProfiles\":[{\"Name\":\"A\"}],\"NameOfActive\":\"A\"}}");
+            File.WriteAllText(LucioJsonFile, "{ \"LogLevel\": ");
+            // Program.Main builds the provider before Log is initialised.
+            Log.Close();
+
+            using (LucioConfig.Init(new LucioConfigProvider()))
+            {
+                Assert.Equal("A", LucioConfig.Profiles.Active.Name);
+            }
+            LucioConfig.Close();
         }
 
         [Fact]

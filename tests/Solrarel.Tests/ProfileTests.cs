@@ -104,14 +104,40 @@ namespace Solrarel.Tests
         {
             var update = new BroadcastUpdateContainerDetails { Broadcast = new BroadcastUpdateDetails { Name = "Evening run", ContentRating = "PG", Platform = "PC", State = "ONLINE" } };
             await Api.UpdateBroadcastDataAsync("bc-1", update, auth.AccessToken, auth.Credential);
-            await Api.UpdateLobbyCardJpegAsync("bc-1", new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }, auth.AccessToken, auth.Credential);
-            Assert.True(File.Exists(Path.Combine(service.UploadsDir, "broadcasts", "bc-1", "lobbycard.jpg")));
 
             await ConnectTwitterAsync();
             await Api.PostBroadcastTweetAsync("bc-1", "Live now", auth.AccessToken, auth.Credential);
 
             var e = await Assert.ThrowsAsync<ApiRequestFailedException>(() => Api.PostBroadcastTweetAsync("bc-unknown", "Live now", auth.AccessToken, auth.Credential));
             Assert.Equal(HttpStatusCode.NotFound, e.HttpStatusCode);
+        }
+
+        /// <summary>
+        /// The only lobby-card upload of the test run: solrarel.Diagnostics reads the command line once,
+        /// at its first use, as it does after Program.Main has parsed it.
+        /// </summary>
+        [Fact]
+        public async Task LobbyCardUploadsAreRecordedWithDiagnosticsOn()
+        {
+            string dir = Path.Combine(service.UploadsDir, "diagnostics");
+            byte[] jpeg = { 0xFF, 0xD8, 0xFF, 0xD9 };
+            AppArgs.Parse(new[] { "--diagnostics", dir });
+            try
+            {
+                await Api.UpdateLobbyCardJpegAsync("bc-1", jpeg, auth.AccessToken, auth.Credential);
+                await Assert.ThrowsAsync<ApiRequestFailedException>(() => Api.UpdateLobbyCardJpegAsync("bc-1", jpeg, "not-a-token", auth.Credential));
+            }
+            finally
+            {
+                AppArgs.Parse(new string[0]);
+            }
+
+            Assert.Equal(jpeg, File.ReadAllBytes(Path.Combine(service.UploadsDir, "broadcasts", "bc-1", "lobbycard.jpg")));
+            string[] rows = File.ReadAllLines(Directory.GetFiles(dir, "*-lobbycard-log.csv").Single()).Skip(1).ToArray();
+            Assert.Equal(2, rows.Length);
+            Assert.Contains(",Sent,,\"" + service.Url + "/v1/broadcasts/bc-1/lobbycard\",", rows[0]);
+            Assert.Contains(",Error,", rows[1]);
+            Assert.Equal(jpeg, File.ReadAllBytes(Directory.GetFiles(dir, "*-lobbycard-0001.jpg").Single()));
         }
 
         [Fact]
@@ -128,8 +154,12 @@ namespace Solrarel.Tests
         {
             var version = await StaticApi.GetProductVersionAsync("lucio/version.json");
 
-            Assert.Equal(1, version.Major);
-            Assert.Equal(0, version.Minor);
+            // Major.Minor.Revision.Build, the order SoftwareUpdate compares them with this file's version in.
+            Assert.Equal(ServiceStandIn.NewestVersion, version.ToString());
+            using (var browser = new WebClient())
+            {
+                Assert.Equal(ServiceStandIn.UpdateFile, await browser.DownloadDataTaskAsync(version.Location));
+            }
         }
     }
 }

@@ -13,6 +13,9 @@ namespace Solrarel.Tests
         public const string Username = "streamer";
         public const string Password = "correct horse";
         public const string Otp = "123456";
+        /// <summary>The newest version the stand-in's update check offers, and the file it offers.</summary>
+        public const string NewestVersion = "1.2.3.4";
+        public static readonly byte[] UpdateFile = { 0x50, 0x4B, 0x05, 0x06 };
 
         private readonly Process process;
 
@@ -24,9 +27,11 @@ namespace Solrarel.Tests
         protected ServiceStandIn(string otp)
         {
             UploadsDir = Path.Combine(Path.GetTempPath(), "solrarel-uploads-" + Guid.NewGuid().ToString("N"));
+            string update = Path.Combine(Directory.CreateDirectory(UploadsDir).FullName, "solrarel-update.zip");
+            File.WriteAllBytes(update, UpdateFile);
             // The test assembly is not shadow-copied (test.runsettings); the stand-in is built beside it.
             string dll = Path.Combine(Path.GetDirectoryName(typeof(ServiceStandIn).Assembly.Location), "service", "solrarel-service-standin.dll");
-            var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --username {Username} --password \"{Password}\" --uploads \"{UploadsDir}\"" + (otp != null ? $" --otp {otp}" : ""))
+            var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --username {Username} --password \"{Password}\" --uploads \"{UploadsDir}\" --version {NewestVersion} --download \"{update}\"" + (otp != null ? $" --otp {otp}" : ""))
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,

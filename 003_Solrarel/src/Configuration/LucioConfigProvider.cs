@@ -239,8 +239,7 @@ namespace Solrarel.Configuration {
                 profilesValue.NameOfActive = LucioJsonTestingProfile;
 
                 return true;
-            } catch (Exception ex) {
-                Log.Exception(ex);
+            } catch (Exception) {
             }
             return false;
         }

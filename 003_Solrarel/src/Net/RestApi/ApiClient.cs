@@ -185,8 +185,15 @@ namespace Solrarel.Net.RestApi {
         }
 
         public async Task UpdateLobbyCardJpegAsync(string broadcastId, byte[] gameJpegBytes, string accessToken, string credential) {
-            await PutAsync(BroadcastUrl(broadcastId, "/lobbycard"), accessToken, credential,
-                configureRequest: WithParts(new MultipartFormDataContentData("lobbycard", "lobbycard.jpg", HttpContentTypes.Jpeg, gameJpegBytes)));
+            string url = BroadcastUrl(broadcastId, "/lobbycard");
+            try {
+                await PutAsync(url, accessToken, credential,
+                    configureRequest: WithParts(new MultipartFormDataContentData("lobbycard", "lobbycard.jpg", HttpContentTypes.Jpeg, gameJpegBytes)));
+            } catch (Exception ex) {
+                solrarel.Diagnostics.LogLobbyCardFailure(ex.Message);
+                throw;
+            }
+            solrarel.Diagnostics.LogLobbyCardSuccess(url, gameJpegBytes);
         }
 
         public async Task UpdateBroadcastDataAsync(string broadcastId, BroadcastUpdateContainerDetails updateDetails, string accessToken, string credential) {
