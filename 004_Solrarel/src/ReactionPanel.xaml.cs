@@ -6,7 +6,8 @@ namespace solrarel
 {
     /// <summary>
     /// The Ready tab's content while live: the viewer count (a click opens the viewer list), a hint
-    /// while no game is in the stream, and the reactions of the broadcast, newest first.
+    /// while no game is in the stream, the broadcast's name and rating (a change updates the live
+    /// broadcast), and the reactions of the broadcast, newest first.
     /// </summary>
     public partial class ReactionPanel : UserControl
     {
