@@ -83,7 +83,7 @@ namespace solrarel
             Broadcast = new Broadcast();
             Broadcast.StartGameCapture += OnStartGameCapture;
             Broadcast.StopGameCapture += OnStopGameCapture;
-            _StateMachine = new StateMachine<BroadcastState, BroadcastEvent, MediaSource>("Broadcast", BroadcastState.Idle);
+            _StateMachine = new StateMachine<BroadcastState, BroadcastEvent, MediaSource>("Broadcast", BroadcastState.Idle, false, _stateLock);
             _StateMachine.RegisterStateTransitionHandler(BroadcastState.Idle, BroadcastEvent.StartBroadcast, _StartBroadcast);
             _StateMachine.RegisterStateTransitionHandler(BroadcastState.Idle, BroadcastEvent.StartGameBroadcast, _StartBroadcast);
             _StateMachine.RegisterStateTransitionHandler(BroadcastState.Broadcasting, BroadcastEvent.StartGameBroadcast, _AddGameToBroadcast);

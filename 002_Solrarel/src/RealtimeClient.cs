@@ -14,8 +14,8 @@ namespace solrarel
 {
     /// <summary>
     /// Websocket client for one realtime service. A small state machine drives it through Idle,
-    /// Starting, Connecting, Authorizing, Connected, Retrying and Stopping. Every event enters the
-    /// machine under lock(this), so handlers never run at the same time.
+    /// Starting, Connecting, Authorizing, Connected, Retrying and Stopping. The machine runs one
+    /// transition at a time, so handlers never run at the same time.
     /// </summary>
     public class RealtimeClient<T>
     {

@@ -53,11 +53,19 @@ namespace solrarel
 
         public event StateDidTransitionDelegate StateDidTransition;
 
-        public StateMachine(String name, State initialState, bool raiseExceptionOnUnhandledEvent = false)
+        // held from looking up an event's handler until the state it returns is stored
+        private readonly object _transitionLock;
+
+        /// <summary>
+        /// An owner whose handlers take a lock of their own, and which sends events while holding it,
+        /// passes that lock as transitionLock, so that the two are always taken in the same order.
+        /// </summary>
+        public StateMachine(String name, State initialState, bool raiseExceptionOnUnhandledEvent = false, object transitionLock = null)
         {
             this.Name = name;
             this.CurrentState = initialState;
             this.RaiseExceptionOnUnhandledEvent = raiseExceptionOnUnhandledEvent;
+            this._transitionLock = transitionLock ?? new object();
         }
 
         /**
@@ -170,34 +178,40 @@ namespace solrarel
         /// left; then the notification handlers of the new state, StateDidTransition and the completion are
         /// called, in that order, also when the new state is the old one. An event without a handler leaves
         /// the state as it is and throws when RaiseExceptionOnUnhandledEvent is set.
+        /// Looking up the handler, running it and storing its state is one step: an event sent from another
+        /// thread meanwhile waits, and is then judged against the new state.
         /// </summary>
         public void ProcessEvent(Event evt, Options options, CompletionHandler completion)
         {
             State fromState;
+            State toState;
             StateTransitionHandler handler = null;
             Dictionary<Event, StateTransitionHandler> transitions;
 
-            lock(this)
+            lock(this._transitionLock)
             {
-                fromState = this.CurrentState;
-                if(!this._stateTransitions.TryGetValue(fromState, out transitions) || !transitions.TryGetValue(evt, out handler))
+                lock(this)
                 {
-                    this._defaultTransitions.TryGetValue(evt, out handler);
+                    fromState = this.CurrentState;
+                    if(!this._stateTransitions.TryGetValue(fromState, out transitions) || !transitions.TryGetValue(evt, out handler))
+                    {
+                        this._defaultTransitions.TryGetValue(evt, out handler);
+                    }
                 }
-            }
 
-            if(handler == null)
-            {
-                this._NoTransitionsForStateAndEvent(fromState, evt);
-                if(this.RaiseExceptionOnUnhandledEvent)
+                if(handler == null)
                 {
-                    throw new InvalidOperationException($"State machine {this.Name} has no transition for event {evt} on state {fromState}.");
+                    this._NoTransitionsForStateAndEvent(fromState, evt);
+                    if(this.RaiseExceptionOnUnhandledEvent)
+                    {
+                        throw new InvalidOperationException($"State machine {this.Name} has no transition for event {evt} on state {fromState}.");
+                    }
+                    return;
                 }
-                return;
-            }
 
-            State toState = handler(evt, options);
-            this.CurrentState = toState;
+                toState = handler(evt, options);
+                this.CurrentState = toState;
+            }
 
             NotificationHandler[] notificationHandlers = new NotificationHandler[0];
             lock(this._notifications)

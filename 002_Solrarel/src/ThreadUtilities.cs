@@ -36,20 +36,9 @@ namespace solrarel
             Task.Delay(delay).ContinueWith(t => _InvokeOnUIThread(action));
         }
 
-        /// <summary>
-        /// Without a WPF application (no dispatcher) the action runs on the calling thread.
-        /// </summary>
         private static void _InvokeOnUIThread(Action action)
         {
-            var dispatcher = System.Windows.Application.Current?.Dispatcher;
-            if (dispatcher != null)
-            {
-                dispatcher.BeginInvoke(action);
-            }
-            else
-            {
-                action();
-            }
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(action);
         }
 
         /// <summary>

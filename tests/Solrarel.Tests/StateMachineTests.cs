@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 using solrarel;
 using Solrarel.Diagnostics;
 using Solrarel.Testing;
@@ -69,6 +71,54 @@ namespace Solrarel.Tests
             strict.RegisterStateTransition(AuthenticationState.Authenticated, AuthenticationEvent.TokenRefresh, AuthenticationState.RefreshingTokens);
             Assert.Throws<InvalidOperationException>(() => strict.ProcessEvent(AuthenticationEvent.TokenRefresh));
             Assert.Equal(AuthenticationState.Authenticating, strict.CurrentState);
+        }
+
+        [Fact]
+        public void AnEventSentFromAnotherThreadDuringATransitionIsJudgedAgainstTheStateItReturns()
+        {
+            var machine = NewMachine(AuthenticationState.NotAuthenticated);
+            Task result = null;
+            machine.RegisterStateTransitionHandler(AuthenticationState.NotAuthenticated, AuthenticationEvent.Authenticate, (evt, o) =>
+            {
+                // The sign-in's answer comes back on another thread before this handler has returned.
+                var sending = new ManualResetEventSlim();
+                result = Task.Run(() => { sending.Set(); machine.ProcessEvent(AuthenticationEvent.OperationSucceded); });
+                sending.Wait();
+                Thread.Sleep(200);
+                return AuthenticationState.Authenticating;
+            });
+            machine.RegisterStateTransition(AuthenticationState.Authenticating, AuthenticationEvent.OperationSucceded, AuthenticationState.Authenticated);
+
+            machine.ProcessEvent(AuthenticationEvent.Authenticate);
+            result.Wait();
+
+            Assert.Equal(AuthenticationState.Authenticated, machine.CurrentState);
+        }
+
+        [Fact]
+        public void AnOwnersLockGivenToTheMachineIsNeverTakenInTheOtherOrder()
+        {
+            // As BroadcastManager: its handlers take _stateLock, and it sends events while holding it.
+            var ownerLock = new object();
+            var machine = new StateMachine<AuthenticationState, AuthenticationEvent, Dictionary<string, string>>("Auth", AuthenticationState.NotAuthenticated, false, ownerLock);
+            var handlerRunning = new ManualResetEventSlim();
+            machine.RegisterStateTransitionHandler(AuthenticationState.NotAuthenticated, AuthenticationEvent.Authenticate, (evt, o) =>
+            {
+                handlerRunning.Set();
+                Thread.Sleep(200);
+                lock (ownerLock)
+                {
+                    return AuthenticationState.Authenticating;
+                }
+            });
+            machine.RegisterStateTransition(AuthenticationState.Authenticating, AuthenticationEvent.OperationSucceded, AuthenticationState.Authenticated);
+
+            Task first = Task.Run(() => machine.ProcessEvent(AuthenticationEvent.Authenticate));
+            handlerRunning.Wait();
+            Task second = Task.Run(() => { lock (ownerLock) { machine.ProcessEvent(AuthenticationEvent.OperationSucceded); } });
+
+            Assert.True(Task.WaitAll(new[] { first, second }, 5000));
+            Assert.Equal(AuthenticationState.Authenticated, machine.CurrentState);
         }
 
         [Fact]
