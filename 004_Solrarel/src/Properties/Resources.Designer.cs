@@ -241,7 +241,7 @@ namespace solrarel.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Follow.
+        ///   Looks up a localized string similar to Follow {0}.
         /// </summary>
         internal static string FollowUser {
             get {
@@ -340,7 +340,7 @@ namespace solrarel.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ignore.
+        ///   Looks up a localized string similar to Ignore {0}.
         /// </summary>
         internal static string IgnoreUser {
             get {
@@ -952,7 +952,7 @@ namespace solrarel.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unfollow.
+        ///   Looks up a localized string similar to Unfollow {0}.
         /// </summary>
         internal static string UnfollowUser {
             get {
