@@ -27,8 +27,8 @@ namespace solrarel
         }
 
         /// <summary>
-        /// True until the first transition into Authenticated after launch or after sign-out; it
-        /// decides whether the tray icon and launch flow run once.
+        /// True until the first transition into Authenticated after launch or after NotAuthenticated;
+        /// it decides whether the tray icon and launch flow run once.
         /// </summary>
         private bool FirstAuth { get; set; }
 
@@ -341,6 +341,11 @@ namespace solrarel
 
         private void _NotAuthenticated(AuthenticationState fromState, AuthenticationState toState)
         {
+            // Every way here, a failed token refresh too, leaves the next sign-in a first one, as
+            // a sign-out does: the old user is dropped and the tray icon and launch flow run again.
+            SolrarelUser.SignOut();
+            FirstAuth = true;
+
             UIApp.CurrentApp.RemoveSystemTrayIcon();
 
             var window = UISolrarelMainWindowController.MainWindow;
