@@ -53,16 +53,12 @@ namespace solrarel
 		}
 
 		/// <summary>
-		/// The page that connects a provider's account; the service hands out the Twitter one, for
-		/// any other provider there is none and null is returned.
+		/// The page that connects a provider's account: the service hands out the Twitter one, and
+		/// another provider's is the same page with that provider in its path.
 		/// </summary>
 		public static async Task<string> RedirectURL(string provider)
 		{
-			if (string.Equals(provider, "twitter", StringComparison.OrdinalIgnoreCase))
-			{
-				return (await Api.GetOAuthTwitterUrlAsync())?.AuthUrl;
-			}
-			return null;
+			return (await Api.GetOAuthTwitterUrlAsync())?.AuthUrl?.Replace("/twitter/", "/" + provider.ToLowerInvariant() + "/");
 		}
 
 		/// <summary>

@@ -87,6 +87,24 @@ namespace Solrarel.Tests
             Assert.False(await RefreshesAsync(refresh));
         }
 
+        [Fact]
+        public async Task OpeningFacebooksConnectPageConnectsFacebook()
+        {
+            await SolrarelUser.SignIn(ServiceStandIn.Username, ServiceStandIn.Password);
+            // GetUser keeps the loaded details, though their change notices need the dispatcher.
+            SolrarelUser.User = await SolrarelUser.GetUser(ServiceStandIn.Username);
+
+            // Opened as the browser opens it, then polled as ConnectAccountControl polls.
+            using (var browser = new System.Net.WebClient())
+            {
+                await browser.DownloadStringTaskAsync(await HttpUtilities.RedirectURL("facebook"));
+            }
+            await SolrarelUser.RefreshIdentities();
+
+            Assert.True(SolrarelUser.User.IsFacebookConnected);
+            Assert.Null(SolrarelUser.User.ConnectedAccounts.Twitter);
+        }
+
         private static async Task<bool> RefreshesAsync(string refreshToken)
         {
             try { return await Api.RefreshTokenAsync(refreshToken) is AuthOkResult; }
