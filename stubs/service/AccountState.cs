@@ -28,7 +28,11 @@ public partial class ServiceState
     public readonly List<JsonObject> Reports = new List<JsonObject>();
     public readonly Dictionary<string, string> UploadTickets = new Dictionary<string, string>();
     public int VerificationMailsSent;
+    /// <summary>"true", "false" (the user record says unverified) or "held-up" (unverified, and sign-in is held up for it).</summary>
+    public string EmailVerified = "true";
+    public bool CanBroadcast = true;
     public long WalletCredits;
+    public bool MaintenanceMode;
 
     /// <summary>The games the service supports, and a few it knows but does not support.</summary>
     public readonly JsonObject[] Games =
@@ -52,7 +56,7 @@ public partial class ServiceState
     public JsonObject UserJson() => new JsonObject
     {
         ["caid"] = Caid, ["stage_id"] = StageId, ["username"] = Username, ["email"] = Username + "@standin.local",
-        ["badge"] = null, ["email_verified"] = true, ["can_broadcast"] = true,
+        ["badge"] = null, ["email_verified"] = EmailVerified == "true", ["can_broadcast"] = CanBroadcast,
         ["avatar_image_path"] = $"/avatars/{Caid}.png", ["twitter_auto_post_online"] = TwitterAutoPostOnline,
     };
 

@@ -92,6 +92,7 @@ public static class ApiEndpoints
             state.SignInFailed();
             return Error(401, "invalid_credentials");
         }
+        if (state.EmailVerified == "held-up") return Reply(new JsonObject { ["held_up"] = "EMAIL_VERIFICATION" });
         if (state.Otp != null && otp == null) return Reply(new JsonObject { ["held_up"] = "MFA_OTP_REQUIRED" });
         if (state.Otp != null && otp != state.Otp)
         {

@@ -15,6 +15,10 @@ var state = new ServiceState(
     options.GetValueOrDefault("password", "password"),
     options.GetValueOrDefault("otp"),
     options.GetValueOrDefault("uploads", Path.Combine(Path.GetTempPath(), "solrarel-service-uploads")));
+state.EmailVerified = options.GetValueOrDefault("email-verified", "true");
+state.CanBroadcast = bool.Parse(options.GetValueOrDefault("can-broadcast", "true"));
+state.WalletCredits = long.Parse(options.GetValueOrDefault("credits", "0"));
+state.MaintenanceMode = bool.Parse(options.GetValueOrDefault("maintenance", "false"));
 
 var builder = WebApplication.CreateSlimBuilder();
 builder.Logging.ClearProviders();

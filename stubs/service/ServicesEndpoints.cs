@@ -15,7 +15,7 @@ public static class ServicesEndpoints
         Version version = Version.Parse(versionAt >= 0 && versionAt + 1 < args.Length ? args[versionAt + 1] : "1.0.0.0");
 
         app.MapPost("/store/get-wallet", (HttpRequest r) => ApiEndpoints.Authorized(r, state)
-            ? ApiEndpoints.Reply(new JsonObject { ["cumulative_credits"] = state.WalletCredits, ["maintenance_mode"] = false })
+            ? ApiEndpoints.Reply(new JsonObject { ["cumulative_credits"] = state.WalletCredits, ["maintenance_mode"] = state.MaintenanceMode })
             : ApiEndpoints.Error(401, "unknown access token or credential"));
         app.MapGet("/avatars/{file}", (string file) => file == state.Caid + ".png" ? Results.File(Avatar(state.Caid), "image/bmp") : ApiEndpoints.Error(404, "no such avatar"));
         // JSON "build" is the fourth part of the version and "build_number" the third, as ProductVersionDetails reads them.

@@ -143,6 +143,35 @@ namespace Solrarel.Tests
         }
     }
 
+    /// <summary>An account whose sign-in is held up until its email is verified.</summary>
+    public class EmailVerificationTests : IClassFixture<HeldUpEmailServiceStandIn>, IDisposable
+    {
+        public EmailVerificationTests(HeldUpEmailServiceStandIn service)
+        {
+            LucioConfig.Init(new LucioConfigProvider());
+            Log.Init(new TestLog());
+            Api.Init(new ApiClient(service.Url));
+            SolrarelUser.SignOut();
+        }
+
+        public void Dispose()
+        {
+            Api.Close();
+            Log.Close();
+            LucioConfig.Close();
+        }
+
+        [Fact]
+        public async Task SignInIsHeldUpForEmailVerificationAndTheMailIsSentAgain()
+        {
+            Assert.Equal(AuthenticationResult.EmailVerificationRequired, await SolrarelUser.SignIn(ServiceStandIn.Username, ServiceStandIn.Password));
+            Assert.Null(SolrarelUser.AccessToken);
+
+            // As the sign-in window's resend link sends it.
+            await Api.PostAccountResendVerificationAsync(SolrarelUser.AccessToken, SolrarelUser.Credential);
+        }
+    }
+
     /// <summary>Repeated failed sign-ins throttle the account, even for the right password.</summary>
     public class ThrottledSignInTests : IClassFixture<ServiceStandIn>, IDisposable
     {

@@ -21,12 +21,13 @@ namespace Solrarel.Tests
 
         public ServiceStandIn() : this(null) { }
 
-        protected ServiceStandIn(string otp)
+        /// <param name="options">More start options for the account, or null.</param>
+        protected ServiceStandIn(string options)
         {
             UploadsDir = Path.Combine(Path.GetTempPath(), "solrarel-uploads-" + Guid.NewGuid().ToString("N"));
             // The test assembly is not shadow-copied (test.runsettings); the stand-in is built beside it.
             string dll = Path.Combine(Path.GetDirectoryName(typeof(ServiceStandIn).Assembly.Location), "service", "solrarel-service-standin.dll");
-            var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --username {Username} --password \"{Password}\" --uploads \"{UploadsDir}\"" + (otp != null ? $" --otp {otp}" : ""))
+            var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --username {Username} --password \"{Password}\" --uploads \"{UploadsDir}\"" + (options != null ? " " + options : ""))
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
@@ -53,6 +54,12 @@ namespace Solrarel.Tests
     /// <summary>The service stand-in whose account needs a one-time code after its password.</summary>
     public class OtpServiceStandIn : ServiceStandIn
     {
-        public OtpServiceStandIn() : base(Otp) { }
+        public OtpServiceStandIn() : base("--otp " + Otp) { }
+    }
+
+    /// <summary>The service stand-in whose account's sign-in is held up for email verification.</summary>
+    public class HeldUpEmailServiceStandIn : ServiceStandIn
+    {
+        public HeldUpEmailServiceStandIn() : base("--email-verified held-up") { }
     }
 }
