@@ -87,6 +87,24 @@ namespace Solrarel.Tests
             Assert.False(await RefreshesAsync(refresh));
         }
 
+        [Fact]
+        public async Task OpeningFacebooksConnectPageConnectsFacebook()
+        {
+            await SolrarelUser.SignIn(ServiceStandIn.Username, ServiceStandIn.Password);
+            // GetUser keeps the loaded details, though their change notices need the dispatcher.
+            SolrarelUser.User = await SolrarelUser.GetUser(ServiceStandIn.Username);
+
+            // Opened as the browser opens it, then polled as ConnectAccountControl polls.
+            using (var browser = new System.Net.WebClient())
+            {
+                await browser.DownloadStringTaskAsync(await HttpUtilities.RedirectURL("facebook"));
+            }
+            await SolrarelUser.RefreshIdentities();
+
+            Assert.True(SolrarelUser.User.IsFacebookConnected);
+            Assert.Null(SolrarelUser.User.ConnectedAccounts.Twitter);
+        }
+
         private static async Task<bool> RefreshesAsync(string refreshToken)
         {
             try { return await Api.RefreshTokenAsync(refreshToken) is AuthOkResult; }
@@ -122,6 +140,35 @@ namespace Solrarel.Tests
 
             Assert.Equal(AuthenticationResult.Success, await SolrarelUser.SignIn(ServiceStandIn.Username, ServiceStandIn.Password, ServiceStandIn.Otp));
             Assert.False(string.IsNullOrEmpty(SolrarelUser.AccessToken));
+        }
+    }
+
+    /// <summary>An account whose sign-in is held up until its email is verified.</summary>
+    public class EmailVerificationTests : IClassFixture<HeldUpEmailServiceStandIn>, IDisposable
+    {
+        public EmailVerificationTests(HeldUpEmailServiceStandIn service)
+        {
+            LucioConfig.Init(new LucioConfigProvider());
+            Log.Init(new TestLog());
+            Api.Init(new ApiClient(service.Url));
+            SolrarelUser.SignOut();
+        }
+
+        public void Dispose()
+        {
+            Api.Close();
+            Log.Close();
+            LucioConfig.Close();
+        }
+
+        [Fact]
+        public async Task SignInIsHeldUpForEmailVerificationAndTheMailIsSentAgain()
+        {
+            Assert.Equal(AuthenticationResult.EmailVerificationRequired, await SolrarelUser.SignIn(ServiceStandIn.Username, ServiceStandIn.Password));
+            Assert.Null(SolrarelUser.AccessToken);
+
+            // As the sign-in window's resend link sends it.
+            await Api.PostAccountResendVerificationAsync(SolrarelUser.AccessToken, SolrarelUser.Credential);
         }
     }
 
