@@ -19,6 +19,8 @@ state.EmailVerified = options.GetValueOrDefault("email-verified", "true");
 state.CanBroadcast = bool.Parse(options.GetValueOrDefault("can-broadcast", "true"));
 state.WalletCredits = long.Parse(options.GetValueOrDefault("credits", "0"));
 state.MaintenanceMode = bool.Parse(options.GetValueOrDefault("maintenance", "false"));
+state.Version = Version.Parse(options.GetValueOrDefault("version", "1.0.0.0"));
+state.Download = options.GetValueOrDefault("download");
 
 var builder = WebApplication.CreateSlimBuilder();
 builder.Logging.ClearProviders();

@@ -22,6 +22,9 @@ public partial class ServiceState
     public string UploadsDir { get; }
     /// <summary>The URL the stand-in listens on, as http://127.0.0.1:PORT.</summary>
     public string BaseUrl { get; set; }
+    /// <summary>The newest version the update check offers, and the file it offers as its download, or null.</summary>
+    public Version Version;
+    public string Download;
 
     public readonly object Sync = new object();
 }

@@ -10,11 +10,6 @@ public static class ServicesEndpoints
 {
     public static void Map(WebApplication app, ServiceState state)
     {
-        string[] args = Environment.GetCommandLineArgs();
-        string Option(string name) { int at = Array.IndexOf(args, name); return at >= 0 && at + 1 < args.Length ? args[at + 1] : null; }
-        Version version = Version.Parse(Option("--version") ?? "1.0.0.0");
-        string download = Option("--download");
-
         app.MapPost("/store/get-wallet", (HttpRequest r) => ApiEndpoints.Authorized(r, state)
             ? ApiEndpoints.Reply(new JsonObject { ["cumulative_credits"] = state.WalletCredits, ["maintenance_mode"] = state.MaintenanceMode })
             : ApiEndpoints.Error(401, "unknown access token or credential"));
@@ -22,12 +17,12 @@ public static class ServicesEndpoints
         // JSON "build" is the third part of the version and "build_number" the fourth, as ProductVersionDetails reads them.
         Func<IResult> versionReply = () => ApiEndpoints.Reply(new JsonObject
         {
-            ["major"] = version.Major, ["minor"] = version.Minor, ["build"] = Math.Max(version.Build, 0), ["build_number"] = Math.Max(version.Revision, 0),
-            ["location"] = download != null ? state.BaseUrl + "/lucio/downloads/" + Path.GetFileName(download) : null,
+            ["major"] = state.Version.Major, ["minor"] = state.Version.Minor, ["build"] = Math.Max(state.Version.Build, 0), ["build_number"] = Math.Max(state.Version.Revision, 0),
+            ["location"] = state.Download != null ? state.BaseUrl + "/lucio/downloads/" + Path.GetFileName(state.Download) : null,
         });
         app.MapGet("/lucio/version.json", versionReply);
         app.MapGet("/lucio/version-internal.json", versionReply);
-        app.MapGet("/lucio/downloads/{file}", (string file) => download != null && file == Path.GetFileName(download) ? Results.File(Path.GetFullPath(download), "application/octet-stream") : ApiEndpoints.Error(404, "no such download"));
+        app.MapGet("/lucio/downloads/{file}", (string file) => state.Download != null && file == Path.GetFileName(state.Download) ? Results.File(Path.GetFullPath(state.Download), "application/octet-stream") : ApiEndpoints.Error(404, "no such download"));
         app.MapPost("/v2/encoderselection", (HttpRequest r) => EncoderSelection(r, state));
         app.MapPost("/v1/events", (HttpRequest r) => Event(r, state));
     }
