@@ -11,15 +11,12 @@ using Xunit;
 namespace Solrarel.Tests
 {
     /// <summary>
-    /// Signing in and out through SolrarelUser, as AuthenticationManager drives it, against the
-    /// service stand-in. The user a first sign-in loads cannot be built under Mono: GetUser sets
-    /// User.ApiUser, whose change notices go through the WPF dispatcher, and User.StartPolling's
-    /// poll refers to BroadcastManager.Broadcast. So each test starts holding a User, as
-    /// SolrarelUser does after its first sign-in: AuthOk then stores the tokens and keeps it.
+    /// Sets up the facades a sign-in goes through, pointed at the test class's service stand-in, with
+    /// no one signed in and a User held (see AccountTests).
     /// </summary>
-    public class AccountTests : IClassFixture<ServiceStandIn>, IDisposable
+    public abstract class SignInTestBase : IDisposable
     {
-        public AccountTests(ServiceStandIn service)
+        protected SignInTestBase(ServiceStandIn service)
         {
             LucioConfig.Init(new LucioConfigProvider());
             Log.Init(new TestLog());
@@ -35,6 +32,18 @@ namespace Solrarel.Tests
             Log.Close();
             LucioConfig.Close();
         }
+    }
+
+    /// <summary>
+    /// Signing in and out through SolrarelUser, as AuthenticationManager drives it, against the
+    /// service stand-in. The user a first sign-in loads cannot be built under Mono: GetUser sets
+    /// User.ApiUser, whose change notices go through the WPF dispatcher, and User.StartPolling's
+    /// poll refers to BroadcastManager.Broadcast. So each test starts holding a User, as
+    /// SolrarelUser does after its first sign-in: AuthOk then stores the tokens and keeps it.
+    /// </summary>
+    public class AccountTests : SignInTestBase, IClassFixture<ServiceStandIn>
+    {
+        public AccountTests(ServiceStandIn service) : base(service) { }
 
         [Fact]
         public async Task SignInWithAPasswordStoresTheTokens()
@@ -113,24 +122,9 @@ namespace Solrarel.Tests
     }
 
     /// <summary>An account that needs a one-time code after its password.</summary>
-    public class OneTimeCodeTests : IClassFixture<OtpServiceStandIn>, IDisposable
+    public class OneTimeCodeTests : SignInTestBase, IClassFixture<OtpServiceStandIn>
     {
-        public OneTimeCodeTests(OtpServiceStandIn service)
-        {
-            LucioConfig.Init(new LucioConfigProvider());
-            Log.Init(new TestLog());
-            Api.Init(new ApiClient(service.Url));
-            SolrarelUser.SignOut();
-            SolrarelUser.User = new solrarel.User();
-        }
-
-        public void Dispose()
-        {
-            SolrarelUser.SignOut();
-            Api.Close();
-            Log.Close();
-            LucioConfig.Close();
-        }
+        public OneTimeCodeTests(OtpServiceStandIn service) : base(service) { }
 
         [Fact]
         public async Task SignInIsHeldUpForTheCodeThenCompletedWithIt()
@@ -144,22 +138,9 @@ namespace Solrarel.Tests
     }
 
     /// <summary>An account whose sign-in is held up until its email is verified.</summary>
-    public class EmailVerificationTests : IClassFixture<HeldUpEmailServiceStandIn>, IDisposable
+    public class EmailVerificationTests : SignInTestBase, IClassFixture<HeldUpEmailServiceStandIn>
     {
-        public EmailVerificationTests(HeldUpEmailServiceStandIn service)
-        {
-            LucioConfig.Init(new LucioConfigProvider());
-            Log.Init(new TestLog());
-            Api.Init(new ApiClient(service.Url));
-            SolrarelUser.SignOut();
-        }
-
-        public void Dispose()
-        {
-            Api.Close();
-            Log.Close();
-            LucioConfig.Close();
-        }
+        public EmailVerificationTests(HeldUpEmailServiceStandIn service) : base(service) { }
 
         [Fact]
         public async Task SignInIsHeldUpForEmailVerificationAndTheMailIsSentAgain()
@@ -173,21 +154,9 @@ namespace Solrarel.Tests
     }
 
     /// <summary>Repeated failed sign-ins throttle the account, even for the right password.</summary>
-    public class ThrottledSignInTests : IClassFixture<ServiceStandIn>, IDisposable
+    public class ThrottledSignInTests : SignInTestBase, IClassFixture<ServiceStandIn>
     {
-        public ThrottledSignInTests(ServiceStandIn service)
-        {
-            LucioConfig.Init(new LucioConfigProvider());
-            Log.Init(new TestLog());
-            Api.Init(new ApiClient(service.Url));
-        }
-
-        public void Dispose()
-        {
-            Api.Close();
-            Log.Close();
-            LucioConfig.Close();
-        }
+        public ThrottledSignInTests(ServiceStandIn service) : base(service) { }
 
         [Fact]
         public async Task AfterRepeatedFailuresSignInIsTooManyRequests()
