@@ -223,7 +223,14 @@ namespace solrarel
 
 			string zipName = e.UserState as string;
 
-			this.RunInstaller(zipName);
+			if (string.Equals(Path.GetExtension(zipName), ".zip", StringComparison.OrdinalIgnoreCase))
+			{
+				this.SelfUpdate(zipName);
+			}
+			else
+			{
+				this.RunInstaller(zipName);
+			}
 		}
 
 		/// <summary>
