@@ -342,8 +342,8 @@ namespace solrarel
         private void _NotAuthenticated(AuthenticationState fromState, AuthenticationState toState)
         {
             // Every way here, a failed token refresh too, leaves the next sign-in a first one, as
-            // a sign-out does: the old user is dropped and the tray icon and launch flow run again.
-            SolrarelUser.SignOut();
+            // a sign-out does: the tray icon and launch flow run again. The user stays loaded, so
+            // a broadcast still live can end; SolrarelUser.AuthOk loads another account's profile.
             FirstAuth = true;
 
             UIApp.CurrentApp.RemoveSystemTrayIcon();

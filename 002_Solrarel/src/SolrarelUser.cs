@@ -143,10 +143,11 @@ namespace solrarel
                 LucioConfig.Save();
             }
 
-            // The profile is only loaded for the first successful auth; later refreshes keep the
-            // existing User.
-            if(User == null && !string.IsNullOrEmpty(auth.CAID))
+            // The profile is loaded when none is, or when another account signed in; refreshes of
+            // the same account keep the existing User.
+            if((User == null || User.CAID != auth.CAID) && !string.IsNullOrEmpty(auth.CAID))
             {
+                User?.StopPolling();
                 User = await GetUser(auth.CAID);
                 if(User != null)
                 {

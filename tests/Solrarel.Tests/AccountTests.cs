@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using solrarel;
@@ -12,7 +13,7 @@ namespace Solrarel.Tests
 {
     /// <summary>
     /// Sets up the facades a sign-in goes through, pointed at the test class's service stand-in, with
-    /// no one signed in and a User held (see AccountTests).
+    /// no one signed in and the account's User held (see AccountTests).
     /// </summary>
     public abstract class SignInTestBase : IDisposable
     {
@@ -22,7 +23,18 @@ namespace Solrarel.Tests
             Log.Init(new TestLog());
             Api.Init(new ApiClient(service.Url));
             SolrarelUser.SignOut();
-            SolrarelUser.User = new solrarel.User();
+            SolrarelUser.User = Profile((Api.SignInAsync(ServiceStandIn.Username, ServiceStandIn.Password, ServiceStandIn.Otp).Result as AuthOkResult)?.CAID);
+        }
+
+        /// <summary>
+        /// A loaded profile of the account with this id. Its change notices need the WPF dispatcher,
+        /// so setting its record throws here, after keeping it.
+        /// </summary>
+        protected static solrarel.User Profile(string caid)
+        {
+            var user = new solrarel.User();
+            Record.Exception(() => user.ApiUser = new Solrarel.Net.RestApi.User { CAID = caid });
+            return user;
         }
 
         public void Dispose()
@@ -36,9 +48,8 @@ namespace Solrarel.Tests
 
     /// <summary>
     /// Signing in and out through SolrarelUser, as AuthenticationManager drives it, against the
-    /// service stand-in. The user a first sign-in loads cannot be built under Mono: GetUser sets
-    /// User.ApiUser, whose change notices go through the WPF dispatcher, and User.StartPolling's
-    /// poll refers to BroadcastManager.Broadcast. So each test starts holding a User, as
+    /// service stand-in. The user a first sign-in loads cannot poll under Mono: User.StartPolling's
+    /// timer needs the WPF dispatcher. So each test starts holding the account's User, as
     /// SolrarelUser does after its first sign-in: AuthOk then stores the tokens and keeps it.
     /// </summary>
     public class AccountTests : SignInTestBase, IClassFixture<ServiceStandIn>
@@ -76,6 +87,28 @@ namespace Solrarel.Tests
             Assert.NotEqual(firstAccess, SolrarelUser.AccessToken);
             Assert.Equal(SolrarelUser.RefreshToken, LucioConfig.Persistent.RefreshToken);
             await Assert.ThrowsAsync<ApiRequestFailedException>(() => Api.RefreshTokenAsync(firstRefresh));
+        }
+
+        [Fact]
+        public async Task SigningInLoadsTheAccountsProfileOverAnotherAndARefreshKeepsIt()
+        {
+            SolrarelUser.User = Profile("another-account");
+            try
+            {
+                // Under Mono the loaded profile's polling cannot start, so the sign-in reports a
+                // failure after loading it.
+                await SolrarelUser.SignIn(ServiceStandIn.Username, ServiceStandIn.Password);
+                var loaded = SolrarelUser.User;
+                Assert.Equal(ServiceStandIn.Username, loaded.Username);
+
+                Assert.True(await SolrarelUser.RefreshTokens());
+                Assert.Same(loaded, SolrarelUser.User);
+            }
+            finally
+            {
+                // The half-started poll would make every later StopPolling throw.
+                typeof(solrarel.User).GetField("_pollCancelSource", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            }
         }
 
         [Fact]
