@@ -51,10 +51,9 @@ namespace solrarel
         private IContainer _components;
         private CancellationTokenSource _cts = new CancellationTokenSource();
         /// <summary>
-        /// Once cancelled, callers get CancellationToken.None instead of the cancelled token, so
-        /// anything started after shutdown begins receives a token that can never be cancelled.
+        /// Cancelled when shutdown begins, so anything started after that sees it cancelled.
         /// </summary>
-        public CancellationToken ApplicationCancellationToken { get { return _cts.IsCancellationRequested ? CancellationToken.None : _cts.Token; } }
+        public CancellationToken ApplicationCancellationToken { get { return _cts.Token; } }
 
         public static App CurrentApp
         {

@@ -30,8 +30,9 @@ namespace solrarel
         public bool NetworkGood
         {
             // The network counts as bad for 2000 ms after the last report of failure;
-            // Environment.TickCount wraps, and the subtraction stays correct across the wrap.
-            get { return (Environment.TickCount - _networkBadTickCount) > 2000; }
+            // Environment.TickCount goes negative after about 25 days, so the elapsed time is
+            // taken as unsigned.
+            get { return unchecked((uint)(Environment.TickCount - _networkBadTickCount)) > 2000; }
             set
             {
                 // Setting true does nothing; good is only reached by time passing.

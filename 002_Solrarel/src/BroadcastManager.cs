@@ -695,7 +695,7 @@ namespace solrarel
                 }
             }
 
-            if (UIApp.Current.ApplicationCancellationToken == CancellationToken.None) {
+            if (UIApp.Current.ApplicationCancellationToken.IsCancellationRequested) {
                 Log.Error("Attempting to start broadcast when cancellation token has been cancelled");
                 return _StateMachine.CurrentState;
             }

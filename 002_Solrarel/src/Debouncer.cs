@@ -32,9 +32,12 @@ namespace solrarel
                 if (_delayOkTime != null)
                 {
                     Boolean retval = (now >= _delayOkTime.Value);
-                    // The delay is one-shot: the call after this one goes back to interval checks,
-                    // measured from the last non-delayed call.
-                    this._delayOkTime = null;
+                    // The delay is one-shot: once it has passed, later calls go back to interval
+                    // checks, measured from the last non-delayed call.
+                    if (retval)
+                    {
+                        this._delayOkTime = null;
+                    }
 
                     return retval;
                 }

@@ -59,13 +59,19 @@ namespace solrarel
 
         internal void RegisterEventWaitHandle(SolrarelEventWaitHandle handle)
         {
-            _members.Add(handle);
+            lock (_members)
+            {
+                _members.Add(handle);
+            }
         }
 
         internal SolrarelEventWaitHandle RegisterEventWaitHandleNamed(SolrarelStringConstant c)
         {
             SolrarelEventWaitHandle handle = new SolrarelEventWaitHandle(this.ProcessSpecificEventName((string)c));
-            _members.Add(handle);
+            lock (_members)
+            {
+                _members.Add(handle);
+            }
 
             return handle;
         }
@@ -92,7 +98,11 @@ namespace solrarel
         private void _WaitForEvent(ref bool notUsedHerein)
         {
             // Takes a snapshot so handles added during a wait only join the next wait.
-            SolrarelEventWaitHandle[] cached = _members.ToArray();
+            SolrarelEventWaitHandle[] cached;
+            lock (_members)
+            {
+                cached = _members.ToArray();
+            }
 
             int waitResult = 0;
             try

@@ -81,6 +81,7 @@ namespace solrarel
             // name built from the PID.
             EventWaitHandle evt = new EventWaitHandle(false, EventResetMode.AutoReset, SolrarelStringConstant.kSolrarelEvtCheckConfiguration.FormatWithPID(Process.Id));
             evt.Set();
+            evt.Dispose();
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]

@@ -23,8 +23,9 @@ namespace solrarel
 
         public void Listen()
         {
-            // The thread is created here but not started.
-            _server = new Thread(_Server);
+            // In the background, so a wait for a client never keeps the program from exiting.
+            _server = new Thread(_Server) { IsBackground = true };
+            _server.Start();
         }
 
         /// <summary>
@@ -56,6 +57,8 @@ namespace solrarel
                     {
                         Console.WriteLine(state);
                     }
+                    // Frees the instance for the next client.
+                    pipeServer.Disconnect();
                 }
                 catch (IOException e)
                 {

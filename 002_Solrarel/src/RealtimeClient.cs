@@ -129,6 +129,9 @@ namespace solrarel
                 Megaman.RealtimeConnectionFailed(_serviceName);
             }
 
+            // The keepalive of the dropped link ends; the next authorization starts a new one.
+            _healTimer?.Invalidate();
+            _healTimer = null;
             // The old socket is disposed before a new one is made, so its events stop feeding the
             // state machine.
             if (_socket != null)
@@ -301,7 +304,8 @@ namespace solrarel
 
         /// <summary>
         /// Cancelling first makes any in-flight handler or timer callback a no-op. The socket is
-        /// then only closed here. _Closed disposes it when the Closed event arrives.
+        /// then only closed here. _Closed disposes it when the Closed event arrives; with no socket
+        /// no such event comes, so the client is Idle at once.
         /// </summary>
         private SocketState _Stop(SocketEvent evt, EventArgs e)
         {
@@ -316,8 +320,9 @@ namespace solrarel
             if (_socket != null)
             {
                 _socket.CloseAsync();
+                return SocketState.Stopping;
             }
-            return SocketState.Stopping;
+            return SocketState.Idle;
         }
 
         /// <summary>

@@ -127,13 +127,14 @@ namespace solrarel
                     await Task.Delay(HEARTBEAT_BACKOFF_DURATION);
                     await _ShepardHeartbeat(ct);
                 });
+                bool scheduled = false;
                 try
                 {
                     var response = await rtCdnClient.PostHeartbeatAsync(SolrarelUser.AccessToken, SolrarelUser.Credential);
                     // The next round is scheduled before ConnectionQualityEvent is raised. An
-                    // exception from a subscriber lands in the catch block, which counts a failure
-                    // and schedules a second loop.
+                    // exception from a subscriber lands in the catch block, which then only logs it.
                     _heartbeatResult(true, heartbeatAction);
+                    scheduled = true;
                     // streamID can sometimes be different and that's OK
                     ConnectionQualityEvent?.Invoke(this, new ConnectionQualityEventArgs()
                     {
@@ -146,7 +147,10 @@ namespace solrarel
                 catch (Exception ex)
                 {
                     Solrarel.Diagnostics.Log.Error($"Shepard heartbeat long poll caught exception. {ex}");
-                    _heartbeatResult(false, heartbeatAction);
+                    if (!scheduled)
+                    {
+                        _heartbeatResult(false, heartbeatAction);
+                    }
                 }
             }
             else

@@ -159,8 +159,8 @@ namespace solrarel
                     {
                         CDNConnectionFailed?.Invoke();
                     }
-                    // The finally block also raises CDNConnectionFailed on this return, so an
-                    // out-of-capacity failure raises both events.
+                    // Reported here, so the finally block raises nothing more.
+                    startupCompleted = true;
                     return;
                 }
 

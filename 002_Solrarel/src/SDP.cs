@@ -142,7 +142,8 @@ namespace solrarel
 
 				foreach (var p in parameterPairs)
 				{
-					var pair = p.Split(splitPairs, StringSplitOptions.RemoveEmptyEntries);
+					// Only the first "=" ends the name: a value may hold more, as base64 does.
+					var pair = p.Split(splitPairs, 2, StringSplitOptions.RemoveEmptyEntries);
 
                     if (pair.Count() != 2) {
 						Log.Debug($"Didn't get 2 items after splitting fmtp pair string {p}. Got {pair.Count()}.");

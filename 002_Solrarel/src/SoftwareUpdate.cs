@@ -207,6 +207,7 @@ namespace solrarel
 		/// </summary>
 		private void Client_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
 		{
+			((WebClient)sender).Dispose();
 			if (e.Cancelled || e.Error != null)
 			{
 				UINotificationWindow.Warning(

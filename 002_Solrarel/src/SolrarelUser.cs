@@ -220,12 +220,14 @@ namespace solrarel
         }
 
         /// <summary>
-        /// Persistent config is not touched, so the stored refresh token survives sign-out.
+        /// Forgets the tokens and the credential held in memory. The stored refresh token is
+        /// cleared by AuthenticationManager's sign-out, which calls this.
         /// </summary>
         public static void SignOut()
         {
             AccessToken = null;
             RefreshToken = null;
+            Credential = null;
             User?.StopPolling();
             User = null;
         }

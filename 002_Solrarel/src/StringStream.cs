@@ -25,10 +25,20 @@ namespace solrarel
             length = _stream.ReadByte() * 256;
             // High byte first: 0x01 0x02 means 258 bytes.
             length += _stream.ReadByte();
+            if (length < 0)
+            {
+                throw new EndOfStreamException();
+            }
             var inBuffer = new byte[length];
 
-            // Read the actual string
-            _stream.Read(inBuffer, 0, length);
+            // Read the actual string, which may arrive in several chunks
+            for (int read = 0, count; read < length; read += count)
+            {
+                if ((count = _stream.Read(inBuffer, read, length - read)) == 0)
+                {
+                    throw new EndOfStreamException();
+                }
+            }
 
             // Combine the bytes and convert to string
             return _streamEncoding.GetString(inBuffer);

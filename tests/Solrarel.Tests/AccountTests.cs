@@ -121,6 +121,7 @@ namespace Solrarel.Tests
             Record.Exception(() => AuthenticationManager.GetInstance().SignOut());
 
             Assert.Null(SolrarelUser.AccessToken);
+            Assert.Null(SolrarelUser.Credential);
             Assert.Null(SolrarelUser.User);
             Assert.Empty(LucioConfig.Persistent.RefreshToken);
             Assert.False(await SolrarelUser.RefreshTokens());

@@ -107,4 +107,19 @@ namespace Solrarel.Tests
             }
         }
     }
+
+    /// <summary>How ReyesStreamer edits an answer's format parameters before taking it.</summary>
+    public class AnswerEditTests
+    {
+        [Fact]
+        public void ParametersWhoseValuesHoldEqualsSignsAreKept()
+        {
+            var answer = new SDP("v=0\r\nm=video 9 UDP/TLS/RTP/SAVPF 102\r\nc=IN IP4 0.0.0.0\r\na=rtpmap:102 H264/90000\r\n"
+                + "a=fmtp:102 packetization-mode=1;sprop-parameter-sets=Z0IAH5WoFAFuQA==,aM48gA==\r\n");
+
+            answer.UpdateFormatParameters(SDP.Codec.H264, new Dictionary<string, string> { { "x-google-max-bitrate", "4000" } });
+
+            Assert.Contains("\r\na=fmtp:102 packetization-mode=1; sprop-parameter-sets=Z0IAH5WoFAFuQA==,aM48gA==; x-google-max-bitrate=4000\r\n", answer.ToString());
+        }
+    }
 }

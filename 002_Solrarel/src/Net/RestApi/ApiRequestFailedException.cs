@@ -32,8 +32,8 @@ namespace Solrarel.Net.RestApi
 			};
 
 			// Only an exact "application/json" media type keeps the body, compared ordinally and
-			// case-sensitively; any other type leaves ResponseJson null.
-			if (string.Equals("application/json", response.Content.Headers.ContentType.MediaType))
+			// case-sensitively; any other or no type leaves ResponseJson null.
+			if (string.Equals("application/json", response.Content.Headers.ContentType?.MediaType))
 			{
 				byte[] content = await HttpContentHelper.ReadByteArrayResponseContentAsync(response.Content);
 				// The body is decoded as UTF-8 whatever charset the response declares.

@@ -111,7 +111,6 @@ namespace Solrarel.Net.RestApi
         {
             if (stage.TryGetFeed(feedID, out RealtimeV4StagePayloadFeedDetails feed))
             {
-                // Role strings are case-sensitive. AddFeed looks only for the lowercase "primary".
                 feed.Role = "primary";
 
                 // Set the other feeds to secondary
@@ -129,7 +128,6 @@ namespace Solrarel.Net.RestApi
             if (stage.TryGetFeed(feedID, out RealtimeV4StagePayloadFeedDetails feed))
             {
                 // Uses uppercase "PRIMARY" while the other feeds still get lowercase "secondary".
-                // AddFeed's lookup for "primary" will not match a feed marked this way.
                 feed.Role = "PRIMARY";
 
                 // Set the other feeds to secondary
@@ -186,9 +184,9 @@ namespace Solrarel.Net.RestApi
         {
             if (isPrimary)
             {
-                // Demotes only the first feed that has the exact role "primary". If more than one
-                // exists, the rest are left as they are.
-                var primaryFeed = stage.Payload.Feeds.Where(x => x.Value.Role == "primary")
+                // Demotes only the first feed whose role is "primary" in any case, as the V4 and
+                // V5 helpers write it. If more than one exists, the rest are left as they are.
+                var primaryFeed = stage.Payload.Feeds.Where(x => string.Equals(x.Value.Role, "primary", StringComparison.OrdinalIgnoreCase))
                                                      .Select(x => x.Value).FirstOrDefault();
                 if (primaryFeed != null)
                 {

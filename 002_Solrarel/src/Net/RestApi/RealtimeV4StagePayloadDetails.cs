@@ -83,11 +83,10 @@ namespace Solrarel.Net.RestApi
                 Feeds = new Dictionary<string, RealtimeV4StagePayloadFeedDetails>()
             };
 
-            // Entries are keyed by each feed's ID, not by their key here. A null ID throws
-            // ArgumentNullException. Two feeds with the same ID make Add throw ArgumentException.
-            foreach (var f in this.Feeds.Values)
+            // Each entry keeps its key here.
+            foreach (var f in this.Feeds)
             {
-                c.Feeds.Add(f.ID, f.Clone());
+                c.Feeds.Add(f.Key, f.Value.Clone());
             }
 
             return c;

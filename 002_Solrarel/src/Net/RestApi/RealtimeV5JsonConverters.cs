@@ -21,7 +21,7 @@ namespace Solrarel.Net.RestApi
             // Null, non-string or unrecognised names all map to Unknown rather than throwing. A
             // numeric string such as "7" also parses and yields that value, even if it is not
             // defined.
-            if (Enum.TryParse<T>((string)reader.Value, true, out T val))
+            if (Enum.TryParse<T>(reader.Value as string, true, out T val))
             {
                 return val;
             }
@@ -36,8 +36,8 @@ namespace Solrarel.Net.RestApi
             T val = (T)value;
             if (Object.Equals(val, uValue))
             {
-                // Unknown writes nothing at all. Inside a property this can leave the writer with
-                // a name and no value.
+                // Unknown is written as null, which ReadJson maps back to Unknown.
+                writer.WriteNull();
                 return;
             }
 
@@ -95,9 +95,8 @@ namespace Solrarel.Net.RestApi
                 return;
             }
 
-            // Writes the error as a JSON string containing serialised JSON, not as a nested
-            // object, so it is not symmetric with ReadJson.
-            writer.WriteValue(JsonConvert.SerializeObject(value));
+            // Writes the error as a nested object, the form ReadJson reads.
+            writer.WriteRawValue(JsonConvert.SerializeObject(value));
         }
 
         public override bool CanConvert(Type objectType)

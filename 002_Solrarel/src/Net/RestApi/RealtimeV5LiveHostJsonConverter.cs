@@ -5,8 +5,8 @@ using System;
 namespace Solrarel.Net.RestApi
 {
     /// <summary>
-    /// Reads a hosting error that arrives as a JSON string holding an object, and picks the error
-    /// type from its "__typename" field.
+    /// Reads a live host, or a hosting error, that arrives as a JSON string holding an object, and
+    /// picks the type from its "__typename" field.
     /// </summary>
     public class RealtimeV5LiveHostJsonConverter : JsonConverter
     {
@@ -18,6 +18,10 @@ namespace Solrarel.Net.RestApi
             var jobject = JObject.Parse(phrase);
             switch (jobject.Value<string>("__typename"))
             {
+                case RealtimeV5LiveHosting.TypeNameValue:
+                    return JsonConvert.DeserializeObject<RealtimeV5LiveHosting>(phrase);
+                case RealtimeV5LiveHostable.TypeNameValue:
+                    return JsonConvert.DeserializeObject<RealtimeV5LiveHostable>(phrase);
                 case "CdnError":
                     return JsonConvert.DeserializeObject<RealtimeV5CdnError>(phrase);
                 case "ClientContentionError":

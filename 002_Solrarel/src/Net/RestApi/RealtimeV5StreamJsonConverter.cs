@@ -32,8 +32,8 @@ namespace Solrarel.Net.RestApi
                 return;
             }
 
-            // Output is a string, which differs from the object form ReadJson reads.
-            writer.WriteValue(JsonConvert.SerializeObject(value));
+            // Written as a nested object, the form ReadJson reads.
+            writer.WriteRawValue(JsonConvert.SerializeObject(value));
         }
 
         public override bool CanConvert(Type objectType)
