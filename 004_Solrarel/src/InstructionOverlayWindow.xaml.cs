@@ -31,9 +31,8 @@ namespace solrarel
         static ImageSource _warningImage;
 
         /// <summary>
-        /// Byte count copied into the shared map on every write. WriteArray throws if the rendered
-        /// pixel array is shorter than this, so the rendered message must be at least this many
-        /// bytes at 4 bytes per pixel.
+        /// Byte count copied into the shared map on every write. A rendered message with fewer
+        /// bytes at 4 bytes per pixel is padded with zero (transparent) bytes up to this count.
         /// </summary>
         const uint kInstructionsOverlaySize = 168000;
 
@@ -388,7 +387,7 @@ namespace solrarel
                         // Width here is in device-independent units, which equals pixels only
                         // because the bitmap is 96 DPI.
                         int stride = (int) img.Width*4;
-                        var array = new byte[stride*(int) img.Height];
+                        var array = new byte[Math.Max(stride*(int) img.Height, (int) kInstructionsOverlaySize)];
                         img.CopyPixels(array, stride, 0);
 
                         if (map == null)
@@ -421,9 +420,10 @@ namespace solrarel
                             }
                             map = _memmap;
                         }
-                        // The accessor created here is never disposed.
-                        var acc = map.CreateViewAccessor();
-                        acc.WriteArray(0, array, 0, (int) kInstructionsOverlaySize);
+                        using (var acc = map.CreateViewAccessor())
+                        {
+                            acc.WriteArray(0, array, 0, (int) kInstructionsOverlaySize);
+                        }
                     }
                 }
             }
