@@ -119,6 +119,7 @@ namespace solrarel
         {
             BroadcastManager.Online -= BroadcastManager_Online;
             BroadcastManager.Offline -= BroadcastManager_Offline;
+            BroadcastManager.StateMachineDidBecomeIdle -= BroadcastManager_StateMachineDidBecomeIdle;
 
             // While virtually minimized, Left, Top, Width and Height may not be the user's real
             // layout, so they are not persisted. ShouldRestoreDimensions only becomes true after a
@@ -251,16 +252,18 @@ namespace solrarel
         }
 
         /// <summary>
-        /// Swaps in a new SettingsPanel only while the settings tab is active. The new panel does
-        /// not get the SignOut subscription that the constructor made on _settingsPanel, and a
-        /// later switch back to the settings tab shows _settingsPanel again.
+        /// Swaps in a new SettingsPanel only while the settings tab is active. The new panel gets
+        /// the same SignOut handler as _settingsPanel, and a later switch back to the settings tab
+        /// shows _settingsPanel again.
         /// </summary>
         public void RefreshSettingsTabPanel()
         {
             if (TabPanel.Children.Count > 0 && CurrentTabButton == SettingsTab)
             {
                 TabPanel.Children.RemoveAt(0);
-                TabPanel.Children.Add(new SettingsPanel());
+                var settingsPanel = new SettingsPanel();
+                settingsPanel.SignOut += _settingsPanel_SignOut;
+                TabPanel.Children.Add(settingsPanel);
             }
         }
 
