@@ -42,7 +42,9 @@ namespace solrarel
 
     private void BroadcastProperties_Unloaded(object sender, RoutedEventArgs e)
     {
-      this.ownerWindow.Deactivated -= BroadcastProperties_Deactivated;
+      // Null when Loaded returned early in design mode.
+      if (this.ownerWindow != null)
+        this.ownerWindow.Deactivated -= BroadcastProperties_Deactivated;
     }
 
     private void BroadcastProperties_Deactivated(object sender, System.EventArgs e)

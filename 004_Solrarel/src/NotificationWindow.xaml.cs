@@ -55,9 +55,12 @@ namespace solrarel
 
         private void NotificationWindow_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            // The window is hidden but not closed. If auto-dismiss is on, the timer still closes
-            // it later. Otherwise this window stays open but invisible.
-            Visibility = Visibility.Hidden;
+            // With auto-dismiss on, the window is hidden and the timer closes it later; otherwise
+            // nothing else would close it, so it is closed here.
+            if (_autoDismiss)
+                Visibility = Visibility.Hidden;
+            else
+                Close();
             // Unsubscribing before invoking means the action runs at most once per window.
             MouseUp -= NotificationWindow_MouseUp;
             _action.Invoke();

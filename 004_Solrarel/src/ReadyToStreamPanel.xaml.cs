@@ -16,6 +16,12 @@ namespace solrarel
             UsernameTB.Text = SolrarelUser.User.Username;
 
             Loaded += ReadyToStreamPanel_Loaded;
+            Unloaded += ReadyToStreamPanel_Unloaded;
+        }
+
+        void ReadyToStreamPanel_Unloaded(object sender, RoutedEventArgs e)
+        {
+            BroadcastManager.Offline -= BroadcastManager_Offline;
         }
 
         void ReadyToStreamPanel_Loaded(object sender, RoutedEventArgs e)

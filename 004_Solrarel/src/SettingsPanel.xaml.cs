@@ -129,6 +129,7 @@ namespace solrarel
             if (isChecked)
             {
                 key.SetValue("solrarel.tv", appPath);
+                key.Dispose();
             }
             else
             {

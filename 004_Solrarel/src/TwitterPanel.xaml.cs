@@ -104,7 +104,7 @@ namespace solrarel
         private void TweetButton_Click(object sender, RoutedEventArgs e)
         {
             // Disables the button and shows "Sent" for 2 seconds. The tick stops its own timer, so
-            // it fires once.
+            // it fires once, and enables the button again only while the broadcast is online.
             TweetButton.IsEnabled = false;
             TweetSent.Visibility = Visibility.Visible;
             BroadcastManager.TweetNow();
@@ -112,7 +112,7 @@ namespace solrarel
             timer.Tick += (object s, EventArgs ea) =>
             {
                 DispatcherTimer thisTimer = s as DispatcherTimer;
-                this.TweetButton.IsEnabled = true;
+                this.TweetButton.IsEnabled = (BroadcastManager.Broadcast.State == "ONLINE");
                 this.TweetSent.Visibility = Visibility.Hidden;
                 thisTimer.Stop();
             };

@@ -87,7 +87,16 @@ namespace solrarel
             // hooks the shared event.
             Unloaded += ViewerControl_Unloaded;
             // The shared user object holds this handler, so Unloaded must remove it or the control
-            // stays alive.
+            // stays alive. It is added now if the control is loaded, else when it loads, so one
+            // already unloaded while the fetch was pending (the viewer left, the broadcast went
+            // offline) never hooks it.
+            Loaded += ViewerControl_Loaded;
+            if (IsLoaded)
+                SolrarelUser.User.FollowedUsersUpdated += UpdateFollowed;
+        }
+
+        private void ViewerControl_Loaded(object sender, RoutedEventArgs e)
+        {
             SolrarelUser.User.FollowedUsersUpdated += UpdateFollowed;
         }
 

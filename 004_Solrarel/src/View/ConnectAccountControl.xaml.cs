@@ -132,12 +132,14 @@ namespace solrarel.View
             }
             finally
             {
-                // Always restores the cursor and the button, even after a failure or cancellation.
-                Dispatcher.Invoke(() =>
-                {
-                    Mouse.OverrideCursor = null;
-                    ConnectButton.IsEnabled = true;
-                });
+                // Restores the cursor and the button, even after a failure. A cancelled action leaves
+                // them to the action that replaced it, or to Unloaded.
+                if (!token.IsCancellationRequested)
+                    Dispatcher.Invoke(() =>
+                    {
+                        Mouse.OverrideCursor = null;
+                        ConnectButton.IsEnabled = true;
+                    });
             }
         }
     }
