@@ -578,11 +578,11 @@ namespace Solrarel.Broadcasting
 							waitResult = WaitHandle.WaitAny(new WaitHandle[] { heartbeatQuitRE, wsEndedRE },
 								TimeSpan.FromSeconds(1));
 						}
-						// Index 0 is heartbeatQuitRE. Index 1, the socket ending, starts a new
-						// subscription.
+						// Index 0 is heartbeatQuitRE, our own stop, which ends the loop without
+						// Takeover. Index 1, the socket ending, starts a new subscription.
 						if (waitResult == 0)
 						{
-							break;
+							return;
 						}
 					}
 					finally
@@ -592,7 +592,7 @@ namespace Solrarel.Broadcasting
 						wss.Opened -= opened;
 					}
 				}
-				// Reached after the quit event as well as after the failure limit.
+				// Reached only after the failure limit.
 				NotifyTakeover();
 			}
 			catch (ThreadInterruptedException)
