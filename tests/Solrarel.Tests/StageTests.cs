@@ -188,6 +188,25 @@ namespace Solrarel.Tests
         }
 
         [Fact]
+        public void AStageSubscriptionTheServiceFallsSilentOnEndsByTimeout()
+        {
+            // The service sends a keep-alive every 10 s; a 3 s timeout runs out between them.
+            var ended = new BlockingCollection<RealtimeV5WsStageSubscriptionEndedReasons>();
+            using (var quiet = RealtimeApi.GetWebSocketSubscriptionForStageV5(() => SolrarelUser.Credential, () => new RealtimeV5StageSubscriptionVariables
+            {
+                ClientID = "quiet",
+                ClientType = RealtimeV5ClientType.LUCIO,
+                Username = ServiceStandIn.Username,
+            }, 3000))
+            {
+                quiet.Ended += (sender, e) => ended.Add(e.Reason);
+                quiet.Start();
+                Assert.True(ended.TryTake(out var reason, TimeSpan.FromSeconds(9)));
+                Assert.Equal(RealtimeV5WsStageSubscriptionEndedReasons.CancelledByTimeout, reason);
+            }
+        }
+
+        [Fact]
         public void CdnHeartbeatGivesUpAfterSixFailures()
         {
             var (stage, game, _) = GoLive("Heartbeat");

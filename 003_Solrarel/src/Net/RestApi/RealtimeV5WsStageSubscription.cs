@@ -361,7 +361,7 @@ namespace Solrarel.Net.RestApi {
                bool shouldRefresh = false;
 
                // Frames of one message build up from offset receivedBytes until EndOfMessage.
-               var result = await this.ws.ReceiveAsync(new ArraySegment<byte>(this.receiveBuffer, this.receivedBytes, this.receiveBuffer.Length - this.receivedBytes), cancellationToken);
+               var result = await this.ws.ReceiveAsync(new ArraySegment<byte>(this.receiveBuffer, this.receivedBytes, this.receiveBuffer.Length - this.receivedBytes), linkedTokenSource.Token);
                if (result.MessageType == WebSocketMessageType.Close) {
                   // A normal closure ends quietly as ClosedByClient. Any other close status is
                   // reported as ClosedByServer.
