@@ -130,6 +130,19 @@ namespace Solrarel.Tests
         }
 
         [Fact]
+        public void AMalformedConfigFileIsNotOverwrittenWithDefaults()
+        {
+            // A stored profile with the closing brace lost.
+            const string stored = "{\"Profiles\":{\"AllProfiles\":[{\"Name\":\"A\"}],\"NameOfActive\":\"A\"}";
+            File.WriteAllText(ConfigFile, stored);
+            using (var provider = new LucioConfigProvider())
+            {
+                Assert.Equal("Default", provider.Profiles.Active.Name);
+            }
+            Assert.Equal(stored, File.ReadAllText(ConfigFile));
+        }
+
+        [Fact]
         public void TheCommandLineConfigPicksTheActiveProfile()
         {
             File.WriteAllText(ConfigFile, "{\"Profiles\":{\"AllProfiles\":[{\"Name\":\"A\"},{\"Name\":\"B\",\"Net\":{\"Environment\":\"b\"}}],\"NameOfActive\":\"A\"}}");

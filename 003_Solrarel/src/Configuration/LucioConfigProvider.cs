@@ -9,7 +9,7 @@ using System.Linq;
 namespace Solrarel.Configuration {
     /// <summary>
     /// Holds the persistent state and the configuration profiles. It loads them in the constructor
-    /// and writes them back once on dispose or finalization.
+    /// and, unless config.json could not be read, writes them back once on dispose or finalization.
     /// </summary>
     public class LucioConfigProvider : ILucioConfigProvider, IDisposable {
         private const string DefaultTestingProfile = "Default";
@@ -20,6 +20,11 @@ namespace Solrarel.Configuration {
         private string fileName;
         private PersistentState persistentValue;
         private ConfigurationProfiles profilesValue;
+        /// <summary>
+        /// Set when config.json exists but could not be read; Save then leaves the file as it is,
+        /// so the stored profiles are not replaced by the defaults in use.
+        /// </summary>
+        private bool loadFailed;
 
         public PersistentState Persistent => persistentValue;
         public ConfigurationProfiles Profiles => profilesValue;
@@ -272,6 +277,7 @@ namespace Solrarel.Configuration {
                         }
                     }
                 } catch (Exception) {
+                    loadFailed = true;
                 }
             }
 
@@ -290,6 +296,9 @@ namespace Solrarel.Configuration {
         /// Saves the configuration
         /// </summary>
         public void Save() {
+            if (loadFailed) {
+                return;
+            }
             try {
                 LucioConfigData data = new LucioConfigData();
 
