@@ -188,6 +188,13 @@ namespace Solrarel.Tests
         }
 
         [Fact]
+        public void AV5ReplyWithoutItsEntryGivesNoPayload()
+        {
+            Assert.Null(RealtimeV5Helper.ParseV5ResponseDataPayload<RealtimeV5StopBroadcastPayload>(System.Text.Encoding.UTF8.GetBytes("{\"data\":{}}"), "stopBroadcast"));
+            Assert.Null(RealtimeV5Helper.ParseV5ResponseDataPayload<RealtimeV5StopBroadcastPayload>(System.Text.Encoding.UTF8.GetBytes("{\"data\":{\"stopBroadcast\":null}}"), "stopBroadcast"));
+        }
+
+        [Fact]
         public void AStageSubscriptionTheServiceFallsSilentOnEndsByTimeout()
         {
             // The service sends a keep-alive every 10 s; a 3 s timeout runs out between them.

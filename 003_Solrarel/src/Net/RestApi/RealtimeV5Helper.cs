@@ -26,7 +26,7 @@ namespace Solrarel.Net.RestApi
             }
             // Throws if "data" is missing, and returns null if the entry at dataPath is absent or
             // not an object.
-            return (body["data"][dataPath] as JObject).ToObject<T>();
+            return (body["data"][dataPath] as JObject)?.ToObject<T>();
         }
     }
 }
