@@ -25,6 +25,11 @@ namespace Solrarel.Configuration {
         /// so the stored profiles are not replaced by the defaults in use.
         /// </summary>
         private bool loadFailed;
+        /// <summary>
+        /// The active name as loaded, before the command line overrides it; Save writes it while
+        /// the override is still the active one.
+        /// </summary>
+        private string storedNameOfActive;
 
         public PersistentState Persistent => persistentValue;
         public ConfigurationProfiles Profiles => profilesValue;
@@ -285,6 +290,7 @@ namespace Solrarel.Configuration {
             TryUpgradeLucioJson();
 
             // Override active profile with app arg if set
+            storedNameOfActive = profilesValue.NameOfActive;
             if (!string.IsNullOrEmpty(AppArgs.Config)) {
                 // This runs last, so a name given on the command line beats both the file and the
                 // legacy import.
@@ -313,7 +319,7 @@ namespace Solrarel.Configuration {
                 // When Default is the only profile, data.Profiles stays unset. The active name is
                 // then not saved, and Default is active again after the next Load.
                 if (profilesWithoutOverrides.AllProfiles.Count() > 0) {
-                    profilesWithoutOverrides.NameOfActive = Profiles.NameOfActive;
+                    profilesWithoutOverrides.NameOfActive = !string.IsNullOrEmpty(AppArgs.Config) && Profiles.NameOfActive == AppArgs.Config ? storedNameOfActive : Profiles.NameOfActive;
                     data.Profiles = profilesWithoutOverrides;
                 }
 
