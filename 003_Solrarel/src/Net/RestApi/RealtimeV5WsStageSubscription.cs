@@ -197,7 +197,9 @@ namespace Solrarel.Net.RestApi {
 
             this.cancellationTokenSource?.Dispose();
             this.cancellationTokenSource = new CancellationTokenSource();
+            var cancellationToken = this.cancellationTokenSource.Token;
 
+            this.ws?.Dispose();
             this.ws = new ClientWebSocket();
             if (this.requestHeaders != null) {
                foreach (var header in this.requestHeaders) {
@@ -211,12 +213,12 @@ namespace Solrarel.Net.RestApi {
             // old socket.
             this.notifiedOpened = false;
 
-            this.ws.ConnectAsync(new Uri(this.url), this.cancellationTokenSource.Token)
+            this.ws.ConnectAsync(new Uri(this.url), cancellationToken)
             .ContinueWith((Task wsConnectTask) => {
                // A failed or cancelled connect goes to Ended as Unexpected and is never retried
                // here.
                if (wsConnectTask.GetIsCompletedSuccessfully()) {
-                  _ = InitializeConnectionAsync(this.cancellationTokenSource.Token);
+                  _ = InitializeConnectionAsync(cancellationToken);
                } else {
                   Log.Exception(wsConnectTask.Exception);
                   NotifyEnded(RealtimeV5WsStageSubscriptionEndedReasons.Unexpected, wsConnectTask.Exception);
