@@ -6,9 +6,9 @@ namespace Solrarel.Interop
     {
         public static bool TryParse(string value, out WebRtcLogSeverity? result)
         {
-            // Case is ignored; null or unrecognized text falls through to the "warn" check, then
-            // to null.
-            if (Enum.TryParse(value, ignoreCase: true, out WebRtcLogSeverity parsed))
+            // Case is ignored; null or unrecognized text, a number outside the levels, or several
+            // names joined by commas fall through to the "warn" check, then to null.
+            if (Enum.TryParse(value, ignoreCase: true, out WebRtcLogSeverity parsed) && Enum.IsDefined(typeof(WebRtcLogSeverity), parsed) && value.IndexOf(',') < 0)
             {
                 result = parsed;
             }
