@@ -233,11 +233,11 @@ namespace Solrarel.Net
             {
                 // expecting application/json
                 // ensure that is the case, we know how to parse that format
-                if (content.Headers.ContentType.MediaType.IndexOf(
-                    "application/json", StringComparison.OrdinalIgnoreCase) < 0)
+                if ((content.Headers.ContentType?.MediaType?.IndexOf(
+                    "application/json", StringComparison.OrdinalIgnoreCase) ?? -1) < 0)
                 {
                     throw new ProtocolViolationException("Expected Content-Type application/json. "
-                        + "Received " + content.Headers.ContentType.MediaType);
+                        + "Received " + content.Headers.ContentType?.MediaType);
                 }
 
                 // The body is decoded as UTF-8 whatever charset the Content-Type names.
