@@ -1,12 +1,11 @@
 namespace Solrarel.Testing
 {
     /// <summary>
-    /// Stores the literal text "T" as the type, not the name of the type argument, so all typed
-    /// arguments report the same type string.
+    /// Stores the name of the type argument as the type.
     /// </summary>
     public class MethodArgument<T> : MethodArgument
     {
-        public MethodArgument(string name, object value) : base(name, "T", value)
+        public MethodArgument(string name, object value) : base(name, typeof(T).Name, value)
         {
         }
     }
