@@ -40,19 +40,23 @@ namespace Solrarel.Runtime
         {
             if (!disposedValue)
             {
+                disposedValue = true;
+                // Closing the handle does not end a pending wait; setting it does, and the
+                // listener then sees disposedValue and stops.
+                this.waitHandle.Set();
                 this.waitHandle.Close();
                 this.waitHandle = null;
-                disposedValue = true;
             }
         }
 
         private void EventThread()
         {
-            // Closing the handle in Dispose makes WaitOne throw ObjectDisposedException, which
-            // ends this loop.
+            // Dispose sets the handle and then closes it: a pending wait returns and the loop ends
+            // on disposedValue; a wait begun after the close throws ObjectDisposedException.
+            var waitHandle = this.waitHandle;
             try
             {
-                while (this.waitHandle.WaitOne())
+                while (waitHandle.WaitOne() && !disposedValue)
                 {
                     // Handlers run on the background thread, not the UI thread.
                     AppStarted?.Invoke(this, new EventArgs());
