@@ -113,10 +113,11 @@ namespace Solrarel.Diagnostics
                 }
 
                 Interop.BroadcastLib.BroadcastRotateLogFile(uploadFileName);
-                UploadAsync(false);
+                UploadAsync(false).ContinueWith(t => Log.Exception(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Exception(ex);
             }
         }
 
