@@ -324,7 +324,10 @@ namespace Solrarel.Interop
 		/// <param name="application">See WebRtcOpusApplication</param>
 		public void WebRtcPeerConnectionForceOpus(IntPtr peerConnection, UInt32 channels, UInt32 bps, WebRtcOpusApplication application)
 		{
-			_WebrtcPeerConnectionForceOpus(peerConnection, channels, bps, application);
+			if (!_WebrtcPeerConnectionForceOpus(peerConnection, channels, bps, application))
+			{
+				throw new ExternalException("Failed to force Opus parameters.");
+			}
 		}
 
 		/// <summary>
