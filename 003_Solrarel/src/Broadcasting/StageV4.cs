@@ -113,6 +113,8 @@ namespace Solrarel.Broadcasting {
                 );
 
                 // Update local state
+                // Keeps a newer cursor that a heartbeat stored in the meantime.
+                modifiedState.Cursor = state.Cursor;
                 state = modifiedState;
             }
         }
@@ -245,6 +247,8 @@ namespace Solrarel.Broadcasting {
             );
 
             // Update state (no exception thrown)
+            // Keeps a newer cursor that a heartbeat stored in the meantime.
+            modifiedState.Cursor = state.Cursor;
             state = modifiedState;
         }
 
@@ -284,6 +288,8 @@ namespace Solrarel.Broadcasting {
             );
 
             // Update state (no exception thrown)
+            // Keeps a newer cursor that a heartbeat stored in the meantime.
+            modifiedState.Cursor = state.Cursor;
             state = modifiedState;
         }
 
