@@ -80,7 +80,9 @@ namespace Solrarel.Runtime
                 {
                     // Only the first processor is used; on multi-socket machines the others are
                     // ignored, and with no rows the result is null.
-                    foreach (var queryObject in wmiObject.Get())
+                    using (var results = wmiObject.Get())
+                    foreach (var queryObject in results)
+                    using (queryObject)
                     {
                         SysCpuInfoDetails cpuInfo = new SysCpuInfoDetails
                         {
@@ -112,7 +114,9 @@ namespace Solrarel.Runtime
                 using (var searcher = new ManagementObjectSearcher("SELECT Caption, Version FROM Win32_OperatingSystem"))
                 {
                     // Only the first row is read; null is returned when the query yields nothing.
-                    foreach (var queryObject in searcher.Get())
+                    using (var results = searcher.Get())
+                    foreach (var queryObject in results)
+                    using (queryObject)
                     {
                         return new SysOSDetails
                         {
@@ -138,7 +142,9 @@ namespace Solrarel.Runtime
                 // Query WMI for physical memory information.
                 using (var searcher = new ManagementObjectSearcher("SELECT Capacity, Speed, DataWidth FROM Win32_PhysicalMemory"))
                 {
-                    foreach (var mem in searcher.Get())
+                    using (var results = searcher.Get())
+                    foreach (var mem in results)
+                    using (mem)
                     {
                         var details = new SysMemoryDetails();
 
@@ -175,7 +181,9 @@ namespace Solrarel.Runtime
                 var gpus = new List<SysGpuInfoDetails>();
                 using (var searcher = new ManagementObjectSearcher("SELECT Description, AdapterRam, DriverVersion FROM Win32_VideoController"))
                 {
-                    foreach (var video in searcher.Get())
+                    using (var results = searcher.Get())
+                    foreach (var video in results)
+                    using (video)
                     {
                         var gpuDetails = new SysGpuInfoDetails();
 
