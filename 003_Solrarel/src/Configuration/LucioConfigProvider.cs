@@ -9,7 +9,7 @@ using System.Linq;
 namespace Solrarel.Configuration {
     /// <summary>
     /// Holds the persistent state and the configuration profiles. It loads them in the constructor
-    /// and writes them back once on dispose or finalization.
+    /// and, unless config.json could not be read, writes them back once on dispose or finalization.
     /// </summary>
     public class LucioConfigProvider : ILucioConfigProvider, IDisposable {
         private const string DefaultTestingProfile = "Default";
@@ -20,6 +20,16 @@ namespace Solrarel.Configuration {
         private string fileName;
         private PersistentState persistentValue;
         private ConfigurationProfiles profilesValue;
+        /// <summary>
+        /// Set when config.json exists but could not be read; Save then leaves the file as it is,
+        /// so the stored profiles are not replaced by the defaults in use.
+        /// </summary>
+        private bool loadFailed;
+        /// <summary>
+        /// The active name as loaded, before the command line overrides it; Save writes it while
+        /// the override is still the active one.
+        /// </summary>
+        private string storedNameOfActive;
 
         public PersistentState Persistent => persistentValue;
         public ConfigurationProfiles Profiles => profilesValue;
@@ -272,6 +282,7 @@ namespace Solrarel.Configuration {
                         }
                     }
                 } catch (Exception) {
+                    loadFailed = true;
                 }
             }
 
@@ -279,6 +290,7 @@ namespace Solrarel.Configuration {
             TryUpgradeLucioJson();
 
             // Override active profile with app arg if set
+            storedNameOfActive = profilesValue.NameOfActive;
             if (!string.IsNullOrEmpty(AppArgs.Config)) {
                 // This runs last, so a name given on the command line beats both the file and the
                 // legacy import.
@@ -290,6 +302,9 @@ namespace Solrarel.Configuration {
         /// Saves the configuration
         /// </summary>
         public void Save() {
+            if (loadFailed) {
+                return;
+            }
             try {
                 LucioConfigData data = new LucioConfigData();
 
@@ -304,7 +319,7 @@ namespace Solrarel.Configuration {
                 // When Default is the only profile, data.Profiles stays unset. The active name is
                 // then not saved, and Default is active again after the next Load.
                 if (profilesWithoutOverrides.AllProfiles.Count() > 0) {
-                    profilesWithoutOverrides.NameOfActive = Profiles.NameOfActive;
+                    profilesWithoutOverrides.NameOfActive = !string.IsNullOrEmpty(AppArgs.Config) && Profiles.NameOfActive == AppArgs.Config ? storedNameOfActive : Profiles.NameOfActive;
                     data.Profiles = profilesWithoutOverrides;
                 }
 
