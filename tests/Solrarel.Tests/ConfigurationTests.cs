@@ -130,16 +130,17 @@ namespace Solrarel.Tests
         }
 
         [Fact]
-        public void AMalformedConfigFileIsNotOverwrittenWithDefaults()
+        public void AMalformedConfigFileIsKeptAsideWhenTheDefaultsAreSaved()
         {
             // A stored profile with the closing brace lost.
             const string stored = "{\"Profiles\":{\"AllProfiles\":[{\"Name\":\"A\"}],\"NameOfActive\":\"A\"}";
             File.WriteAllText(ConfigFile, stored);
+            File.Delete(ConfigFile + ".unreadable");
             using (var provider = new LucioConfigProvider())
             {
                 Assert.Equal("Default", provider.Profiles.Active.Name);
             }
-            Assert.Equal(stored, File.ReadAllText(ConfigFile));
+            Assert.Equal(stored, File.ReadAllText(ConfigFile + ".unreadable"));
         }
 
         [Fact]

@@ -9,7 +9,7 @@ using System.Linq;
 namespace Solrarel.Configuration {
     /// <summary>
     /// Holds the persistent state and the configuration profiles. It loads them in the constructor
-    /// and, unless config.json could not be read, writes them back once on dispose or finalization.
+    /// and writes them back once on dispose or finalization.
     /// </summary>
     public class LucioConfigProvider : ILucioConfigProvider, IDisposable {
         private const string DefaultTestingProfile = "Default";
@@ -20,11 +20,6 @@ namespace Solrarel.Configuration {
         private string fileName;
         private PersistentState persistentValue;
         private ConfigurationProfiles profilesValue;
-        /// <summary>
-        /// Set when config.json exists but could not be read; Save then leaves the file as it is,
-        /// so the stored profiles are not replaced by the defaults in use.
-        /// </summary>
-        private bool loadFailed;
         /// <summary>
         /// The active name as loaded, before the command line overrides it; Save writes it while
         /// the override is still the active one.
@@ -282,7 +277,12 @@ namespace Solrarel.Configuration {
                         }
                     }
                 } catch (Exception) {
-                    loadFailed = true;
+                    // The unreadable file is kept beside it, so the save of the defaults in use
+                    // does not lose the profiles it held.
+                    try {
+                        File.Copy(fileName, fileName + ".unreadable", true);
+                    } catch (Exception) {
+                    }
                 }
             }
 
@@ -302,9 +302,6 @@ namespace Solrarel.Configuration {
         /// Saves the configuration
         /// </summary>
         public void Save() {
-            if (loadFailed) {
-                return;
-            }
             try {
                 LucioConfigData data = new LucioConfigData();
 
