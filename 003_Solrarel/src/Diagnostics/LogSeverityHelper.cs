@@ -6,9 +6,9 @@ namespace Solrarel.Diagnostics
     {
         public static bool TryParse(string value, out LogSeverity? result)
         {
-            // Matching ignores case; null or unrecognized text leaves result null and returns
-            // false.
-            if (Enum.TryParse(value, ignoreCase: true, out LogSeverity parsed))
+            // Matching ignores case; null or unrecognized text, a number outside the levels, or
+            // several names joined by commas leave result null and return false.
+            if (Enum.TryParse(value, ignoreCase: true, out LogSeverity parsed) && Enum.IsDefined(typeof(LogSeverity), parsed) && value.IndexOf(',') < 0)
             {
                 result = parsed;
             }
