@@ -27,10 +27,6 @@ namespace solrarel
     /// </summary>
     public partial class App : IUIApp
     {
-        /// <summary>
-        /// Example: 0x6400000 = 104,857,600 bytes, which is 100 MB, the figure passed to RuntimeLog
-        /// as the maximum log file size.
-        /// </summary>
         private const string kApplication = "Lucio";
 
         // Source code is written to look for this argument on the command line; if present, we are executing
@@ -39,8 +35,7 @@ namespace solrarel
         public const string kSelfUpdateArg = "self-update";
 
         /// <summary>
-        /// One-line reason: shown so the caller knows this timeout belongs to WebClientWithTimeout,
-        /// not to the pings below.
+        /// The timeout for a WebClientWithTimeout; the pings below have their own.
         /// </summary>
         private static readonly TimeSpan kCheckInternetTimeout = TimeSpan.FromSeconds(5);
 
@@ -200,8 +195,7 @@ namespace solrarel
 
             _components = new Container();
 
-            var ri = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/solrarel-ui;component/Resources/solrarel.ico"));
-            Stream iconStream = ri.Stream;
+            Stream iconStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/solrarel-ui;component/Resources/solrarel.ico")).Stream;
             _icon = new NotifyIcon(_components);
             _icon.Icon = new Icon(iconStream);
             _icon.Visible = true;

@@ -152,8 +152,7 @@ namespace Solrarel
         {
             // Reads the entry assembly's product version; App.Version reads the same value, so the
             // two agree.
-            FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(Assembly.GetEntryAssembly().Location);
-            return fvi.ProductVersion;
+            return FileVersionInfo.GetVersionInfo(Assembly.GetEntryAssembly().Location).ProductVersion;
         }
     }
 }
