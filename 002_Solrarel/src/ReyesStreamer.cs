@@ -15,13 +15,12 @@ namespace solrarel
     /// 
     /// Dependencies: 
     ///     ReyesShepardClient (backwards compatible w/ reyes; stream/transmission management)
+    ///
+    /// Runs the game and webcam WebRTC streams: offers, stage stream creation, SDP answers, ICE
+    /// trickle and per-stream heartbeats. Failures are reported through the events below.
     /// </summary>
     internal class ReyesStreamer : IDisposable
     {
-        /// <summary>
-        /// Runs the game and webcam WebRTC streams: offers, stage stream creation, SDP answers, ICE
-        /// trickle and per-stream heartbeats. Failures are reported through the events below.
-        /// </summary>
         public delegate void StreamingEventHandler();
         /// <summary>
         /// CDN has received data.
@@ -178,11 +177,11 @@ namespace solrarel
                 // they govern what this side sends.
                 var gameAnswerSdp = new SDP(gameStreamDetails.SdpAnswer);
                 setVideoBitrate(gameAnswerSdp, gameBitrateConfig);
-                string gameAnswerSDP = gameAnswerSdp.ToString();
+                string gameAnswer = gameAnswerSdp.ToString();
 
                 var webcamAnswerSdp = new SDP(webcamStreamDetails.SdpAnswer);
                 setVideoBitrate(webcamAnswerSdp, webcamBitrateConfig);
-                string webcamAnswerSDP = webcamAnswerSdp.ToString();
+                string webcamAnswer = webcamAnswerSdp.ToString();
 
                 // Game audio is stereo with general audio tuning. Webcam audio is mono speech
                 // unless voice processing is turned off in the settings.
@@ -199,12 +198,12 @@ namespace solrarel
                     await _peerConnectionGame.SetLocalDescriptionAsync(_gameOffer);
                     _peerConnectionGame.EnableSpeechProcessing(gameApplication == WebRtcOpusApplication.Speech);
                     _peerConnectionGame.ForceOpusParameters(gameAudioChannels, gameAudioBitrateBps, gameApplication);
-                    await _peerConnectionGame.SetRemoteDescriptionAsync("answer", gameAnswerSDP);
+                    await _peerConnectionGame.SetRemoteDescriptionAsync("answer", gameAnswer);
 
                     await _peerConnectionWebcam.SetLocalDescriptionAsync(_webcamOffer);
                     _peerConnectionWebcam.EnableSpeechProcessing(webcamApplication == WebRtcOpusApplication.Speech);
                     _peerConnectionWebcam.ForceOpusParameters(webcamAudioChannels, webcamAudioBitrateBps, webcamApplication);
-                    await _peerConnectionWebcam.SetRemoteDescriptionAsync("answer", webcamAnswerSDP);
+                    await _peerConnectionWebcam.SetRemoteDescriptionAsync("answer", webcamAnswer);
                 }
                 catch (Exception ex)
                 {
@@ -223,8 +222,8 @@ namespace solrarel
                     gameIceCandidates.Add(new RtCdnIceCandidate
                     {
                         Candidate = candidate.sdp,
-                        SpdMid = candidate.sdpMid,
-                        SpdMLineIndex = candidate.sdpMLineIndex
+                        SdpMid = candidate.sdpMid,
+                        SdpMLineIndex = candidate.sdpMLineIndex
                     });
                 }
 
@@ -235,8 +234,8 @@ namespace solrarel
                     webcamIceCandidates.Add(new RtCdnIceCandidate
                     {
                         Candidate = candidate.sdp,
-                        SpdMid = candidate.sdpMid,
-                        SpdMLineIndex = candidate.sdpMLineIndex
+                        SdpMid = candidate.sdpMid,
+                        SdpMLineIndex = candidate.sdpMLineIndex
                     });
                 }
 
@@ -289,8 +288,7 @@ namespace solrarel
             bitrateDict["x-google-max-bitrate"] = maxKbps.ToString();
             bitrateDict["x-google-min-bitrate"] = minKbps.ToString();
             bitrateDict["x-google-start-bitrate"] = nextKbps.ToString();
-            var codec = SDP.Codec.H264;
-            sdp.UpdateFormatParameters(codec, bitrateDict);
+            sdp.UpdateFormatParameters(SDP.Codec.H264, bitrateDict);
         }
 
         /// <summary>

@@ -225,7 +225,7 @@ namespace Solrarel.Tests
             shepard.ConnectionQualityEvent += (sender, e) => qualities.Add(e);
             shepard.StreamFailure += () => failed.Set();
 
-            Assert.NotNull(shepard.TrickleIceCandidates(new[] { new RtCdnIceCandidate { Candidate = "candidate:1 1 udp 2122260223 192.0.2.1 50000 typ host", SpdMid = "0", SpdMLineIndex = 0 } }).Result);
+            Assert.NotNull(shepard.TrickleIceCandidates(new[] { new RtCdnIceCandidate { Candidate = "candidate:1 1 udp 2122260223 192.0.2.1 50000 typ host", SdpMid = "0", SdpMLineIndex = 0 } }).Result);
             shepard.StartHeartbeat();
             Assert.True(qualities.TryTake(out var quality, TimeSpan.FromSeconds(10)));
             Assert.Equal(stream.ID, quality.StreamID);

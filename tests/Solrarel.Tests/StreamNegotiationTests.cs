@@ -88,8 +88,8 @@ namespace Solrarel.Tests
                     await connections[i].SetRemoteDescriptionAsync("answer", answer.ToString());
                     connections[i].UpdateVideoBitrate(new WebRtcPeerConnection.VariableBitrateConfig { minBps = 500000, maxBps = 4000000, nextTargetBps = 2500000 });
 
-                    RtCdnIceCandidate[] candidates = (await connections[i].iceCandidatesTask).Select(c => new RtCdnIceCandidate { Candidate = c.sdp, SpdMid = c.sdpMid, SpdMLineIndex = c.sdpMLineIndex }).ToArray();
-                    Assert.Equal(new[] { "0", "1" }, candidates.Select(c => c.SpdMid));
+                    RtCdnIceCandidate[] candidates = (await connections[i].iceCandidatesTask).Select(c => new RtCdnIceCandidate { Candidate = c.sdp, SdpMid = c.sdpMid, SdpMLineIndex = c.sdpMLineIndex }).ToArray();
+                    Assert.Equal(new[] { "0", "1" }, candidates.Select(c => c.SdpMid));
 
                     var shepard = new ReyesShepardClient(i == 0 ? "game" : "webcam");
                     shepard.Initialize(stream.ID, stream.Url);

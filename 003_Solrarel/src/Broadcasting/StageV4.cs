@@ -109,7 +109,7 @@ namespace Solrarel.Broadcasting {
                     modifiedState,
                     accessToken: solrarel.SolrarelUser.AccessToken,
                     credential: solrarel.SolrarelUser.Credential,
-                    shouldMarkPrimaryOnTimeout: 3
+                    noRetries: 3
                 );
 
                 // Update local state
@@ -166,7 +166,7 @@ namespace Solrarel.Broadcasting {
                 details: stateForRequest,
                 accessToken: solrarel.SolrarelUser.AccessToken,
                 credential: solrarel.SolrarelUser.Credential,
-                shouldMarkPrimaryOnTimeout: 2
+                noRetries: 2
             );
             // Throws only when neither the service nor the local state has an ID.
             if (string.IsNullOrEmpty(details.Payload?.BroadcastID) && string.IsNullOrEmpty(retainedBroadcastID)) {
@@ -233,7 +233,7 @@ namespace Solrarel.Broadcasting {
             modifiedState.SetAudioEnabledOnFeed(gameFeedID, true);
             modifiedState.SetVideoEnabledOnFeed(gameFeedID, true);
 
-            // Always update primary feed (shouldMarkPrimaryOnTimeout: true) because 
+            // Always update primary feed because
             // this is an existing feed that we want to update to primary
             modifiedState.MarkFeedAsPrimaryV4(gameFeedID);
 
@@ -243,7 +243,7 @@ namespace Solrarel.Broadcasting {
                 details: modifiedState,
                 accessToken: solrarel.SolrarelUser.AccessToken,
                 credential: solrarel.SolrarelUser.Credential,
-                shouldMarkPrimaryOnTimeout: 1
+                noRetries: 1
             );
 
             // Update state (no exception thrown)
@@ -284,7 +284,7 @@ namespace Solrarel.Broadcasting {
                 details: modifiedState,
                 accessToken: solrarel.SolrarelUser.AccessToken,
                 credential: solrarel.SolrarelUser.Credential,
-                shouldMarkPrimaryOnTimeout: 1
+                noRetries: 1
             );
 
             // Update state (no exception thrown)
@@ -311,7 +311,7 @@ namespace Solrarel.Broadcasting {
             modifiedState.SetAudioEnabledOnFeed(gameFeedID, false);
             modifiedState.SetVideoEnabledOnFeed(gameFeedID, false);
 
-            // Always update primary feed (shouldMarkPrimaryOnTimeout: true) because 
+            // Always update primary feed because
             // this is an existing feed that we want to update to primary
             modifiedState.MarkFeedAsPrimaryV4(cameraFeedID);
 
@@ -321,7 +321,7 @@ namespace Solrarel.Broadcasting {
                 details: modifiedState,
                 accessToken: solrarel.SolrarelUser.AccessToken,
                 credential: solrarel.SolrarelUser.Credential,
-                shouldMarkPrimaryOnTimeout: 1
+                noRetries: 1
             );
         }
 
@@ -381,7 +381,7 @@ namespace Solrarel.Broadcasting {
                     details: modifiedState,
                     accessToken: solrarel.SolrarelUser.AccessToken,
                     credential: solrarel.SolrarelUser.Credential,
-                    shouldMarkPrimaryOnTimeout: 1
+                    noRetries: 1
                 );
 
                 // Only the cursor and title are taken from the reply, and the rest of the local

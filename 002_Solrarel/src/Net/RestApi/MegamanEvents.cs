@@ -3,13 +3,13 @@ namespace Solrarel.Net.RestApi
 using System.ComponentModel;
 using Newtonsoft.Json;
 
-#region MegamenWebRtcStatsEventPayload
+#region MegamanWebRtcStatsEventPayload
 
 /// <summary>
 /// WebRTC stats payload with a version and two stats blocks. None of its members are Required, so
 /// null members are written out as null.
 /// </summary>
-public class MegamenWebRtcStatsEventPayload : INotifyPropertyChanged
+public class MegamanWebRtcStatsEventPayload : INotifyPropertyChanged
 {
     #region INotifyPropertyChanged implementation
 
@@ -87,9 +87,9 @@ public class MegamenWebRtcStatsEventPayload : INotifyPropertyChanged
 /// The event type is fixed to "webrtc_stats"; only source, environment and data vary. Every
 /// envelope member is Required.Always, so source and environment must be non-null when serialized.
 /// </summary>
-public class MegamanWebRtcStatsEvent : MegamanEventBase<MegamenWebRtcStatsEventPayload>
+public class MegamanWebRtcStatsEvent : MegamanEventBase<MegamanWebRtcStatsEventPayload>
 {
-    public MegamanWebRtcStatsEvent(string source, string environment, MegamenWebRtcStatsEventPayload data) : base("webrtc_stats", source, environment, data)
+    public MegamanWebRtcStatsEvent(string source, string environment, MegamanWebRtcStatsEventPayload data) : base("webrtc_stats", source, environment, data)
     {
     }
 }

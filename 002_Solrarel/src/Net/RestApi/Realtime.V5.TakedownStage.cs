@@ -12,7 +12,7 @@ using Newtonsoft.Json.Linq;
 /// Serialized as {"username": ...}. No NullValueHandling is set, so a null Username is written out
 /// as null.
 /// </summary>
-public class RealtimeVTakedownStageVariables : INotifyPropertyChanged
+public class RealtimeV5TakedownStageVariables : INotifyPropertyChanged
 {
     #region INotifyPropertyChanged implementation
 

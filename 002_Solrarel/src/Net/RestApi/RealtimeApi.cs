@@ -92,9 +92,9 @@ namespace Solrarel.Net.RestApi
             RealtimeV4StageDetails details,
             string accessToken,
             string credential,
-            int shouldMarkPrimaryOnTimeout)
+            int noRetries)
         {
-            return await CheckInstAsync(async () => await client.UpdateStageV4Async(username, details, accessToken, credential, shouldMarkPrimaryOnTimeout));
+            return await CheckInstAsync(async () => await client.UpdateStageV4Async(username, details, accessToken, credential, noRetries));
         }
 
         public static async Task<string> GetGraphQLSchemaAsync(
@@ -199,13 +199,11 @@ namespace Solrarel.Net.RestApi
             Func<RealtimeV5StageSubscriptionVariables> fnGetSubscriptionVariables,
             int timeoutMilliseconds)
         {
-            var ws = CheckInst(() => client.GetSubscriptionToStageUpdatesV5(
+            return CheckInst(() => client.GetSubscriptionToStageUpdatesV5(
                     fnGetCredentials,
                     fnGetSubscriptionVariables,
                     timeoutMilliseconds
                 ));
-
-            return ws;
         }
     }
 }

@@ -14,7 +14,7 @@ namespace Solrarel.Net.RestApi
         /// Evaluated once per closed type; if T has no Unknown member, the first use fails with a
         /// TypeInitializationException.
         /// </summary>
-        private static readonly T uValue = (T)Enum.Parse(typeof(T), "Unknown");
+        private static readonly T unknownValue = (T)Enum.Parse(typeof(T), "Unknown");
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
@@ -27,14 +27,14 @@ namespace Solrarel.Net.RestApi
             }
             else
             {
-                return uValue;
+                return unknownValue;
             }
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
             T val = (T)value;
-            if (Object.Equals(val, uValue))
+            if (Object.Equals(val, unknownValue))
             {
                 // Unknown is written as null, which ReadJson maps back to Unknown.
                 writer.WriteNull();
@@ -60,30 +60,30 @@ namespace Solrarel.Net.RestApi
     {
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            var timeline = JObject.Load(reader);
-            switch (timeline.Value<string>("__typename"))
+            var jobject = JObject.Load(reader);
+            switch (jobject.Value<string>("__typename"))
             {
                 case "CdnError":
                     {
                         // Re-serialising to a string and deserialising with default settings
                         // ignores the caller's serializer settings and converters.
-                        return JsonConvert.DeserializeObject<RealtimeV5CdnError>(timeline.ToString());
+                        return JsonConvert.DeserializeObject<RealtimeV5CdnError>(jobject.ToString());
                     }
                 case "ClientContentionError":
                     {
-                        return JsonConvert.DeserializeObject<RealtimeV5ClientContentionError>(timeline.ToString());
+                        return JsonConvert.DeserializeObject<RealtimeV5ClientContentionError>(jobject.ToString());
                     }
                 case "GeoRestrictionError":
                     {
-                        return JsonConvert.DeserializeObject<RealtimeV5GeoRestrictionError>(timeline.ToString());
+                        return JsonConvert.DeserializeObject<RealtimeV5GeoRestrictionError>(jobject.ToString());
                     }
                 case "OutOfCapacityError":
                     {
-                        return JsonConvert.DeserializeObject<RealtimeV5OutOfCapacityError>(timeline.ToString());
+                        return JsonConvert.DeserializeObject<RealtimeV5OutOfCapacityError>(jobject.ToString());
                     }
                 default:
                     {
-                        return JsonConvert.DeserializeObject<RealtimeV5UnknownError>(timeline.ToString());
+                        return JsonConvert.DeserializeObject<RealtimeV5UnknownError>(jobject.ToString());
                     }
             }
         }
@@ -114,47 +114,47 @@ namespace Solrarel.Net.RestApi
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             // A non-string token fails this cast, and a null value makes JObject.Parse throw.
-            var v = (string)reader.Value;
-            var timeline = JObject.Parse(v);
-            switch (timeline.Value<string>("__typename"))
+            var json = (string)reader.Value;
+            var jobject = JObject.Parse(json);
+            switch (jobject.Value<string>("__typename"))
             {
                 case "AddFeedPayload":
                     {
-                        return JsonConvert.DeserializeObject<RealtimeV5AddFeedPayload>(v);
+                        return JsonConvert.DeserializeObject<RealtimeV5AddFeedPayload>(json);
                     }
                 case "SetLiveHostingFeedPayload":
                     {
-                        return JsonConvert.DeserializeObject<RealtimeV5SetLiveHostingFeedPayload>(v);
+                        return JsonConvert.DeserializeObject<RealtimeV5SetLiveHostingFeedPayload>(json);
                     }
                 case "UpdateFeedPayload":
                     {
-                        return JsonConvert.DeserializeObject<RealtimeV5UpdateFeedPayload>(v);
+                        return JsonConvert.DeserializeObject<RealtimeV5UpdateFeedPayload>(json);
                     }
                 case "RemoveFeedPayload":
                     {
-                        return JsonConvert.DeserializeObject<RealtimeV5RemoveFeedPayload>(v);
+                        return JsonConvert.DeserializeObject<RealtimeV5RemoveFeedPayload>(json);
                     }
                 case "ChangeStageTitlePayload":
                     {
-                        return JsonConvert.DeserializeObject<RealtimeV5ChangeStageTitlePayload>(v);
+                        return JsonConvert.DeserializeObject<RealtimeV5ChangeStageTitlePayload>(json);
                     }
                 case "StartBroadcastPayload":
                     {
-                        return JsonConvert.DeserializeObject<RealtimeV5StartBroadcastPayload>(v);
+                        return JsonConvert.DeserializeObject<RealtimeV5StartBroadcastPayload>(json);
                     }
                 case "StopBroadcastPayload":
                     {
-                        return JsonConvert.DeserializeObject<RealtimeV5StopBroadcastPayload>(v);
+                        return JsonConvert.DeserializeObject<RealtimeV5StopBroadcastPayload>(json);
                     }
                 case "StageSubscriptionPayload":
                     {
-                        return JsonConvert.DeserializeObject<RealtimeV5StageSubscriptionPayload>(v);
+                        return JsonConvert.DeserializeObject<RealtimeV5StageSubscriptionPayload>(json);
                     }
                 default:
                     {
                         // Unrecognised payload types fall back to RealtimeV5UnknownErrorPayload
                         // instead of failing.
-                        return JsonConvert.DeserializeObject<RealtimeV5UnknownErrorPayload>(v);
+                        return JsonConvert.DeserializeObject<RealtimeV5UnknownErrorPayload>(json);
                     }
             }
         }

@@ -14,26 +14,26 @@ namespace Solrarel.Net.RestApi
         {
             // The token must be a string whose text is a JSON object; JObject.Parse throws on
             // anything else.
-            var phrase = (string)reader.Value;
-            var jobject = JObject.Parse(phrase);
+            var json = (string)reader.Value;
+            var jobject = JObject.Parse(json);
             switch (jobject.Value<string>("__typename"))
             {
                 case RealtimeV5LiveHosting.TypeNameValue:
-                    return JsonConvert.DeserializeObject<RealtimeV5LiveHosting>(phrase);
+                    return JsonConvert.DeserializeObject<RealtimeV5LiveHosting>(json);
                 case RealtimeV5LiveHostable.TypeNameValue:
-                    return JsonConvert.DeserializeObject<RealtimeV5LiveHostable>(phrase);
+                    return JsonConvert.DeserializeObject<RealtimeV5LiveHostable>(json);
                 case "CdnError":
-                    return JsonConvert.DeserializeObject<RealtimeV5CdnError>(phrase);
+                    return JsonConvert.DeserializeObject<RealtimeV5CdnError>(json);
                 case "ClientContentionError":
-                    return JsonConvert.DeserializeObject<RealtimeV5ClientContentionError>(phrase);
+                    return JsonConvert.DeserializeObject<RealtimeV5ClientContentionError>(json);
                 case "GeoRestrictionError":
-                    return JsonConvert.DeserializeObject<RealtimeV5GeoRestrictionError>(phrase);
+                    return JsonConvert.DeserializeObject<RealtimeV5GeoRestrictionError>(json);
                 case "OutOfCapacityError":
-                    return JsonConvert.DeserializeObject<RealtimeV5OutOfCapacityError>(phrase);
+                    return JsonConvert.DeserializeObject<RealtimeV5OutOfCapacityError>(json);
                 default:
                     // Any unrecognised or absent "__typename" yields RealtimeV5UnknownError rather
                     // than failing.
-                    return JsonConvert.DeserializeObject<RealtimeV5UnknownError>(phrase);
+                    return JsonConvert.DeserializeObject<RealtimeV5UnknownError>(json);
             }
         }
 

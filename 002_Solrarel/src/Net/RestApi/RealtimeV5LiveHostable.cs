@@ -8,10 +8,6 @@ namespace Solrarel.Net.RestApi
     /// </summary>
     public class RealtimeV5LiveHostable : IRealtimeV5LiveHost, INotifyPropertyChanged, System.ICloneable
     {
-        /// <summary>
-        /// Copies hold only Address. The new instance starts with no PropertyChanged subscribers,
-        /// because handlers are never carried over by Clone.
-        /// </summary>
         public const string TypeNameValue = "LiveHostable";
 
         private string addressValue;
@@ -45,6 +41,10 @@ namespace Solrarel.Net.RestApi
             return Clone();
         }
 
+        /// <summary>
+        /// Copies hold only Address. The new instance starts with no PropertyChanged subscribers,
+        /// because handlers are never carried over by Clone.
+        /// </summary>
         public RealtimeV5LiveHostable Clone()
         {
             return new RealtimeV5LiveHostable() { Address = Address };

@@ -14,32 +14,32 @@ namespace Solrarel.Net.RestApi
         {
             // Casting the token value means the payload must be encoded as a string, not a nested
             // object.
-            var phrase = (string)reader.Value;
-            var jobject = JObject.Parse(phrase);
+            var json = (string)reader.Value;
+            var jobject = JObject.Parse(json);
             // Names are matched exactly, including case; a name differing only in case falls
             // through to the unknown type.
             switch (jobject.Value<string>("__typename"))
             {
                 case "AddFeedPayload":
-                    return JsonConvert.DeserializeObject<RealtimeV5AddFeedPayload>(phrase);
+                    return JsonConvert.DeserializeObject<RealtimeV5AddFeedPayload>(json);
                 case "SetLiveHostingFeedPayload":
-                    return JsonConvert.DeserializeObject<RealtimeV5SetLiveHostingFeedPayload>(phrase);
+                    return JsonConvert.DeserializeObject<RealtimeV5SetLiveHostingFeedPayload>(json);
                 case "UpdateFeedPayload":
-                    return JsonConvert.DeserializeObject<RealtimeV5UpdateFeedPayload>(phrase);
+                    return JsonConvert.DeserializeObject<RealtimeV5UpdateFeedPayload>(json);
                 case "RemoveFeedPayload":
-                    return JsonConvert.DeserializeObject<RealtimeV5RemoveFeedPayload>(phrase);
+                    return JsonConvert.DeserializeObject<RealtimeV5RemoveFeedPayload>(json);
                 case "ChangeStageTitlePayload":
-                    return JsonConvert.DeserializeObject<RealtimeV5ChangeStageTitlePayload>(phrase);
+                    return JsonConvert.DeserializeObject<RealtimeV5ChangeStageTitlePayload>(json);
                 case "StartBroadcastPayload":
-                    return JsonConvert.DeserializeObject<RealtimeV5StartBroadcastPayload>(phrase);
+                    return JsonConvert.DeserializeObject<RealtimeV5StartBroadcastPayload>(json);
                 case "StopBroadcastPayload":
-                    return JsonConvert.DeserializeObject<RealtimeV5StopBroadcastPayload>(phrase);
+                    return JsonConvert.DeserializeObject<RealtimeV5StopBroadcastPayload>(json);
                 case "StageSubscriptionPayload":
-                    return JsonConvert.DeserializeObject<RealtimeV5StageSubscriptionPayload>(phrase);
+                    return JsonConvert.DeserializeObject<RealtimeV5StageSubscriptionPayload>(json);
                 default:
                     // New or missing type names land here, so adding a payload kind needs a new
                     // case above.
-                    return JsonConvert.DeserializeObject<RealtimeV5UnknownStagePayload>(phrase);
+                    return JsonConvert.DeserializeObject<RealtimeV5UnknownStagePayload>(json);
             }
         }
 

@@ -22,8 +22,8 @@ namespace Solrarel.Net.RestApi
 		#region Fields
 
 		string candidateValue;
-		string spdMidValue;
-		int spdMLineIndexValue;
+		string sdpMidValue;
+		int sdpMLineIndexValue;
 
 		#endregion Fields
 
@@ -32,9 +32,9 @@ namespace Solrarel.Net.RestApi
 		[JsonProperty("candidate")]
 		public string Candidate { get { return this.candidateValue; } set { if (!string.Equals(value, this.candidateValue)) { this.candidateValue = value; NotifyPropertyChanged("Candidate"); } } }
 		[JsonProperty("sdpMid")]
-		public string SpdMid { get { return this.spdMidValue; } set { if (!string.Equals(value, this.spdMidValue)) { this.spdMidValue = value; NotifyPropertyChanged("SpdMid"); } } }
+		public string SdpMid { get { return this.sdpMidValue; } set { if (!string.Equals(value, this.sdpMidValue)) { this.sdpMidValue = value; NotifyPropertyChanged("SdpMid"); } } }
 		[JsonProperty("sdpMLineIndex")]
-		public int SpdMLineIndex { get { return this.spdMLineIndexValue; } set { if (value != this.spdMLineIndexValue) { this.spdMLineIndexValue = value; NotifyPropertyChanged("SpdMLineIndex"); } } }
+		public int SdpMLineIndex { get { return this.sdpMLineIndexValue; } set { if (value != this.sdpMLineIndexValue) { this.sdpMLineIndexValue = value; NotifyPropertyChanged("SdpMLineIndex"); } } }
 
 		#endregion Properties
 

@@ -44,15 +44,14 @@ namespace Solrarel.Net.RestApi
         object ICloneable.Clone() { return Clone(); }
         /// <summary>
         /// Builds a new payload with its own Stage and Feed copies; a null Stage or Feed stays
-        /// null. Error is copied only when its concrete type implements ICloneable. Any other error
-        /// type leaves the copy's Error null. The copy starts with no PropertyChanged subscribers.
+        /// null, and so does a null Error. The copy starts with no PropertyChanged subscribers.
         /// The setters still fire during initialization, but nothing is listening yet.
         /// </summary>
         public RealtimeV5AddFeedPayload Clone()
         {
             return new RealtimeV5AddFeedPayload()
             {
-                Error = (Error as ICloneable)?.Clone() as IRealtimeV5Error,
+                Error = Error?.Clone() as IRealtimeV5Error,
                 Stage = Stage?.Clone(),
                 Feed = Feed?.Clone()
             };
@@ -80,14 +79,14 @@ namespace Solrarel.Net.RestApi
 
         object ICloneable.Clone() { return Clone(); }
         /// <summary>
-        /// Same rules as the add-feed payload: Stage gets its own copy, and Error is kept only when
-        /// its concrete type implements ICloneable. The copy has no subscribers.
+        /// Same rules as the add-feed payload: Stage and Error get their own copies. The copy has no
+        /// subscribers.
         /// </summary>
         public RealtimeV5ChangeStageTitlePayload Clone()
         {
             return new RealtimeV5ChangeStageTitlePayload()
             {
-                Error = (Error as ICloneable)?.Clone() as IRealtimeV5Error,
+                Error = Error?.Clone() as IRealtimeV5Error,
                 Stage = Stage?.Clone()
             };
         }
@@ -360,9 +359,7 @@ namespace Solrarel.Net.RestApi
         /// <summary>
         /// Capabilities and Restrictions go through Array.Clone, which makes new arrays holding the
         /// same elements. Replacing an element in the copy therefore leaves this feed's arrays
-        /// alone, and null arrays stay null. LiveHost and Stream are copied only when their
-        /// concrete types implement ICloneable; otherwise they are null in the copy. A
-        /// RealtimeV5BroadcasterStream implements ICloneable, so it is copied.
+        /// alone, and null arrays stay null. LiveHost and Stream get their own copies.
         /// </summary>
         public RealtimeV5Feed Clone()
         {
@@ -373,11 +370,11 @@ namespace Solrarel.Net.RestApi
                 ClientType = ClientType,
                 GameID = GameID,
                 SourceConnectionQuality = SourceConnectionQuality,
-                Capabilities = (Capabilities as ICloneable)?.Clone() as RealtimeV5Capability[],
+                Capabilities = Capabilities?.Clone() as RealtimeV5Capability[],
                 Role = Role,
-                Restrictions = (Restrictions as ICloneable)?.Clone() as RealtimeV5Restriction[],
-                LiveHost = (LiveHost as ICloneable)?.Clone() as IRealtimeV5LiveHost,
-                Stream = (Stream as ICloneable)?.Clone() as IRealtimeV5Stream
+                Restrictions = Restrictions?.Clone() as RealtimeV5Restriction[],
+                LiveHost = LiveHost?.Clone() as IRealtimeV5LiveHost,
+                Stream = Stream?.Clone() as IRealtimeV5Stream
             };
         }
 
@@ -465,7 +462,7 @@ namespace Solrarel.Net.RestApi
                 Role = Role,
                 Volume = Volume,
                 SourceConnectionQuality = SourceConnectionQuality,
-                Capabilities = (Capabilities as ICloneable)?.Clone() as RealtimeV5Capability[],
+                Capabilities = Capabilities?.Clone() as RealtimeV5Capability[],
                 LiveHostable = LiveHostable,
                 LiveHostingAddress = LiveHostingAddress,
                 SdpOffer = SdpOffer,

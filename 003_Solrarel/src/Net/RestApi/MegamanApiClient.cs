@@ -127,7 +127,7 @@ namespace Solrarel.Net.RestApi {
         /// broadcaster issues.
         /// </summary>
         public async Task SendWebRtcStatsAsync(WebRtcStatsDetails primary, WebRtcStatsDetails secondary, string accessToken, string credential) {
-            await WithRetryAsync(async () => await PostJsonAsync(BaseUrl + EventsUrl, new MegamanWebRtcStatsEvent(source, environment, new MegamenWebRtcStatsEventPayload {
+            await WithRetryAsync(async () => await PostJsonAsync(BaseUrl + EventsUrl, new MegamanWebRtcStatsEvent(source, environment, new MegamanWebRtcStatsEventPayload {
                 Version = sourceVersion,
                 Primary = primary,
                 Secondary = secondary

@@ -970,7 +970,7 @@ namespace Solrarel.Net.RestApi
             var requestGraph = new
             {
                 query = TakeDownStageQuery,
-                variables = new RealtimeVTakedownStageVariables
+                variables = new RealtimeV5TakedownStageVariables
                 {
                     Username = username
                 }
