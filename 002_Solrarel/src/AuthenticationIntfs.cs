@@ -18,7 +18,7 @@ namespace solrarel
     }
 
     /// <summary>
-    /// OperationSucceded is spelled this way in the code; references must use it as written.
+    /// Events that drive the authentication state machine.
     /// </summary>
     public enum AuthenticationEvent
     {

@@ -185,7 +185,7 @@ namespace solrarel
         /// async void: the deletion is fire-and-forget, and any failure it raises goes unobserved
         /// by the sign-out path.
         /// </summary>
-        private static async void _DeleteRefreshRequest()
+        private static async void _DeleteRefreshToken()
         {
             await Api.DeleteTokenAsync(LucioConfig.Persistent.RefreshToken).ConfigureAwait(false);
         }
@@ -195,7 +195,7 @@ namespace solrarel
             Dictionary<string, string> options)
         {   
             // Call in the background
-            _DeleteRefreshRequest();
+            _DeleteRefreshToken();
 
             // The stored token is cleared before saving, so the next launch starts in
             // NotAuthenticated.
@@ -391,8 +391,8 @@ namespace solrarel
             {
                 // True when the OTP window is already up, so the window can be told the previous
                 // code failed.
-                bool wasNotReady = AuthenticationState.EnteringOTP == _stateMachine.CurrentState;
-                UIWindowController.ShowOTP(username, password, wasNotReady);
+                bool wasFailed = AuthenticationState.EnteringOTP == _stateMachine.CurrentState;
+                UIWindowController.ShowOTP(username, password, wasFailed);
 
                 return AuthenticationState.EnteringOTP;
             }

@@ -17,9 +17,9 @@ namespace solrarel
 
         public delegate void CreditsEarnedDelegate();
 
-        public delegate void StartGameCaptureHandler(InjectedGame _game);
+        public delegate void StartGameCaptureHandler(InjectedGame game);
 
-        public delegate void StopGameCaptureHandler(InjectedGame _game);
+        public delegate void StopGameCaptureHandler(InjectedGame game);
 
         public event StopGameCaptureHandler StopGameCapture;
 

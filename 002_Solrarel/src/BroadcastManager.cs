@@ -283,15 +283,15 @@ namespace solrarel
                 Task<string> getSecondaryPeerConnectionMetrics = _secondaryPeerConnection.GetStatsJsonAsync();
                 if (Task.WaitAll(new[] { getPrimaryPeerConnectionMetrics, getSecondaryPeerConnectionMetrics }, millisecondsTimeout: 1000))
                 {
-                    string megaArgs = getPrimaryPeerConnectionMetrics.Result;
-                    string wingArgs = getSecondaryPeerConnectionMetrics.Result;
+                    string primaryStatsJson = getPrimaryPeerConnectionMetrics.Result;
+                    string secondaryStatsJson = getSecondaryPeerConnectionMetrics.Result;
                     DateTime now = DateTime.Now;
                     // The timer fires every 10 s and the throttle is 3 s, so in practice each
                     // successful tick is sent.
                     if(_webrtcEventNextSendTime <= now)
                     {
                         // We don't want to spam Megaman, so we only send this every few seconds.
-                        Megaman.WebRtcStats(megaArgs, wingArgs);
+                        Megaman.WebRtcStats(primaryStatsJson, secondaryStatsJson);
                         _webrtcEventNextSendTime = now + _webrtcEventInterval;
                     }
                 }
@@ -358,15 +358,15 @@ namespace solrarel
 
         private static BroadcastState _CheckForegroundGame(BroadcastEvent evt, MediaSource src) {
             lock (_stateLock) {
-                var captured_details = Broadcast.CapturedGame?.SupportedGame;
-                var phg = src as InjectedGame;
-                var phg_details = phg?.SupportedGame;
+                var capturedDetails = Broadcast.CapturedGame?.SupportedGame;
+                var injectedGame = src as InjectedGame;
+                var injectedDetails = injectedGame?.SupportedGame;
 
                 // The foreground game is only tracked while the captured title is capture
                 // software. It changes only when a different, non-captured game comes forward.
-                if (phg_details != null && captured_details?.IsCaptureSoftware == true && phg_details.Id != captured_details.Id) {
-                    if (phg_details.Id != Broadcast.ForegroundGame?.Id) {
-                        _UpdateForegroundGame(phg_details);
+                if (injectedDetails != null && capturedDetails?.IsCaptureSoftware == true && injectedDetails.Id != capturedDetails.Id) {
+                    if (injectedDetails.Id != Broadcast.ForegroundGame?.Id) {
+                        _UpdateForegroundGame(injectedDetails);
                     }
                 }
 
@@ -407,7 +407,7 @@ namespace solrarel
 
                 if (Stage != null) {
                     Stage.BeginBroadcast();
-                    Broadcast.State = "ONLINE";
+                    Broadcast.State = Broadcast.kOnline;
                 }
 
                 UIReactionWindowSource.StartProcessingReactions();
@@ -563,7 +563,7 @@ namespace solrarel
                     s.Dispose();
                 }
 
-                Broadcast.State = "OFFLINE";
+                Broadcast.State = Broadcast.kOffline;
                 GameFeed = null;
                 CameraFeed = null;
             }
@@ -747,8 +747,7 @@ namespace solrarel
                     CameraFeed.AudioEnabled = true;
                 }
 
-                var at = UIApp.Current.ApplicationCancellationToken;
-                _cts = CancellationTokenSource.CreateLinkedTokenSource(at);
+                _cts = CancellationTokenSource.CreateLinkedTokenSource(UIApp.Current.ApplicationCancellationToken);
 
                 // Capture resolution follows the bitrate split. The camera gets HighResolution
                 // only when no game takes the primary high-bitrate track.
@@ -817,9 +816,9 @@ namespace solrarel
             }
             EncoderSettingsDetail setting = await SystemInfo.GetEncoderSettings() ?? _defaultEncoderSetting;
             uint gameAudioBitrate = 64000;
-            uint desktopAudioBitrate = 24000;
-            WebRtcPeerConnection.VariableBitrateConfig videoConfig;
-            WebRtcPeerConnection.VariableBitrateConfig backupConfig;
+            uint webcamAudioBitrate = 24000;
+            WebRtcPeerConnection.VariableBitrateConfig gameBitrateConfig;
+            WebRtcPeerConnection.VariableBitrateConfig webcamBitrateConfig;
             lock (_stateLock)
             {
                 ReyesStreamer.H264EncoderType = setting.EncoderType;
@@ -835,26 +834,26 @@ namespace solrarel
                 if (g != null)
                 {
                     // The nodes managing the webrtc connection will give us a certain amount of bitrate initially.
-                    videoConfig = _highBandwidth;
-                    backupConfig = _lowBandwidth;
+                    gameBitrateConfig = _highBandwidth;
+                    webcamBitrateConfig = _lowBandwidth;
                 }
                 else
                 {
-                    videoConfig = _lowBandwidth;
-                    backupConfig = _highBandwidth;
+                    gameBitrateConfig = _lowBandwidth;
+                    webcamBitrateConfig = _highBandwidth;
                 }
 
                 if (LucioConfig.Profiles.Active.Streaming.Game.AudioSource == ConfigurationValueSources.Override) {
                     gameAudioBitrate = LucioConfig.Profiles.Active.Streaming.Game.AudioBitrate;
                 }
                 if (LucioConfig.Profiles.Active.Streaming.Webcam.AudioSource == ConfigurationValueSources.Override) {
-                    desktopAudioBitrate = LucioConfig.Profiles.Active.Streaming.Webcam.AudioBitrate;
+                    webcamAudioBitrate = LucioConfig.Profiles.Active.Streaming.Webcam.AudioBitrate;
                 }
             }
 
             // Runs outside _stateLock. _reyesStreamer is read here after the lock has been
             // released.
-            await _reyesStreamer.StartAsync(videoConfig, gameAudioBitrate, backupConfig, desktopAudioBitrate, SolrarelUser.User.StageID);
+            await _reyesStreamer.StartAsync(gameBitrateConfig, gameAudioBitrate, webcamBitrateConfig, webcamAudioBitrate, SolrarelUser.User.StageID);
         }
 
         private static void _streamer_JanusSlowLink() {
@@ -1267,7 +1266,7 @@ namespace solrarel
                     s.Dispose();
                 }
 
-                Broadcast.State = "OFFLINE";
+                Broadcast.State = Broadcast.kOffline;
                 GameFeed = null;
                 CameraFeed = null;
 
@@ -1322,7 +1321,7 @@ namespace solrarel
             }
         }
 
-        private static void OnStopGameCapture(InjectedGame _game)
+        private static void OnStopGameCapture(InjectedGame game)
         {
             lock (_stateLock)
             {
@@ -1333,17 +1332,17 @@ namespace solrarel
 
                 if (_frameGrabID != 0)
                 {
-                    _game.RemoveVideoSink(_frameGrabID);
+                    game.RemoveVideoSink(_frameGrabID);
                 }
                 _frameGrabID = 0;
             }
         }
 
-        private static void OnStartGameCapture(InjectedGame _game)
+        private static void OnStartGameCapture(InjectedGame game)
         {
             lock (_stateLock)
             {
-                _frameGrabID = _game.AddVideoSink(_frameGrabSink);
+                _frameGrabID = game.AddVideoSink(_frameGrabSink);
 
                 if (_cameraGrabID != 0 && AudioVisualDevices.ActiveCamera != null)
                 {
@@ -1494,22 +1493,22 @@ namespace solrarel
 
         private static void _AddSinksToGame(InjectedGame g) {
             lock (_stateLock) {
-                IntPtr ntPtrSink;
+                IntPtr sinkPtr;
                 if (g != null) {
                     lock (g) {
                         // Use WebRTC peer connection as game sink
-                        ntPtrSink = _WebRtcGameVideoSink.getInternalPtr();
-                        _GameVideoSinkID = g.AddVideoSink(WebRtcLib.WebRtcVideoSinkAdapterPtr(), ntPtrSink);
+                        sinkPtr = _WebRtcGameVideoSink.getInternalPtr();
+                        _GameVideoSinkID = g.AddVideoSink(WebRtcLib.WebRtcVideoSinkAdapterPtr(), sinkPtr);
                         return;
                     }
                 }
 
                 // Use cursed frames as game sink
-                ntPtrSink = _WebRtcGameVideoSink.getInternalPtr();
+                sinkPtr = _WebRtcGameVideoSink.getInternalPtr();
                 // With no game, the game video track gets generated frames at HighResolution,
                 // ticked once per kSendFrameInterval (1 s). The primary connection therefore
                 // always has a video source, even before a game is added.
-                _GameVideoSinkID = StartGeneratingFrames(AudioVisualDevices.HighResolution, WebRtcLib.WebRtcVideoSinkAdapterPtr(), ntPtrSink, ref _videoFrame);
+                _GameVideoSinkID = StartGeneratingFrames(AudioVisualDevices.HighResolution, WebRtcLib.WebRtcVideoSinkAdapterPtr(), sinkPtr, ref _videoFrame);
             }
         }
 
@@ -1576,9 +1575,9 @@ namespace solrarel
         }
 
         private static async void _UpdateBroadcastImageAsync(BitmapFrame gameImage) {
-            string stageId = Stage?.BroadcastID;
+            string broadcastId = Stage?.BroadcastID;
 
-            if (string.IsNullOrEmpty(stageId)) {
+            if (string.IsNullOrEmpty(broadcastId)) {
                 Log.Error("Failed to update lobbycard image: BroadcastID was empty");
                 return;
             }
@@ -1596,7 +1595,7 @@ namespace solrarel
             // The upload result is turned into an event either way. Both outcomes lead to
             // _UpdateRoadhog while broadcasting.
             try {
-                await Api.UpdateLobbyCardJpegAsync(stageId, encodedImage, SolrarelUser.AccessToken, SolrarelUser.Credential);
+                await Api.UpdateLobbyCardJpegAsync(broadcastId, encodedImage, SolrarelUser.AccessToken, SolrarelUser.Credential);
                 success = true;
             } catch (Exception ex) {
                 Log.Exception(ex);

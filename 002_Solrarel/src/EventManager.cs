@@ -67,7 +67,7 @@ namespace solrarel
 
         internal SolrarelEventWaitHandle RegisterEventWaitHandleNamed(SolrarelStringConstant c)
         {
-            SolrarelEventWaitHandle handle = new SolrarelEventWaitHandle(this.ProcessSpecificEventName((string)c));
+            SolrarelEventWaitHandle handle = new SolrarelEventWaitHandle(this.ProcessSpecificEventName(c));
             lock (_members)
             {
                 _members.Add(handle);
@@ -107,10 +107,9 @@ namespace solrarel
             int waitResult = 0;
             try
             {
-                WaitHandle[] waitHandles = cached;
                 // WaitAny returns the index of the signalled handle; with several signalled, the
                 // lowest index wins.
-                waitResult = WaitHandle.WaitAny(waitHandles);
+                waitResult = WaitHandle.WaitAny(cached);
             }
             catch (ThreadInterruptedException)
             {

@@ -9,11 +9,11 @@ namespace solrarel
     {
         private const int Down = 0;
         private const int Up = 1;
-        private int _state = 0;
+        private int _state = Down;
 
         /// <summary>
         /// The first read returns true and every later read returns false.
         /// </summary>
-        public bool ShouldCall => Interlocked.Exchange(ref _state, 1) == 0;
+        public bool ShouldCall => Interlocked.Exchange(ref _state, Up) == Down;
     }
 }

@@ -12,8 +12,7 @@ namespace solrarel
 
 		public SDP(String sdp)
 		{
-			var sdpArray = sdp.Split(new[] { "\r\n" }, StringSplitOptions.None);
-			lines_ = sdpArray.ToList();
+			lines_ = sdp.Split(new[] { "\r\n" }, StringSplitOptions.None).ToList();
         }
 
 		override public string ToString()
@@ -138,12 +137,12 @@ namespace solrarel
 				// The fmtp parameter string is a list of "key=value" pairs separated by a semicolon, e.g. "a=fmtp:98 maxplaybackrate=48000;stereo=1;useinbandfec=1"
 				var parameterPairs = lines_[fmtpLineIndex].Remove(0, fmtpPrefix.Count()).Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
 
-				var splitPairs = new[] { "=", " " } ;
+				var pairSeparators = new[] { "=", " " } ;
 
 				foreach (var p in parameterPairs)
 				{
 					// Only the first "=" ends the name: a value may hold more, as base64 does.
-					var pair = p.Split(splitPairs, 2, StringSplitOptions.RemoveEmptyEntries);
+					var pair = p.Split(pairSeparators, 2, StringSplitOptions.RemoveEmptyEntries);
 
                     if (pair.Count() != 2) {
 						Log.Debug($"Didn't get 2 items after splitting fmtp pair string {p}. Got {pair.Count()}.");

@@ -203,7 +203,7 @@ namespace solrarel
 		}
 
 		/// <summary>
-		/// Called after the zipfile is downloaded
+		/// Called after the update, a zip file or an installer, is downloaded
 		/// </summary>
 		private void Client_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
 		{
@@ -222,15 +222,15 @@ namespace solrarel
 				return;
 			}
 
-			string zipName = e.UserState as string;
+			string downloadedPath = e.UserState as string;
 
-			if (string.Equals(Path.GetExtension(zipName), ".zip", StringComparison.OrdinalIgnoreCase))
+			if (string.Equals(Path.GetExtension(downloadedPath), ".zip", StringComparison.OrdinalIgnoreCase))
 			{
-				this.SelfUpdate(zipName);
+				this.SelfUpdate(downloadedPath);
 			}
 			else
 			{
-				this.RunInstaller(zipName);
+				this.RunInstaller(downloadedPath);
 			}
 		}
 

@@ -8,8 +8,8 @@ namespace solrarel
     /// <summary>
     /// A pretty generic class that implements a finite state machine.
     /// 
-    /// This FSM supports attaching an state/event -> _handler mapping to dictate state transitions and
-    /// attaching a state -> notification _handler mapping to dictate how notification when a state transition has occurred.
+    /// This FSM supports attaching a state/event -> handler mapping to dictate state transitions and
+    /// attaching a state -> notification handler mapping to dictate how notification when a state transition has occurred.
     /// The "notification handlers" are similar to Cocoa's NSNotificationCenter.
     /// 
     /// This FSM encapsulates logic that should generally only be modified by the FSM itself. As such,
@@ -48,7 +48,7 @@ namespace solrarel
         // the specified state
         private Dictionary<State, List<NotificationHandler>> _notifications = new Dictionary<State, List<NotificationHandler>>();
 
-        public delegate void CompletionHandler(State fromState, State toState, Event onEvent, Options optons);
+        public delegate void CompletionHandler(State fromState, State toState, Event onEvent, Options options);
         public delegate void StateDidTransitionDelegate(State from, State to, Event onEvent);
 
         public event StateDidTransitionDelegate StateDidTransition;
@@ -75,10 +75,10 @@ namespace solrarel
         /// <summary>
         /// Registers the given handler for the provided event.
         /// 
-        /// 2nd states (where the input state exists as a key) will be
-        /// the _handler used when the state transition is decided. If it is not
-        /// found in the 2nd transition, then the default handler is used.
-        /// If there is no default for the event, then an exception is thrown
+        /// State-specific handlers (where the input state exists as a key) will be
+        /// the handler used when the state transition is decided. If it is not
+        /// found in the state-specific transitions, then the default handler is used.
+        /// If there is no default for the event either, the event goes unhandled (see ProcessEvent)
         /// </summary>
         public void RegisterStateTransitionHandler(State state, Event evt, StateTransitionHandler handler)
         {
@@ -89,7 +89,7 @@ namespace solrarel
         }
 
         /// <summary>
-        /// Registers a state transition handler that will be used when no 2nd
+        /// Registers a state transition handler that will be used when no state-specific
         /// state transition is defined for an event.
         /// </summary>
         public void RegisterDefaultStateTransitionHandler(Event evt, StateTransitionHandler handler)
@@ -114,7 +114,7 @@ namespace solrarel
 
 
         /// <summary>
-        /// Registers a default handler when there is no 2nd state for an event.
+        /// Registers a default handler when there is no state-specific transition for an event.
         /// </summary>
         public void RegisterDefaultStateTransition(Event evt, State toState)
         {
@@ -233,9 +233,9 @@ namespace solrarel
         }
 
         /// <summary>
-        /// Private method that returns the internal dictionary of event -> _handler mappings
-        /// for the specified state. If there is no event 2nd dictionary for the state,
-        /// it is initialized with an empty dictionary and installed on the internal 2nd
+        /// Private method that returns the internal dictionary of event -> handler mappings
+        /// for the specified state. If there is no event dictionary for the state,
+        /// it is initialized with an empty dictionary and installed on the internal
         /// state dictionary.
         /// </summary>
         private Dictionary<Event, StateTransitionHandler> _StateTransitionsForState(State state)

@@ -180,12 +180,12 @@ namespace solrarel
 		{
 			// Requires a successful poll first; until then the set is null. The event fires even
 			// when nothing changed.
-			bool flag = _followedUsers.Contains(caid);
-			if (isFollowed && !flag)
+			bool wasFollowed = _followedUsers.Contains(caid);
+			if (isFollowed && !wasFollowed)
 			{
 				_followedUsers.Add(caid);
 			}
-			else if (!isFollowed && flag)
+			else if (!isFollowed && wasFollowed)
 			{
 				_followedUsers.Remove(caid);
 			}
@@ -194,15 +194,15 @@ namespace solrarel
 
 		public void SetIgnored(string caid, bool isIgnored)
 		{
-			bool flag = _ignoredUsers.Contains(caid);
-			if (isIgnored && !flag)
+			bool wasIgnored = _ignoredUsers.Contains(caid);
+			if (isIgnored && !wasIgnored)
 			{
 				// Ignoring also unfollows, and FollowedUsersUpdated fires before the ignored set
 				// changes.
 				SetFollowed(caid, false);
 				_ignoredUsers.Add(caid);
 			}
-			else if (!isIgnored && flag)
+			else if (!isIgnored && wasIgnored)
 			{
 				_ignoredUsers.Remove(caid);
 			}
@@ -330,11 +330,7 @@ namespace solrarel
 						{
 							UINotificationWindow.MaintenanceMode(MaintenanceMode);
 						}
-						WalletUpdatedDelegate walletUpdated = this.WalletUpdated;
-						if (walletUpdated != null)
-						{
-							walletUpdated();
-						}
+						WalletUpdated?.Invoke();
 					}
 				}
 				else
@@ -342,9 +338,9 @@ namespace solrarel
 					Log.Debug("Failed to fetch wallet");
 				}
 			}
-			catch (Exception e2)
+			catch (Exception ex)
 			{
-				Log.Exception(e2);
+				Log.Exception(ex);
 			}
 		}
 

@@ -44,7 +44,7 @@ namespace Solrarel.Broadcasting
         /// </summary>
         void QuitGame(IStageFeed cameraFeed);
         /// <summary>
-        /// The SDP answer completes the stream's session negotiation.
+        /// The stream's ID, URL and SDP answer; the answer completes its session negotiation.
         /// </summary>
         IStageFeedStreamDetails GetStreamDetails();
     }

@@ -25,7 +25,7 @@ namespace Solrarel.Configuration
         }
 
         /// <summary>
-        /// Collection of profiles that have metadata for a game isntall.
+        /// The configuration profiles, and which one is active.
         /// </summary>
         ConfigurationProfiles Profiles
         {

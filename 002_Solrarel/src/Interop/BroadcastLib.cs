@@ -244,9 +244,9 @@ namespace Solrarel.Interop
             CheckInst().BroadcastDeleteFrameGenerator(frameGeneratorHandle);
         }
 
-        public static void BroadcastGenerateFrame(IntPtr gameHandle)
+        public static void BroadcastGenerateFrame(IntPtr frameGeneratorHandle)
         {
-            CheckInst().BroadcastGenerateFrame(gameHandle);
+            CheckInst().BroadcastGenerateFrame(frameGeneratorHandle);
         }
 
         public static void BroadcastAcknowledgeHook(IntPtr gameHandle)

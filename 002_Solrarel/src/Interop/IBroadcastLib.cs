@@ -91,7 +91,7 @@ namespace Solrarel.Interop
         /// </summary>
         IntPtr BroadcastNewFrameGenerator(uint width, uint height, IntPtr fn, IntPtr context);
         void BroadcastDeleteFrameGenerator(IntPtr frameGeneratorHandle);
-        void BroadcastGenerateFrame(IntPtr gameHandle);
+        void BroadcastGenerateFrame(IntPtr frameGeneratorHandle);
 
         void BroadcastAcknowledgeHook(IntPtr gameHandle);
         void BroadcastSetOverlayAlignment(IntPtr gameHandle, int alignment);

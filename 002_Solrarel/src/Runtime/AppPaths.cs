@@ -12,10 +12,10 @@ namespace Solrarel.Runtime
 
 		static AppPaths()
 		{
-			var assemblyVersion = FileVersionInfo.GetVersionInfo(new Uri(System.Reflection.Assembly.GetEntryAssembly().CodeBase).LocalPath);
+			var versionInfo = FileVersionInfo.GetVersionInfo(new Uri(System.Reflection.Assembly.GetEntryAssembly().CodeBase).LocalPath);
 			// Per-user local app data under company and product names from the entry assembly's
 			// file version, made filename-safe.
-			ProductAppLocalDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), PathHelper.MakeSafeFilename(assemblyVersion.CompanyName), PathHelper.MakeSafeFilename(assemblyVersion.ProductName));
+			ProductAppLocalDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), PathHelper.MakeSafeFilename(versionInfo.CompanyName), PathHelper.MakeSafeFilename(versionInfo.ProductName));
 			LogDirectory = Path.Combine(ProductAppLocalDir, "logs");
 		}
 	}
