@@ -361,8 +361,7 @@ namespace Solrarel.Broadcasting {
                 // RetryIn is in milliseconds. The delay ignores the token, so a cancellation is
                 // seen only at the top of the next round, after this round's request.
                 if (withDelay) {
-                    int retryIn = state.RetryIn;
-                    await Task.Delay(retryIn);
+                    await Task.Delay(state.RetryIn);
                 }
 
                 // Returns before the failure count, so ending the broadcast never counts as a

@@ -603,12 +603,11 @@ namespace Solrarel.Broadcasting
 		public void UpdateStreamConnectionQuality(string streamID, string connectionQuality)
 		{
 			// Matches on the broadcaster stream ID.
-			var v = feedDict.Where(x => x.Value.BroadcasterStream.ID == streamID).FirstOrDefault().Value;
+			var feedState = feedDict.Where(x => x.Value.BroadcasterStream.ID == streamID).FirstOrDefault().Value;
 			// The quality string is parsed case-insensitively. Unknown values and unknown streams
 			// are ignored.
-			if (v != null && Enum.TryParse(connectionQuality, true, out RealtimeV5SourceConnectionQuality conQuality))
+			if (feedState != null && Enum.TryParse(connectionQuality, true, out RealtimeV5SourceConnectionQuality conQuality))
 			{
-				var feedState = v as FeedState;
 				// Sent only when the value changes. Errors are logged, not passed to the caller.
 				if (feedState.Input.SourceConnectionQuality != conQuality)
 				{

@@ -49,8 +49,7 @@ namespace Solrarel.Configuration {
             persistentValue = GetDefaultRuntimeConfiguration();
             profilesValue = new ConfigurationProfiles();
 
-            var defaultConfiguration = GetDefaultTestingConfiguration();
-            profilesValue.AllProfiles.Add(defaultConfiguration);
+            profilesValue.AllProfiles.Add(GetDefaultTestingConfiguration());
             profilesValue.NameOfActive = DefaultTestingProfile;
             Load();
         }

@@ -216,8 +216,7 @@ namespace Solrarel.Net
         /// </summary>
         HttpContent JsonContent(string jsonValue)
         {
-            HttpContent content = new StringContent(jsonValue, Encoding.UTF8, /*Content-Type:*/ "application/json");
-            return content;
+            return new StringContent(jsonValue, Encoding.UTF8, /*Content-Type:*/ "application/json");
         }
 
         protected async Task<T> ParseJsonResponseAsync<T>(HttpResponseMessage response)
@@ -272,7 +271,7 @@ namespace Solrarel.Net
         {
             // Sends the same request as the authorised overload, passing null for both the access
             // token and the credential.
-            return await GetJsonAsync<T>(requestUri, ((string)null), ((string)null), cancellationToken,
+            return await GetJsonAsync<T>(requestUri, null, null, cancellationToken,
                 allowCompression, configureRequest);
         }
 
@@ -303,7 +302,7 @@ namespace Solrarel.Net
             bool allowCompression = CompressionIsOnByDefault,
             Action<HttpRequestMessage> configureRequest = null)
         {
-            await DeleteAsync(requestUri, ((string)null), ((string)null), cancellationToken, allowCompression,
+            await DeleteAsync(requestUri, null, null, cancellationToken, allowCompression,
                 configureRequest);
         }
 
@@ -338,7 +337,7 @@ namespace Solrarel.Net
             bool allowCompression = CompressionIsOnByDefault,
             Action<HttpRequestMessage> configureRequest = null)
         {
-            await DeleteJsonAsync<T>(requestUri, content, ((string)null), ((string)null),
+            await DeleteJsonAsync<T>(requestUri, content, null, null,
                 cancellationToken, allowCompression, configureRequest);
         }
 
@@ -384,7 +383,7 @@ namespace Solrarel.Net
             bool allowCompression = CompressionIsOnByDefault,
             Action<HttpRequestMessage> configureRequest = null)
         {
-            await PostAsync(requestUri, ((string)null), ((string)null), cancellationToken, allowCompression,
+            await PostAsync(requestUri, null, null, cancellationToken, allowCompression,
                 configureRequest);
         }
         
@@ -419,7 +418,7 @@ namespace Solrarel.Net
             bool allowCompression = CompressionIsOnByDefault,
             Action<HttpRequestMessage> configureRequest = null)
         {
-            return await PostJsonAsync<T, U>(requestUri, content, ((string)null), ((string)null),
+            return await PostJsonAsync<T, U>(requestUri, content, null, null,
                 cancellationToken, allowCompression,
                 configureRequest);
         }
@@ -461,7 +460,7 @@ namespace Solrarel.Net
             bool allowCompression = CompressionIsOnByDefault,
             Action<HttpRequestMessage> configureRequest = null)
         {
-            await PostJsonAsync<T>(requestUri, content, ((string)null), ((string)null),
+            await PostJsonAsync<T>(requestUri, content, null, null,
                 cancellationToken, allowCompression, configureRequest);
         }
         
@@ -503,7 +502,7 @@ namespace Solrarel.Net
             bool allowCompression = CompressionIsOnByDefault,
             Action<HttpRequestMessage> configureRequest = null)
         {
-            return await PostJsonReceiveByteArrayAsync<T>(requestUri, content, ((string)null), ((string)null),
+            return await PostJsonReceiveByteArrayAsync<T>(requestUri, content, null, null,
                 cancellationToken, allowCompression, configureRequest);
         }
 
@@ -542,8 +541,7 @@ namespace Solrarel.Net
                     // Content-Type is not checked.
                     using (HttpContent responseContent = response.Content)
                     {
-                        var bytes = await Http.HttpContentHelper.ReadByteArrayResponseContentAsync(responseContent);
-                        return bytes;
+                        return await Http.HttpContentHelper.ReadByteArrayResponseContentAsync(responseContent);
                     }
                 }
             }
@@ -553,7 +551,7 @@ namespace Solrarel.Net
             bool allowCompression = CompressionIsOnByDefault,
             Action<HttpRequestMessage> configureRequest = null)
         {
-            await PutAsync(requestUri, ((string)null), ((string)null), cancellationToken, allowCompression,
+            await PutAsync(requestUri, null, null, cancellationToken, allowCompression,
                 configureRequest);
         }
 
@@ -588,7 +586,7 @@ namespace Solrarel.Net
             bool allowCompression = CompressionIsOnByDefault,
             Action<HttpRequestMessage> configureRequest = null)
         {
-            return await PutJsonAsync<T, U>(requestUri, content, ((string)null), ((string)null),
+            return await PutJsonAsync<T, U>(requestUri, content, null, null,
                 cancellationToken, allowCompression,
                 configureRequest);
         }
@@ -633,7 +631,7 @@ namespace Solrarel.Net
             bool allowCompression = CompressionIsOnByDefault,
             Action<HttpRequestMessage> configureRequest = null)
         {
-            await PutJsonAsync<T>(requestUri, content, ((string)null), ((string)null),
+            await PutJsonAsync<T>(requestUri, content, null, null,
                 cancellationToken, allowCompression, configureRequest);
         }
 
@@ -673,7 +671,7 @@ namespace Solrarel.Net
             bool allowCompression = CompressionIsOnByDefault,
             Action<HttpRequestMessage> configureRequest = null)
         {
-            return await GetByteArrayAsync(requestUri, ((string)null), ((string)null), cancellationToken, allowCompression,
+            return await GetByteArrayAsync(requestUri, null, null, cancellationToken, allowCompression,
                 configureRequest);
         }
 
@@ -704,8 +702,7 @@ namespace Solrarel.Net
                     // helper reads them.
                     using (var content = response.Content)
                     {
-                        var bytes = await Http.HttpContentHelper.ReadByteArrayResponseContentAsync(content);
-                        return bytes;
+                        return await Http.HttpContentHelper.ReadByteArrayResponseContentAsync(content);
                     }
                 }
             }
@@ -718,8 +715,7 @@ namespace Solrarel.Net
         /// </summary>
         protected HttpClient GetClient()
         {
-            var client = httpClientFactory.CreateClient(clientName);
-            return client;
+            return httpClientFactory.CreateClient(clientName);
         }
     }
 }

@@ -76,11 +76,11 @@ namespace Solrarel.Runtime
             return await Task.Run(() =>
             {
                 // Query WMI for CPU information
-                using (var wmiObject = new ManagementObjectSearcher("SELECT Name, NumberOfCores, NumberOfLogicalProcessors, CurrentClockSpeed, MaxClockSpeed FROM Win32_Processor"))
+                using (var searcher = new ManagementObjectSearcher("SELECT Name, NumberOfCores, NumberOfLogicalProcessors, CurrentClockSpeed, MaxClockSpeed FROM Win32_Processor"))
                 {
                     // Only the first processor is used; on multi-socket machines the others are
                     // ignored, and with no rows the result is null.
-                    using (var results = wmiObject.Get())
+                    using (var results = searcher.Get())
                     foreach (var queryObject in results)
                     using (queryObject)
                     {

@@ -21,7 +21,7 @@ namespace Solrarel.Net.RestApi {
       /// Initial receive buffer size in bytes, and the amount the buffer grows each time a message
       /// fills it before ending.
       /// </summary>
-      private const int SixteenK = 16000;
+      private const int ReceiveBufferChunkSize = 16000;
 
       /// <summary>
       /// Sent as the query of every "start" message. Its variables come from
@@ -138,7 +138,7 @@ namespace Solrarel.Net.RestApi {
          this.timeoutMilliseconds = timeoutMilliseconds;
 
          this.receivedBytes = 0;
-         this.receiveBuffer = new byte[RealtimeV5WsStageSubscription.SixteenK];
+         this.receiveBuffer = new byte[RealtimeV5WsStageSubscription.ReceiveBufferChunkSize];
       }
 
       ~RealtimeV5WsStageSubscription() {
@@ -381,7 +381,7 @@ namespace Solrarel.Net.RestApi {
                   if (!result.EndOfMessage) {
                      // Buffer is full but the message has not reached its end. Increase buffer size.
                      if (this.receivedBytes == this.receiveBuffer.Length) {
-                        var newReceiveBuffer = new byte[this.receiveBuffer.Length + RealtimeV5WsStageSubscription.SixteenK];
+                        var newReceiveBuffer = new byte[this.receiveBuffer.Length + RealtimeV5WsStageSubscription.ReceiveBufferChunkSize];
                         Buffer.BlockCopy(this.receiveBuffer, 0, newReceiveBuffer, 0, this.receiveBuffer.Length);
                         this.receiveBuffer = newReceiveBuffer;
                      }

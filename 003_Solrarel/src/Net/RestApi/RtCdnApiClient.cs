@@ -20,8 +20,8 @@ namespace Solrarel.Net.RestApi
         public string StreamUrl => BaseUrl;
 
         /// <summary>
-        /// Both the request timeout and the first base argument come from the constructor
-        /// arguments; the stream ID doubles as the client name.
+        /// Every request times out after CdnHttpTimeoutMilliseconds; the stream ID doubles as the
+        /// client name.
         /// </summary>
         public RtCdnApiClient(string streamID, string streamUrl) : base(streamID, streamUrl, null, (c) => {
             c.Timeout = System.TimeSpan.FromMilliseconds(CdnHttpTimeoutMilliseconds);
