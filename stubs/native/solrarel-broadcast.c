@@ -1,6 +1,6 @@
 /*
  * Stand-in for solrarel-broadcast.dll, the native broadcast library of the client
- * (003_Solrarel/src/Interop/SolrarelBroadcastLib.cs imports it). It exports the same entry
+ * (src/Interop/SolrarelBroadcastLib.cs imports it). It exports the same entry
  * points and does plain work from its inputs: a file log sink, named stand-in devices whose
  * producer threads call the sinks they were given, games tracked by process id, frame
  * generators. No capture, no injection, no encoding.

@@ -1,6 +1,6 @@
 /*
  * Stand-in for solrarel-webrtc.dll, the native WebRTC library of the client
- * (003_Solrarel/src/Interop/SolrarelWebRtcLib.cs imports it). It exports the same entry points
+ * (src/Interop/SolrarelWebRtcLib.cs imports it). It exports the same entry points
  * and does plain work from its inputs: offers describe the connection's selected sources, ICE
  * candidates are reported from a thread and then the end of gathering, stats are JSON built from
  * what the sink adapters have counted. No network, no encoding.
