@@ -197,7 +197,7 @@ namespace solrarel
       HttpUtilities.LaunchBrowser(Properties.Resources.w3_SignUp);
     }
 
-    // Interface stubs
+    // IUIAuthenticationWindow
     void Solrarel.UIDependencies.IUIAuthenticationWindow.Show()
     {
       // The explicit interface member forwards to Window.Show.

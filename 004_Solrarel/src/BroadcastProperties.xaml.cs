@@ -49,7 +49,7 @@ namespace solrarel
 
     private void BroadcastProperties_Deactivated(object sender, System.EventArgs e)
     {
-      // Select text and commit update for rating on focus lost.
+      // Commit the name being edited when the window loses focus.
       if (BroadcastName.IsKeyboardFocused)
       {
         Keyboard.ClearFocus();
@@ -66,7 +66,7 @@ namespace solrarel
       BroadcastNamePlaceholderText.Visibility = (string.IsNullOrWhiteSpace(broadcastName) ? Visibility.Visible : Visibility.Hidden);
       // The stored rating is used directly as the combo box index, so the item order in XAML must
       // match the rating values.
-      RatingComboBox.SelectedIndex = (int)LucioConfig.Persistent.BroadcastRating;
+      RatingComboBox.SelectedIndex = LucioConfig.Persistent.BroadcastRating;
     }
 
     private void BroadcastName_GotFocus(object sender, RoutedEventArgs e)
@@ -165,9 +165,8 @@ namespace solrarel
 
     private void RatingComboBox_DropDownClosed(object sender, System.EventArgs e)
     {
-      int selectedRating = LucioConfig.Persistent.BroadcastRating;
       // The rating is saved only when the drop-down closes on a different index.
-      if (RatingComboBox.SelectedIndex != (int)selectedRating)
+      if (RatingComboBox.SelectedIndex != LucioConfig.Persistent.BroadcastRating)
       {
         LucioConfig.Persistent.BroadcastRating = RatingComboBox.SelectedIndex;
         LucioConfig.Save();

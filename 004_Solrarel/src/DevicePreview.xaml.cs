@@ -339,11 +339,11 @@ namespace solrarel
             double thisMinWidth = GetDoubleValueOrDefault(this.MinWidth, 0);
             //same as above but for height
             double parentMinHeight = GetDoubleValueOrDefault(ownerWindow.MinHeight, 0);
-            double parentMinActual = GetDoubleValueOrDefault(ownerWindow.ActualHeight, GetDoubleValueOrDefault(ownerWindow.Height, 0)) - parentMinHeight;
+            double parentWindowHeight = GetDoubleValueOrDefault(ownerWindow.ActualHeight, GetDoubleValueOrDefault(ownerWindow.Height, 0)) - parentMinHeight;
             double thisMinHeight = GetDoubleValueOrDefault(this.MinHeight, 0);
 
             double availableWindowWidth = parentWindowWidth * ResizeRatio;
-            double availableWindowHeight = parentMinActual * ResizeRatio;
+            double availableWindowHeight = parentWindowHeight * ResizeRatio;
             // The smaller positive extent, scaled by ResizeRatio, is added to both minimum sizes.
             // For example, spare space of 200×100 with a ratio of 0.5 adds 50 to each. When width
             // equals height, neither branch runs and the size stays the same.

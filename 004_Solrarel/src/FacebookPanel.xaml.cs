@@ -19,7 +19,7 @@ namespace solrarel
             // The control gets a connected-state check, a connect action that opens the browser on
             // the redirect URL, and a disconnect action. The connect action does nothing when no
             // URL comes back.
-            var connectedToFB = new ConnectAccountControl("facebook",
+            var facebookConnect = new ConnectAccountControl("facebook",
                 () => SolrarelUser.User.IsFacebookConnected,
                 async () => 
                 {
@@ -31,14 +31,14 @@ namespace solrarel
                 },
                 async () => await HttpUtilities.DisconnectIdentity("facebook"));
 
-            MainPanel.Children.Add(connectedToFB);
+            MainPanel.Children.Add(facebookConnect);
         }
 
         private void FacebookPanel_Loaded(object sender, RoutedEventArgs e)
         {
             // Loading can happen mid-broadcast, so the current state is read as well as
             // subscribing to changes.
-            PostToFacebookButton.IsEnabled = BroadcastManager.Broadcast.State == "ONLINE";
+            PostToFacebookButton.IsEnabled = BroadcastManager.Broadcast.State == Broadcast.kOnline;
             BroadcastManager.Online += BroadcastManager_Online;
             BroadcastManager.Offline += BroadcastManager_Offline;
         }
@@ -63,9 +63,9 @@ namespace solrarel
             var timer = new DispatcherTimer();
             timer.Tick += (s, ea) =>
             {
-                var dispatcher = s as DispatcherTimer;
+                var thisTimer = s as DispatcherTimer;
                 this.PostToFacebookButton.IsEnabled = true;
-                dispatcher.Stop();
+                thisTimer.Stop();
             };
             timer.Interval = new TimeSpan(0, 0, 0, 2);
             timer.Start();

@@ -20,9 +20,9 @@ namespace solrarel
             // FindResource throws if "SolrarelCyanBrush" cannot be found from this control.
             var userBrush = fromFollowedUser ? (Brush) this.FindResource("SolrarelCyanBrush") : Brushes.White;
             
-            Bold t1 = new Bold();
-            t1.Inlines.Add(new Run(username) { Foreground = userBrush });
-            this.MessageText.Inlines.Add(t1);
+            Bold boldName = new Bold();
+            boldName.Inlines.Add(new Run(username) { Foreground = userBrush });
+            this.MessageText.Inlines.Add(boldName);
             this.MessageText.Inlines.Add(new Run(" "));
             this.MessageText.Inlines.Add(new Run(suffix) { Foreground = fromFollowedUser ? _suffixTextColorFollowed : _suffixTextColor,
                                                            FontWeight = FontWeights.SemiBold });

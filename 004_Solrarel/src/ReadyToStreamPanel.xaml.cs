@@ -55,17 +55,17 @@ namespace solrarel
 
         void StartStream(object sender, RoutedEventArgs e)
         {
-            Button B = (Button)sender;
+            Button button = (Button)sender;
             // On success the button stays hidden behind the spinner until BroadcastManager raises
             // Offline. On failure it stays visible so the user can try again.
             if (BroadcastManager.StartBroadcast())
             {
-                B.Visibility = Visibility.Hidden;
+                button.Visibility = Visibility.Hidden;
                 Spinner.Visibility = Visibility.Visible;
             }
             else
             {
-                B.Visibility = Visibility.Visible;
+                button.Visibility = Visibility.Visible;
                 Spinner.Visibility = Visibility.Hidden;
             }
         }

@@ -107,8 +107,8 @@ namespace solrarel
             {
                 var title = "Still broadcasting...";
                 var msg = "YOU NEED TO STOP YOUR BROADCAST";
-                var remoteUsername = "";
-                NotificationWindow.Warning(title, msg, remoteUsername, UISolrarelMainWindowController.ShowMainWindow);
+                var instruction = "";
+                NotificationWindow.Warning(title, msg, instruction, UISolrarelMainWindowController.ShowMainWindow);
 
                 return;
             }

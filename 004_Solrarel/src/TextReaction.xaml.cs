@@ -45,7 +45,7 @@ namespace solrarel
             return _hex_gte1k_votes_or_white;
         }
 
-        public TextReaction(string message, string user, bool follower,
+        public TextReaction(string message, string user, bool fromFollowedUser,
             int endorsementCount, string badge, DigitalItem digitalItem)
         {
             InitializeComponent();
@@ -104,7 +104,7 @@ namespace solrarel
             endorsementCount = Math.Min(endorsementCount, 99);
 
             UserText.Text = user;
-            if (follower)
+            if (fromFollowedUser)
             {
                 UserText.Foreground = (Brush)this.FindResource("SolrarelCyanBrush");
                 ControlBorder.Background = (Brush)this.FindResource("FollowedChatBubbleBrush");
@@ -116,19 +116,19 @@ namespace solrarel
             // At most one badge becomes visible. A null or unknown badge shows none.
             switch (badge)
             {
-                case "CASTER":
+                case BadgeConstants.CASTER:
                     BadgeCaster.Visibility = Visibility.Visible;
                     break;
-                case "PARTNER1":
+                case BadgeConstants.PARTNER1:
                     BadgePartner1.Visibility = Visibility.Visible;
                     break;
-                case "PARTNER2":
+                case BadgeConstants.PARTNER2:
                     BadgePartner2.Visibility = Visibility.Visible;
                     break;
-                case "PARTNER3":
+                case BadgeConstants.PARTNER3:
                     BadgePartner3.Visibility = Visibility.Visible;
                     break;
-                case "VERIFIED":
+                case BadgeConstants.VERIFIED:
                     BadgeVerified.Visibility = Visibility.Visible;
                     break;
                 default:

@@ -70,7 +70,7 @@ namespace solrarel
         {
             // Enabled only when the state is exactly "ONLINE". The Online and Offline handlers
             // keep it in step afterwards.
-            TweetButton.IsEnabled = (BroadcastManager.Broadcast.State == "ONLINE");
+            TweetButton.IsEnabled = (BroadcastManager.Broadcast.State == Broadcast.kOnline);
             TweetSent.Visibility = Visibility.Hidden;
 
             UpdatePanelVisibility();
@@ -112,7 +112,7 @@ namespace solrarel
             timer.Tick += (object s, EventArgs ea) =>
             {
                 DispatcherTimer thisTimer = s as DispatcherTimer;
-                this.TweetButton.IsEnabled = (BroadcastManager.Broadcast.State == "ONLINE");
+                this.TweetButton.IsEnabled = (BroadcastManager.Broadcast.State == Broadcast.kOnline);
                 this.TweetSent.Visibility = Visibility.Hidden;
                 thisTimer.Stop();
             };

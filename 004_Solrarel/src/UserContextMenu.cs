@@ -76,9 +76,7 @@ namespace solrarel
 
         void Report_Click(object sender, RoutedEventArgs e)
         {
-            var ReportWindow = new ReportWindow(_username, _caid);
-
-            ReportWindow.Show();
+            new ReportWindow(_username, _caid).Show();
         }
 
         MenuItem AddMenuItem(ContextMenu menu, string formatStr, string username, RoutedEventHandler clickHandler)
@@ -107,19 +105,19 @@ namespace solrarel
 
             // Menu headers treat a single underscore as an access-key marker. Doubling it shows
             // the name literally, e.g. "a_b" stays "a_b".
-            string escaping_username = _username.Replace("_", "__");
+            string escapedUsername = _username.Replace("_", "__");
 
             var menu = new ContextMenu();
 
             // Follow or Unfollow is chosen from the locally held followed set, never both.
             if (SolrarelUser.User.FollowedUsers.Contains(_caid))
-                AddMenuItem(menu, Resources.UnfollowUser, escaping_username, Unfollow_Click);
+                AddMenuItem(menu, Resources.UnfollowUser, escapedUsername, Unfollow_Click);
             else
-                AddMenuItem(menu, Resources.FollowUser, escaping_username, Follow_Click);
+                AddMenuItem(menu, Resources.FollowUser, escapedUsername, Follow_Click);
 
             menu.Items.Add(new Separator());
-            AddMenuItem(menu, Resources.IgnoreUser, escaping_username, Ignore_Click);
-            AddMenuItem(menu, Resources.ReportUser, escaping_username, Report_Click);
+            AddMenuItem(menu, Resources.IgnoreUser, escapedUsername, Ignore_Click);
+            AddMenuItem(menu, Resources.ReportUser, escapedUsername, Report_Click);
 
             menu.PlacementTarget = _target;
             menu.IsOpen = true;

@@ -14,10 +14,10 @@ namespace solrarel
         {
             InitializeComponent();
 
-            // A value of 1 means right alignment.
+            // A value of 1 means left alignment.
             if (ApplicationMonitor.OverlayAlignment == 1)
             {
-                // (Right align)
+                // (Left align)
                 var scale = new ScaleTransform {ScaleX = -1};
                 // Flipping with ScaleX = -1 mirrors the panel about its left edge, so left
                 // alignment puts it on the right side.

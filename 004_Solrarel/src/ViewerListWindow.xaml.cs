@@ -87,7 +87,7 @@ namespace solrarel
         private void Broadcast_BroadcastStateChanged(object sender, string currentValue, string oldValue)
         {
             // Going offline empties the list and the cache, so the next broadcast starts fresh.
-            if (currentValue == "OFFLINE")
+            if (currentValue == Broadcast.kOffline)
             {
                 ClearViewers();
                 this.Hide();
